@@ -1,0 +1,321 @@
+namespace GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    internal partial class CommandLineCharacter
+    {
+        private readonly char assignmentChar;
+
+        private readonly object optionPrefixes;
+
+        private readonly Lazy<bool> inQuotes;
+
+        private CommandLineCharacter previous;
+
+        private CommandLineCharacter next;
+
+        private char value;
+
+        public CommandLineCharacter(
+            char value,
+            char assignmentChar = '=',
+            char[] optionPrefixes = null
+        )
+        {
+            EnsureRuntime();
+            EnsureRuntime(this);
+
+            this.optionPrefixes =
+                optionPrefixes == null ?
+                new char[]
+                {
+                    '/',
+                    '-'
+                } :
+                optionPrefixes;
+
+            this.assignmentChar = assignmentChar;
+
+            this.Value = value;
+
+            this.inQuotes = new Lazy<bool>(
+                this.ComputeInQuotes
+            );
+        }
+
+        public CommandLineCharacter Previous
+        {
+            get
+            {
+                return this.previous;
+            }
+            set
+            {
+                this.previous = value;
+            }
+        }
+
+        public CommandLineCharacter Next
+        {
+            get
+            {
+                return this.next;
+            }
+            set
+            {
+                this.next = value;
+            }
+        }
+
+        public char Value
+        {
+            get
+            {
+                return this.value;
+            }
+            private set
+            {
+                this.value = value;
+            }
+        }
+
+        private bool InQuotes
+        {
+            get
+            {
+                return this.inQuotes.Value;
+            }
+        }
+
+        /// <summary>
+        /// The result is cached by the Lazy, so Previous must be linked before InQuotes is first
+        /// read. Later relinking is not seen. The state is worked out by walking back through
+        /// Previous to the start of the line.
+        /// </summary>
+        private bool ComputeInQuotes()
+        {
+            // The first character of a line is never inside quotes, even when it is itself a
+            // quote.
+            if (this.Previous == null)
+            {
+                return false;
+            }
+
+            if (this.Value != '"')
+            {
+                return GetInQuotes(this.Previous);
+            }
+
+            if (this.IsEscapingQuote)
+            {
+                return GetInQuotes(this.Previous);
+            }
+
+            if (this.IsEscapedQuote)
+            {
+                return GetInQuotes(this.Previous);
+            }
+
+            // Only an unescaped quote flips the state. An opening quote therefore counts as inside
+            // quotes and a closing quote as outside. For x"ab" the first quote and a, b are
+            // inside, and the last quote is outside.
+            return !GetInQuotes(this.Previous);
+        }
+
+        private bool IsUnescapedQuote
+        {
+            get
+            {
+                return
+                    this.Value != '"' ?
+                    false :
+                    (this.Previous == null ?
+                    true : !GetIsEscapingQuote(
+                         this.Previous
+                    ));
+            }
+        }
+
+        /// <summary>
+        /// True for the first quote of a "" pair. Pairs are taken left to right: in x"""" the 1st
+        /// and 3rd quotes are escaping and the 2nd and 4th are escaped. A quote with no Previous is
+        /// never escaping, so a line starting with "" opens and closes a quoted span.
+        /// </summary>
+        private bool IsEscapingQuote
+        {
+            get
+            {
+                if (this.Previous == null)
+                {
+                    return false;
+                }
+
+                if (this.Next == null)
+                {
+                    return false;
+                }
+
+                if (this.Value != '"')
+                {
+                    return false;
+                }
+
+                if (GetValue(this.Next) != '"')
+                {
+                    return false;
+                }
+
+                return !GetIsEscapingQuote(
+                     this.Previous
+                );
+            }
+        }
+
+        /// <summary>
+        /// True for the second quote of a pair. It leaves the quote state unchanged and is the one
+        /// kept as a literal quote.
+        /// </summary>
+        private bool IsEscapedQuote
+        {
+            get
+            {
+                return
+                    this.Previous == null ||
+                    this.Value != '"' ?
+                    false :
+                    GetIsEscapingQuote(
+                         this.Previous
+                    );
+            }
+        }
+
+        /// <summary>
+        /// In a""b only the second quote is text, so the pair yields one quote character. Lone
+        /// quotes and unquoted spaces are dropped.
+        /// </summary>
+        public bool IsText
+        {
+            get
+            {
+                return
+                    !this.IsEscapingQuote &&
+                    !this.IsSeparator &&
+                    !this.IsUnescapedQuote;
+            }
+        }
+
+        public bool IsSeparator
+        {
+            get
+            {
+                return
+                    this.Value == ' ' && !this.InQuotes;
+            }
+        }
+
+        /// <summary>
+        /// True only for the first space in a run, so several spaces end one argument once.
+        /// </summary>
+        public bool IsArgumentEnd
+        {
+            get
+            {
+                return
+                    this.IsSeparator &&
+                    !GetIsSeparator(
+                         this.Previous
+                    );
+            }
+        }
+
+        /// <summary>
+        /// Unlike IsAssignment, this ignores quoting. Callers decide whether the position counts,
+        /// for example only at the start of an argument.
+        /// </summary>
+        public bool IsOptionPrefix
+        {
+            get
+            {
+                return System.Linq.Enumerable.Any<char>(
+                     (IEnumerable<char>)this.optionPrefixes,
+                    new System.Func<char, bool>(
+                         this.MatchesValue
+                    )
+                );
+            }
+        }
+
+        public bool IsAssignment
+        {
+            get
+            {
+                return
+                    this.Value == this.assignmentChar &&
+                    !this.InQuotes;
+            }
+        }
+
+        public override string ToString()
+        {
+            return this.Value.ToString();
+        }
+
+        private bool MatchesValue(
+            char c
+        )
+        {
+            return c == this.Value;
+        }
+
+        internal static void EnsureRuntime()
+        {
+            GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO.DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA.DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH();
+        }
+
+        /// <summary>
+        /// These helpers cast their argument, so anything other than a CommandLineCharacter throws
+        /// InvalidCastException.
+        /// </summary>
+        internal static bool GetInQuotes(
+            object c
+        )
+        {
+            return
+                (
+                     (CommandLineCharacter)c
+                ).InQuotes;
+        }
+
+        internal static bool GetIsEscapingQuote(
+            object c
+        )
+        {
+            return
+                (
+                     (CommandLineCharacter)c
+                ).IsEscapingQuote;
+        }
+
+        internal static char GetValue(
+            object c
+        )
+        {
+            return
+                (
+                     (CommandLineCharacter)c
+                ).Value;
+        }
+
+        internal static bool GetIsSeparator(
+            object c
+        )
+        {
+            return
+                (
+                     (CommandLineCharacter)c
+                ).IsSeparator;
+        }
+    }
+}

@@ -1,0 +1,279 @@
+using SyreFen.ViewModels;
+using Ralbevel.Localization;
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Windows.Input;
+
+namespace PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL {
+    internal class LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA : BaseViewModel {
+        #region Properties
+        public string Id {
+            get {
+                return _id;
+            }
+            set {
+                _id = value;
+                RaisePropertyChanged(this, DecryptString(21738));
+            }
+        }
+
+        public string Price {
+            get {
+                return _price;
+            }
+            set {
+                _price = value;
+                RaisePropertyChanged(this, DecryptString(21746));
+            }
+        }
+
+        public string Name {
+            get {
+                return _name;
+            }
+            set {
+                // The incoming value is used as a translation key, and the translated text is what
+                // gets stored. Reading Name back gives the translation, not the key, so assigning
+                // it again would translate twice.
+                _name = (string)Translate(GetTranslationManager(), value);
+                RaisePropertyChanged(this, DecryptString(21760));
+            }
+        }
+
+        public bool Bought {
+            get {
+                return _bought;
+            }
+            set {
+                _bought = value;
+                RaisePropertyChanged(this, DecryptString(21772));
+            }
+        }
+
+        public string BuyLink {
+            get {
+                return _buyLink;
+            }
+            set {
+                _buyLink = value;
+                RaisePropertyChanged(this, DecryptString(21788));
+            }
+        }
+
+        public string InfoLink {
+            get {
+                return _infoLink;
+            }
+            set {
+                _infoLink = value;
+                RaisePropertyChanged(this, DecryptString(21806));
+                // The second notification is for InfoExists, which depends on InfoLink.
+                RaisePropertyChanged(this, DecryptString(21826));
+            }
+        }
+
+        public bool InfoExists {
+            get {
+                // Computed from InfoLink and never stored. The setter ignores its value and only
+                // raises change notification, and the InfoLink setter raises it too.
+                return InfoLink != null && GetLength(InfoLink) > 0 && (ContainsText(InfoLink, DecryptString(10038)) || ContainsText(InfoLink, DecryptString(21850)));
+            }
+            set {
+                RaisePropertyChanged(this, DecryptString(21826));
+            }
+        }
+
+        public bool Visibilty {
+            get {
+                return _visibilty;
+            }
+            set {
+                _visibilty = value;
+                RaisePropertyChanged(this, DecryptString(21860));
+            }
+        }
+
+        public int Position {
+            get {
+                return _position;
+            }
+            set {
+                _position = value;
+                RaisePropertyChanged(this, DecryptString(21884));
+                // Also notifies IsEven, which is derived from Position.
+                RaisePropertyChanged(this, DecryptString(21904));
+            }
+        }
+
+        public bool IsEven {
+            get {
+                // In C#, a negative odd Position gives -1 from % 2, so it counts as odd just like
+                // a positive one. For example, -3 is odd and 4 is even.
+                return Position % 2 == 0;
+            }
+            set {
+                // The assigned value is ignored. IsEven always follows Position.
+                RaisePropertyChanged(this, DecryptString(21904));
+            }
+        }
+
+        public bool IsFirstItem {
+            get {
+                return _isFirstItem;
+            }
+            set {
+                _isFirstItem = value;
+                RaisePropertyChanged(this, DecryptString(21920));
+            }
+        }
+
+        public bool IsLastItem {
+            get {
+                return _isLastItem;
+            }
+            set {
+                _isLastItem = value;
+                RaisePropertyChanged(this, DecryptString(21946));
+            }
+        }
+        #endregion
+
+        #region Commands
+        public virtual ICommand BuyCommand {
+            get {
+                // The command is created on first access and reused after that. Its CanExecute
+                // reads BuyLink each time it is asked.
+                return _buyCommand ?? (_buyCommand = new IMEEKMGJFIDOAJJODHGIPBEOIDKGNNEMLFDD(new Action<object>(BuyCommand2), new Predicate<object>(CanBuyCommand)));
+            }
+        }
+
+        private void BuyCommand2(object parameter) {
+            // Each pass writes the result back into BuyLink, so after one run the placeholders are
+            // gone and a later run finds nothing left to replace. The link keeps the language that
+            // was current at the first click, even if the language changes afterwards.
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(21970), GetCurrentLanguage(GetTranslationManager()).ToString());
+            // Plain, lower-case and upper-case forms are handled as separate tokens. If one token
+            // is part of another, the shorter one replaced first would break the longer one, so
+            // keep the order in step with the token strings.
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22000), ToLowerText(GetCurrentLanguage(GetTranslationManager()).ToString()));
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22032), ToUpperText(GetCurrentLanguage(GetTranslationManager()).ToString()));
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22064), GetThreeLetterName(GetCurrentLanguage(GetTranslationManager())));
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22124), ToLowerText(GetThreeLetterName(GetCurrentLanguage(GetTranslationManager()))));
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22186), ToUpperText(GetThreeLetterName(GetCurrentLanguage(GetTranslationManager()))));
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22248), GetTwoLetterName(GetCurrentLanguage(GetTranslationManager())));
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22304), ToLowerText(GetTwoLetterName(GetCurrentLanguage(GetTranslationManager()))));
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22362), ToUpperText(GetTwoLetterName(GetCurrentLanguage(GetTranslationManager()))));
+            // The LCID is written as a decimal number, for example 1033 becomes "1033".
+            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22420), GetLcid(GetCurrentLanguage(GetTranslationManager())).ToString());
+            // Process.Start hands the URL to the shell's default handler. It can throw if no
+            // handler is registered, and nothing here catches that.
+            OpenLink(BuyLink);
+        }
+
+        private bool CanBuyCommand(object parameter) {
+            // The command is enabled only when the link is non-empty and contains one of two
+            // marker strings. The same test guards the info link, so change both together.
+            return BuyLink != null && GetLength(BuyLink) > 0 && (ContainsText(BuyLink, DecryptString(10038)) || ContainsText(BuyLink, DecryptString(21850)));
+        }
+
+        /// <summary>
+        /// Exposed as a method rather than a property, so bindings that expect a property cannot
+        /// reach it.
+        /// </summary>
+        public virtual ICommand GetLearnMoreCommand() {
+            return _learnMoreCommand ?? (_learnMoreCommand = new IMEEKMGJFIDOAJJODHGIPBEOIDKGNNEMLFDD(new Action<object>(LearnMoreCommand2), new Predicate<object>(CanLearnMoreCommand)));
+        }
+
+        private void LearnMoreCommand2(object parameter) {
+            OpenLink(InfoLink);
+        }
+
+        private bool CanLearnMoreCommand(object parameter) {
+            return InfoLink != null && GetLength(InfoLink) > 0 && (ContainsText(InfoLink, DecryptString(10038)) || ContainsText(InfoLink, DecryptString(21850)));
+        }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// Property names and tokens are looked up by numeric id, not written as literals. Changing
+        /// an id changes which notification or token is used.
+        /// </summary>
+        internal static object DecryptString(int id) {
+            return MDKNOLMJIHAOOGKIBPAGIKFJHEMIPPOMFLDL.OBFMIKMJHHLBMPKGNFOFNCICLKNEKPMBHPBE.DNAHBJHLODABAAGAOBNAGFHGEJPDNLFCAIFG(id);
+        }
+
+        /// <summary>
+        /// Casts to BaseViewModel, so the argument must derive from it.
+        /// </summary>
+        internal static void RaisePropertyChanged(object viewModel, object propertyName) {
+            ((BaseViewModel)viewModel).OnPropertyChanged((string)propertyName);
+        }
+
+        internal static object GetTranslationManager() {
+            return TranslationManager.Instance;
+        }
+
+        internal static object Translate(object manager, object key) {
+            return ((TranslationManager)manager).GetString((string)key);
+        }
+
+        internal static int GetLength(object text) {
+            // Throws when given null, which is why callers check for null first.
+            return ((string)text).Length;
+        }
+
+        internal static bool ContainsText(object text, object part) {
+            return ((string)text).Contains((string)part);
+        }
+
+        internal static object GetCurrentLanguage(object manager) {
+            return ((TranslationManager)manager).CurrentLanguage;
+        }
+
+        internal static object ReplaceText(object text, object oldValue, object newValue) {
+            return ((string)text).Replace((string)oldValue, (string)newValue);
+        }
+
+        internal static object ToLowerText(object text) {
+            // ToLower and ToUpper use the current culture, so results can differ by locale.
+            return ((string)text).ToLower();
+        }
+
+        internal static object ToUpperText(object text) {
+            return ((string)text).ToUpper();
+        }
+
+        internal static object GetThreeLetterName(object culture) {
+            return ((CultureInfo)culture).ThreeLetterISOLanguageName;
+        }
+
+        internal static object GetTwoLetterName(object culture) {
+            return ((CultureInfo)culture).TwoLetterISOLanguageName;
+        }
+
+        internal static int GetLcid(object culture) {
+            return ((CultureInfo)culture).LCID;
+        }
+
+        internal static object OpenLink(object link) {
+            return Process.Start((string)link);
+        }
+        #endregion
+
+        #region Fields
+        private string _id;
+        private string _price;
+        private string _name;
+        private bool _bought;
+        private string _buyLink;
+        private string _infoLink;
+        private bool _visibilty;
+        private int _position;
+        private bool _isFirstItem;
+        private bool _isLastItem;
+        private ICommand _buyCommand;
+        private ICommand _learnMoreCommand;
+        #endregion
+    }
+}

@@ -1,0 +1,38 @@
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Controls;
+
+namespace Ralbevel.ApplicationAssembly
+{
+    public partial class EMProfilesDialog : Window
+    {
+        public EMProfilesDialog(Window owner, int demodays, int trialdays)
+        {
+            PrepareDialog(this);
+            InitializeComponent();
+        }
+
+        private void GridTitleBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // DragMove only works while the left button is held, which this handler guarantees.
+            DragMove();
+        }
+
+        private void BtnMinimized_Click(object sender, RoutedEventArgs e)
+        {
+            WindowState = WindowState.Minimized;
+            // Owner is null unless a caller sets it, and minimizing a borderless owned dialog
+            // alone would leave the owner showing, so the owner is minimized too.
+            var w = Owner;
+            if (w != null)
+            {
+                w.WindowState = WindowState.Minimized;
+            }
+        }
+
+        private void BtnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}

@@ -1,0 +1,350 @@
+using System;
+using System.Xml;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Controls;
+
+
+using Ralbevel.Registration.RegSys4;
+using Ralbevel.ApplicationAssembly;
+using Ralbevel.ApplicationUtils;
+
+using EMApplication.EMAssemblyDialogs;
+
+namespace Ralbevel.ApplicationAssembly
+{
+    /// <summary>
+    /// Interaction logic for EMRegistrationDialog.xaml.
+    /// </summary>
+    public partial class EMRegistrationDialog : Window
+    {
+        #region Delegates and events
+        /// <summary>
+        /// Called from 'btnNews1_Click'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnNews1_Click(Object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrEmpty((string)btnNews1.Tag))
+                return;
+
+            // Show link in browser.
+            openNewsLink((string)btnNews1.Tag);
+        }
+
+        /// <summary>
+        /// Called from 'btnNews2_Click'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnNews2_Click(Object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrEmpty((string)btnNews2.Tag))
+                return;
+
+            // Show link in browser.
+            openNewsLink((string)btnNews2.Tag);
+        }
+
+        /// <summary>
+        /// Called from 'btnNews3_Click'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnNews3_Click(Object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrEmpty((string)btnNews3.Tag))
+                return;
+
+            // Show link in browser.
+            openNewsLink((string)btnNews3.Tag);
+        }
+
+        /// <summary>
+        /// Opens a news link in the browser if it is an absolute web address.
+        /// </summary>
+        /// <param name="link">Link of the news message.</param>
+        private static void openNewsLink(string link)
+        {
+            Uri uri;
+
+            if (!Uri.TryCreate(link, UriKind.Absolute, out uri))
+                return;
+
+            if ((uri.Scheme != Uri.UriSchemeHttp) && (uri.Scheme != Uri.UriSchemeHttps))
+                return;
+
+            // Only absolute http or https addresses reach Process.Start; relative links, file
+            // paths and other schemes such as file: or mailto: return silently, so a
+            // server-supplied link cannot launch a local program.
+            System.Diagnostics.Process.Start(uri.AbsoluteUri);
+        }
+
+        /// <summary>
+        /// Called from 'textBox_PreviewKeyDown'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void textBox_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            // Ctrl+V is forwarded to the window's key handler before the text box pastes. Only the
+            // left Ctrl key is checked, so right Ctrl+V pastes normally.
+            if (Keyboard.IsKeyDown(Key.LeftCtrl) && (e.Key == Key.V))
+                window_KeyDown(this, new RoutedEventArgs());
+        }
+
+        /// <summary>
+        /// Called from 'textBox_KeyDown'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void textBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            TextBox t = null;
+            TextBox next = null;
+
+            t = (TextBox)sender;
+
+            switch (e.Key)
+            {
+                case Key.Back:
+                {
+                    // Jump back to the previous key field if the caret is at the start.
+                    if (t == txtKey5)
+                        next = txtKey4;
+                    else if (t == txtKey4)
+                        next = txtKey3;
+                    else if (t == txtKey3)
+                        next = txtKey2;
+                    else if (t == txtKey2)
+                        next = txtKey1;
+
+                    // Backspace moves back only when the caret is already at position 0. The key
+                    // still reaches the current box, where there is nothing to delete, and the
+                    // caret is placed at the end of the previous block.
+                    if ((next == null) || (t.CaretIndex != 0))
+                        break;
+
+                    next.Focus();
+                    next.Select(next.Text.Length, 0);
+                    break;
+                }
+                case Key.Return:
+                {
+                    // Return registers only from the last key block or from the email field of an
+                    // existing serial; from the other blocks it does nothing.
+                    if ((t == txtKey5) || (t == txtEmailForExistingSerialText))
+                        btnRegister_Click(sender, e);
+
+                    break;
+                }
+                default:
+                {
+                    // Jump to the next key field if the caret is at the end of the block.
+                    if (t == txtKey4)
+                        next = txtKey5;
+                    else if (t == txtKey3)
+                        next = txtKey4;
+                    else if (t == txtKey2)
+                        next = txtKey3;
+                    else if (t == txtKey1)
+                        next = txtKey2;
+
+                    // The value 6 is taken as the length of one key block, so the jump happens
+                    // once the caret has reached the sixth position. Changing the block length
+                    // needs this value changed too.
+                    if ((next == null) || (t.CaretIndex != 6))
+                        break;
+
+                    next.Focus();
+                    // Placing the caret at index 0 of the next block means the following keystroke
+                    // types into that block.
+                    next.Select(0, 0);
+                    break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Switches to the addons overview.
+        /// </summary>
+        public void ShowLicenseOverview()
+        {
+            // This reuses the close-button handler, which switches to the add-on view rather than
+            // closing the window.
+            btnClose_Click(this, new RoutedEventArgs());
+        }
+
+        /// <summary>
+        /// Called from 'btnClose_Click'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnClose_Click(Object sender, RoutedEventArgs e)
+        {
+            btnMessage.Visibility = Visibility.Collapsed;
+            btnKey.Visibility = Visibility.Collapsed;
+            borderStart.Visibility = Visibility.Collapsed;
+            btnKeyAddons.Visibility = Visibility.Visible;
+
+            borderAddons.Visibility = Visibility.Visible;
+
+            // Get addons modules.
+            if (!string.IsNullOrEmpty(MKIMKDBPBEEEFIHKHJKJDEHGPFGFIIFNPIEB))
+                addonsView.SetRegistrySession(MKIMKDBPBEEEFIHKHJKJDEHGPFGFIIFNPIEB);
+
+            txtHeaderInformation.Text = EMRegistrationLocalizers.EMRegistrationStrings.StartInformationWithSerialKey.ToString();
+
+            if (NLOBMJOJIJDHFAGJFDMMAKCEMCFBJBIBFGCD)
+                btnCloseLicenseText.Text = EMRegistrationLocalizers.EMRegistrationStrings.ShowAddonsText.ToString();
+        }
+
+        /// <summary>
+        /// Called from 'btnKeyAddons_Click'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnKeyAddons_Click(Object sender, RoutedEventArgs e)
+        {
+            // When both flags are set, the window closes instead of returning to the start view.
+            if (NLOBMJOJIJDHFAGJFDMMAKCEMCFBJBIBFGCD && PGCGCAIMEECHEBKNGLFNINLGNMAPFCFFMDLC)
+            {
+                Close();
+                return;
+            }
+
+            // Restore to message info text.
+            txtHeaderInformation.Text = EMRegistrationLocalizers.EMRegistrationStrings.StartInformationNoSerialKey.ToString();
+
+            btnMessage.Visibility = Visibility.Visible;
+
+            btnKey.Visibility = Visibility.Visible;
+            borderStart.Visibility = Visibility.Visible;
+            btnKeyAddons.Visibility = Visibility.Collapsed;
+
+            borderAddons.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Called from 'btnStart_OnClick'.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnStart_OnClick(object sender, RoutedEventArgs e)
+        {
+            // Restore to message info text.
+            txtHeaderInformation.Text = EMRegistrationLocalizers.EMRegistrationStrings.StartInformationNoSerialKey.ToString();
+
+            // Restore to start info view.
+            borderAddons.Visibility = Visibility.Collapsed;
+            btnMessage.Visibility = Visibility.Visible;
+            btnKeyAddons.Visibility = Visibility.Collapsed;
+            btnKey.Visibility = Visibility.Visible;
+            borderStart.Visibility = Visibility.Visible;
+
+            // After restoring the start view, the messages view is opened on top of it.
+            btnMessage_OnClick(sender, e);
+        }
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Get news messages from serial key pool and show them.
+        /// </summary>
+        private void getMessages()
+        {
+            int counter = 0;
+            string news = null;
+            string comment = null;
+            string urlLink = null;
+
+            btnMessage.Visibility = Visibility.Visible;
+            gridMessages.Visibility = Visibility.Visible;
+
+            // The version 4 registry is used only when the model is version 4 and its instance
+            // exists; otherwise the older registry is asked.
+            if ((LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD == EMREGSYSMODEL.EMRegSysModelVersion4) && (EMRegistry4.Instance != null))
+            {
+                try
+                {
+                    // Get log history from serialkeypool.
+                    news = EMRegistry4.Instance.GetApplicationLogHistory();
+                }
+                catch (RegSys4Exception)
+                {
+                    EMMessageDialog messageDialog = new EMMessageDialog(this, 
+                                                                        EMRegistrationLocalizers.EMRegistrationStrings.GetMessageFailed.ToString(), 
+                                                                        EMApplicationAssembly.EMMessageDialogButtons.ButtonOk, 
+                                                                        EMApplicationAssembly.EMMessageBoxImage.Error);
+                    messageDialog.ShowDialog();
+                }
+            }
+            else
+            {
+                news = EMRegistry.Instance.GetApplicationLogHistory();
+            }
+
+            // If the history contains the mac log messages node, both the button and the grid are
+            // hidden, but parsing still runs afterwards and fills the news fields.
+            if (!string.IsNullOrWhiteSpace(news) && news.Contains(EMApplicationAssemblyStrings.NewsXmlMacLogMessagesNode))
+            {
+                btnMessage.Visibility = Visibility.Hidden;
+                gridMessages.Visibility = Visibility.Hidden;
+            }
+
+            // If nothing to show exit.
+            if (news == null)
+            {
+                btnMessage.Visibility = Visibility.Hidden;
+                gridMessages.Visibility = Visibility.Hidden;
+                return;
+            }
+
+            // Read xml messages.
+            XmlTextReader reader = new XmlTextReader(new System.IO.StringReader(news));
+            // Setting XmlResolver to null keeps the reader from resolving external DTDs or
+            // entities named in the server text.
+            reader.XmlResolver = null;
+
+            while (reader.Read())
+            {
+                // Fetch message.
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == EMApplicationAssemblyStrings.NewsXmlLogNode)
+                    counter++;
+
+                // ReadString leaves the reader on the element's end tag, so the next Read moves
+                // past it. Comment and link are kept across iterations, so a log entry without its
+                // own comment or url shows the values of the previous entry.
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == EMApplicationAssemblyStrings.NewsXmlLogCommentNode)
+                    comment = reader.ReadString();
+
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == EMApplicationAssemblyStrings.NewsXmlLogUrlNode)
+                    urlLink = reader.ReadString();
+
+                // The news fields are assigned on every Read while counter is 1 to 3, so each box
+                // ends up with the last comment and url seen before the next log element opens.
+                // Entries after the third are counted but never shown.
+                if (counter == 1)
+                {
+                    txtNews1.Text = comment;
+                    btnNews1.Tag = urlLink;
+                }
+                else if (counter == 2)
+                {
+                    txtNews2.Text = comment;
+                    btnNews2.Tag = urlLink;
+                }
+                else if (counter == 3)
+                {
+                    txtNews3.Text = comment;
+                    btnNews3.Tag = urlLink;
+                }
+            }
+
+            reader.Close();
+        }
+        #endregion
+    }
+}

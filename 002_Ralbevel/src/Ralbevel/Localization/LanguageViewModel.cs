@@ -1,0 +1,20 @@
+using Ralbevel.Mvvm;
+using System;
+using System.Globalization;
+
+namespace Ralbevel.Localization
+{
+    public class LanguageViewModel: ViewModelBase
+    {
+        // https://stackoverflow.com/questions/10137658/cultureinfo-and-language-list
+        public System.ComponentModel.ICollectionView Languages { get;  private set; }
+        
+        private void CurrentLanguageChanged(object sender, EventArgs e)
+        {
+            // The current item is cast directly, so the collection must hold only CultureInfo
+            // items; with no current item, null is passed on.
+            TranslationManager.Instance.CurrentLanguage = (System.Globalization.CultureInfo)Languages.CurrentItem;
+        }
+    
+    }
+}
