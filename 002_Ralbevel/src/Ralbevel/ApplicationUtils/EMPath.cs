@@ -33,12 +33,13 @@ namespace Ralbevel.ApplicationUtils
             string filename = Path.GetFileNameWithoutExtension(filepath);
             string ext = Path.GetExtension(filepath); // the dot is included
             int count = 0;
-            Match m = Regex.Match(filepath, @"(.*)((?:\((\d+)\))?)");
+            // The bare name is split into its stem and an existing "(n)" counter, if any.
+            Match m = Regex.Match(filename, @"^(.*?)(?:\((\d+)\))?$");
 
             // modify filepath given by the user
             if (m.Success) {
                 filename = m.Groups[1].Value;
-                count = int.Parse(m.Groups[2].Value);
+                count = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 0;
             }
 
             // The counter is incremented before each try, so numbering starts at 1, e.g.
