@@ -171,6 +171,8 @@ namespace MovieSaver4
 
         public void OnBatchEncoderError(int hrCode, string strDescription)
         {
+            bErrorConvert = true;
+            AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, hrCode + ": " + strDescription);
         }
 
         public void OnBatchEncoderStart()
@@ -178,6 +180,23 @@ namespace MovieSaver4
         }
 
         #region private
+
+        private void Init()
+        {
+            m_Convert = new HDX4MediaConverter2.CHDX4MediaConverterImplClass();
+            m_Convert.OnEncStart += OnBatchEncoderStart;
+            m_Convert.OnEncError += OnBatchEncoderError;
+        }
+
+        // CLSCTX flags.
+        [Flags]
+        private enum ClassContext : uint
+        {
+            INPROC_SERVER = 0x1,
+            INPROC_HANDLER = 0x2,
+            LOCAL_SERVER = 0x4,
+            REMOTE_SERVER = 0x10
+        }
 
         // Creates any type of COM server.
         [DllImport("ole32.dll", CharSet = CharSet.Unicode, ExactSpelling = true, PreserveSig = false)]
