@@ -8,6 +8,13 @@ namespace Ralbevel.Localization
     {
         // https://stackoverflow.com/questions/10137658/cultureinfo-and-language-list
         public System.ComponentModel.ICollectionView Languages { get;  private set; }
+
+        public LanguageViewModel()
+        {
+            Languages = System.Windows.Data.CollectionViewSource.GetDefaultView(TranslationManager.Instance.Languages);
+            Languages.MoveCurrentTo(TranslationManager.Instance.CurrentLanguage);
+            Languages.CurrentChanged += CurrentLanguageChanged;
+        }
         
         private void CurrentLanguageChanged(object sender, EventArgs e)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Reflection;
 using System.Resources;
 using System.Threading;
 
@@ -16,6 +17,11 @@ namespace Ralbevel.Localization
 		{
 			GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO.DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA.DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH();
 			ResXResourceManager.syncRoot = new object();
+		}
+
+		public ResXResourceManager(string baseName, Assembly assembly, Type usingResourceSet) : base(baseName, assembly, usingResourceSet)
+		{
+			this.resourceSets = new Hashtable();
 		}
 
         protected override ResourceSet InternalGetResourceSet(CultureInfo culture, bool createIfNotExists, bool tryParents)
@@ -43,7 +49,9 @@ namespace Ralbevel.Localization
 				}
 				else if (culture.Name.Length < 5 && this.resourceSets.Count > 0)
 				{
-					return this.resourceSets.Values.GetEnumerator() as ResourceSet;
+					// A neutral culture such as "en" is answered with the first set loaded.
+					IEnumerator sets = this.resourceSets.Values.GetEnumerator();
+					return sets.MoveNext() ? sets.Current as ResourceSet : null;
 				}
 				resourceSet = this.resourceSets[culture.Name] as ResourceSet;
 			}

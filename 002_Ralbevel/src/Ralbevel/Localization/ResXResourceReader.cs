@@ -280,7 +280,7 @@ public sealed class ResXResourceReader : IResourceReader
 
         // Both files share the same relative path, so a culture needs an entry under both
         // PrimaryCulture and SecondaryCulture or construction throws.
-        Uri primaryResourceFile = new Uri("pack://application:,,,/RalbevelModules;component/Localization/PrimaryCulture/" + code);
+        Uri primaryResourceFile = new Uri("pack://application:,,,/SyreFen;component/Localization/PrimaryCulture/" + code);
         System.IO.Stream resourceStream = Application.GetResourceStream(primaryResourceFile).Stream;
         if (resourceStream == null)
         {
@@ -299,7 +299,7 @@ public sealed class ResXResourceReader : IResourceReader
             Table.Add(rd.Key, rd.Value);
         }
 
-        Uri secondaryResourceFile = new Uri("pack://application:,,,/RalbevelModules;component/Localization/SecondaryCulture/" + code);
+        Uri secondaryResourceFile = new Uri("pack://application:,,,/SyreFen;component/Localization/SecondaryCulture/" + code);
         resourceStream = Application.GetResourceStream(secondaryResourceFile).Stream;
         if (resourceStream == null)
         {

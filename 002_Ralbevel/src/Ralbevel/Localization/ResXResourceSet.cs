@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Resources;
 
 namespace Ralbevel.Localization
@@ -11,6 +12,10 @@ namespace Ralbevel.Localization
 	public class ResXResourceSet : ResourceSet
 	{
         private Hashtable caseInsensitiveTable;
+
+        public ResXResourceSet(CultureInfo culture) : base(new ResXResourceReader(culture))
+        {
+        }
 
         public override Type GetDefaultReader()
         {

@@ -43,7 +43,12 @@ namespace Ralbevel.Localization
                     lock (syncRoot)
                     {
                         instance = new TranslationManager();
-                        instance.TranslationProvider = new XMLTranslationProvider("Translations", Assembly.GetEntryAssembly());
+                        // The entry assembly's AssemblyTranslationProvider attribute picks the provider, XML when it has none.
+                        var providerAttribute = (AssemblyTranslationProvider)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyTranslationProvider));
+                        if (providerAttribute != null && providerAttribute.TranslationProvider == TRANSLATION_PROVIDER.ResxTranslationProvider)
+                            instance.TranslationProvider = new ResxTranslationProvider();
+                        else
+                            instance.TranslationProvider = new XMLTranslationProvider("Translations", Assembly.GetEntryAssembly());
                         if (instance.TranslationProvider == null) { throw new Exception("Could not load translations."); }
 
                         // Lade default culture aus der Registry oder den AssemblyAttributes

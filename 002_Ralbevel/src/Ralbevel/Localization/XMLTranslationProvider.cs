@@ -26,8 +26,8 @@ namespace Ralbevel.Localization
         [MethodImpl(MethodImplOptions.NoInlining)]
         public XMLTranslationProvider(string baseName, Assembly assembly)
         {
-            // Dynamically create a resource manager, with the XmlResourceReader
-            _xmlResManager = new XmlResourceManager(baseName, assembly, typeof(XmlResourceReader));
+            // Dynamically create a resource manager, with the XmlResourceSet over the XmlResourceReader
+            _xmlResManager = new XmlResourceManager(baseName, assembly, typeof(XmlResourceSet));
             _InitializeLanguages();
         }
 
@@ -90,10 +90,9 @@ namespace Ralbevel.Localization
                         }
 
                         string xmlLanguage = document.DocumentElement.Attributes[@"xml:lang"].Value;
-                        // Takes the five characters after the last dot as the language code, so
-                        // "App.de-DE.xml" gives "de-DE"; names with fewer than five characters
-                        // after the last dot make Substring throw.
-                        string actLang = filename.Substring(filename.LastIndexOf(@".") + 1, 5);
+                        // Takes the five characters after the second-to-last dot as the language
+                        // code, so "App.de-DE.xml" gives "de-DE".
+                        string actLang = filename.Substring(filename.LastIndexOf(@".", filename.LastIndexOf(@".") - 1) + 1, 5);
                         // Accepts the declared code only if it names a known culture exactly; the
                         // comparison is case-sensitive here, unlike the file-name check below.
                         if (!(System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.AllCultures)).Any(c => c.Name.Equals(xmlLanguage)))
@@ -135,8 +134,8 @@ namespace Ralbevel.Localization
                         string xmlLanguage = document.DocumentElement.Attributes[@"xml:lang"].Value;
                         string name = file.Name;
                         // Same five-character rule as for embedded files: "App.fr-FR.xml" gives
-                        // "fr-FR", and a shorter tail throws.
-                        string lang = name.Substring(name.LastIndexOf(@".") + 1, 5);
+                        // "fr-FR".
+                        string lang = name.Substring(name.LastIndexOf(@".", name.LastIndexOf(@".") - 1) + 1, 5);
                         if (!(System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.AllCultures)).Any(c => c.Name.Equals(xmlLanguage)))
                         {
                             System.Diagnostics.Trace.WriteLine(@"Language code " + xmlLanguage + @" is invalid when loading translation file "

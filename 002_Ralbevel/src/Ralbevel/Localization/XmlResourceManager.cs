@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Reflection;
 using System.Threading;
 using System.Resources;
 
@@ -10,6 +11,10 @@ namespace Ralbevel.Localization
     /// </summary>
     public partial class XmlResourceSet : ResourceSet
     {
+        public XmlResourceSet(CultureInfo culture) : base(new XmlResourceReader(culture))
+        {
+        }
+
         public override Type GetDefaultReader()
         {
             // Names XmlResourceReader as the reader type for this set's XML data.
@@ -24,6 +29,10 @@ namespace Ralbevel.Localization
     /// </summary>
     public sealed partial class XmlResourceManager : ResourceManager, IDisposable
     {
+        public XmlResourceManager(string baseName, Assembly assembly, Type usingResourceSet) : base(baseName, assembly, usingResourceSet)
+        {
+        }
+
         /// <summary>
         /// Return the ResourceSet for the given culture, which is looked up
         /// in the ResourceSets cache by the culture name. A culture without

@@ -69,8 +69,8 @@ namespace Ralbevel.Mvvm
         }
 
         /// <summary>
-        /// A null or empty code removes every registration of the recipient across all notification
-        /// types; otherwise only entries with an equal code go.
+        /// A null or empty code removes every registration of the recipient for the notification
+        /// type; otherwise only entries with an equal code go.
         /// </summary>
         public void Unregister<TNotification>(object recipient, string identCode)
         {
@@ -80,6 +80,7 @@ namespace Ralbevel.Mvvm
                 // during enumeration.
                 foreach (var key in collectionOfActions.Keys)
                 {
+                    if (key != typeof(TNotification)) continue;
                     var people = collectionOfActions[key];
                     foreach (var identifier in people)
                     {
@@ -104,10 +105,10 @@ namespace Ralbevel.Mvvm
             List<ActionIdentifier> people;
             if (!collectionOfActions.TryGetValue(actionType, out people))
                 return;
-            // Iterates every entry, coded or not, so coded registrations also receive uncoded
-            // sends.
+            // Coded registrations are left to the coded Send.
             foreach (var identifier in people)
             {
+                if (identifier.IdentificationCode != null) continue;
                 var refAc = identifier.Action as IExecuteWithObject;
                 if (refAc != null)
                 {
