@@ -96,11 +96,11 @@ namespace GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN
         /// </summary>
         private bool ComputeInQuotes()
         {
-            // The first character of a line is never inside quotes, even when it is itself a
-            // quote.
+            // The first character of a line is inside quotes only when it is itself a quote that
+            // opens them.
             if (this.Previous == null)
             {
-                return false;
+                return this.Value == '"';
             }
 
             if (this.Value != '"')
@@ -272,6 +272,16 @@ namespace GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN
         internal static void EnsureRuntime()
         {
             GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO.DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA.DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH();
+        }
+
+        /// <summary>
+        /// The obfuscator's per-object hook; with its runtime stand-in (stubs/Obfuscator) there is
+        /// nothing to do.
+        /// </summary>
+        internal static void EnsureRuntime(
+            object c
+        )
+        {
         }
 
         /// <summary>

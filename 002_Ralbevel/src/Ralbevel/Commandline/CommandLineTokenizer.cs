@@ -3,6 +3,7 @@ namespace Ralbevel.Commandline
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN;
 
     internal class CommandLineTokenizer
     {
@@ -17,14 +18,14 @@ namespace Ralbevel.Commandline
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private IEnumerable<Stringoid> GetCharacters()
+        private IEnumerable<CommandLineCharacter> GetCharacters()
         {
             // Enumerates characters one step ahead so each yielded item can be linked to its
             // successor; empty text yields nothing.
             var E = this.text.GetEnumerator();
             if (!E.MoveNext()) yield break;
 
-            Stringoid previous = null;
+            CommandLineCharacter previous = null;
             var value = E.Current;
 
             while (E.MoveNext())
@@ -32,10 +33,10 @@ namespace Ralbevel.Commandline
                 // Each character is wrapped twice, once as the lookahead and once as the yielded
                 // item, so the item linked as next is a different object from the one yielded
                 // after it.
-                var next = new Stringoid(E.Current, this.separator, null);
-                var current = new Stringoid(value, this.separator, null);
-                current.SetPrevious(previous);
-                current.SetNext(next);
+                var next = new CommandLineCharacter(E.Current, this.separator, null);
+                var current = new CommandLineCharacter(value, this.separator, null);
+                current.Previous = previous;
+                current.Next = next;
                 yield return current;
 
                 previous = current;
@@ -44,32 +45,32 @@ namespace Ralbevel.Commandline
 
             // The final character gets a null next link, which is how the end of the text reaches
             // it.
-            var last = new Stringoid(value, this.separator, null);
-            last.SetPrevious(previous);
-            last.SetNext(null);
+            var last = new CommandLineCharacter(value, this.separator, null);
+            last.Previous = previous;
+            last.Next = null;
             yield return last;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public IEnumerable<Parameter> GetParameters()
         {
-            var l = new List<Stringoid>();
+            var l = new List<CommandLineCharacter>();
             var i = 0;
             foreach (var p in this.GetCharacters())
             {
-                // Whitespace and quote characters are never stored, but they are still tested as
-                // possible parameter boundaries.
-                if (!p.IsWhiteSpace() && !p.IsQuote())
+                // Unquoted spaces and the quotes that open, close or escape are never stored, but
+                // they are still tested as possible parameter boundaries.
+                if (p.IsText)
                 {
                     l.Add(p);
                 }
 
-                if (!p.IsEndOfParameter()) continue;
+                if (!p.IsArgumentEnd) continue;
                 // Skips empty groups, so consecutive boundaries do not consume a parameter index.
                 if (!l.Any()) continue;
 
                 yield return new Parameter(l, i);
-                l = new List<Stringoid>();
+                l = new List<CommandLineCharacter>();
                 i++;
             }
             // Emits trailing characters that no boundary closed.
