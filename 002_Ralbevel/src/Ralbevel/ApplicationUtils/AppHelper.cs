@@ -99,7 +99,7 @@ namespace Ralbevel.ApplicationUtils
                         // still read.
                         try
                         {
-                            m_sProductVersion = _setupInfoRoot.SelectSingleNode("ProductVersion").Value;
+                            m_sProductVersion = _setupInfoRoot.SelectSingleNode("ProductVersion").InnerText;
                         }
                         catch (Exception _exception)
                         {
@@ -107,7 +107,7 @@ namespace Ralbevel.ApplicationUtils
                         }
                         try
                         {
-                            m_sSetupVersion = _setupInfoRoot.SelectSingleNode("SetupVersion").Value;
+                            m_sSetupVersion = _setupInfoRoot.SelectSingleNode("SetupVersion").InnerText;
                         }
                         catch (Exception _exception)
                         {
@@ -115,7 +115,7 @@ namespace Ralbevel.ApplicationUtils
                         }
                         try
                         {
-                            m_sSetupUpgradeCode = _setupInfoRoot.SelectSingleNode("SetupUpgradeCode").Value;
+                            m_sSetupUpgradeCode = _setupInfoRoot.SelectSingleNode("SetupUpgradeCode").InnerText;
                         }
                         catch (Exception _exception)
                         {
@@ -571,7 +571,7 @@ namespace Ralbevel.ApplicationUtils
 
             // When no roots are given only the current user is searched. The roots are tried in
             // the order given.
-            if (registryRoots == null)
+            if (registryRoots == null || registryRoots.Length == 0)
                 registryRoots = new RegistryKey[] { Registry.CurrentUser };
 
             // Path.Combine is used only to join key names with a backslash. An empty section
@@ -595,6 +595,7 @@ namespace Ralbevel.ApplicationUtils
                                 if (_subKey.GetValueKind(key) == valueKind)
                                     break;
                                 Trace.WriteLine("Unexpected registry value kind", string.Concat("GetRegistry: ", Path.Combine(_subKeyPath, key)));
+                                _value = null;
                             }
                         }
                     }
@@ -690,7 +691,7 @@ namespace Ralbevel.ApplicationUtils
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetRegistryString(string section, string key, string defaultValue = null, RegistryKey[] registryRoots = null)
+        public string GetRegistryString(string section, string key, string defaultValue = null, params RegistryKey[] registryRoots)
         {
             return GetRegistry(section, key, RegistryValueKind.String, defaultValue, registryRoots) as string;
         }
@@ -985,6 +986,17 @@ namespace Ralbevel.ApplicationUtils
 
             return _version;
         }
+
+        /// <summary>
+        /// The help folder CallHelp searches by default.
+        /// </summary>
+        public const string c_strDefaultChm = "Help";
+
+        /// <summary>
+        /// The settings key and the value that holds the minimize-to-tray choice.
+        /// </summary>
+        public const string c_strRegKeyCommon = "Settings";
+        public const string c_strRegValNotifyToTray = "MinimizeToTray";
 
         // ---
         private string m_sProductTitle;

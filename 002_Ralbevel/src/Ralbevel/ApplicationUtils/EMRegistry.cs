@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
-using Ralbevel.RegSys;
 
 namespace Ralbevel.ApplicationUtils
 {
@@ -122,6 +121,20 @@ namespace Ralbevel.ApplicationUtils
                 return RegistryHive.Users;
             else
                 throw new NotImplementedException(key);
+        }
+
+        /// <summary>
+        /// The names of the registry's root keys.
+        /// </summary>
+        private static class Constants
+        {
+            public const string HKEY_CLASSES_ROOT = "HKEY_CLASSES_ROOT";
+            public const string HKEY_CURRENT_CONFIG = "HKEY_CURRENT_CONFIG";
+            public const string HKEY_CURRENT_USER = "HKEY_CURRENT_USER";
+            public const string HKEY_DYN_DATA = "HKEY_DYN_DATA";
+            public const string HKEY_LOCAL_MACHINE = "HKEY_LOCAL_MACHINE";
+            public const string HKEY_PERFORMANCE_DATA = "HKEY_PERFORMANCE_DATA";
+            public const string HKEY_USERS = "HKEY_USERS";
         }
     }
 }

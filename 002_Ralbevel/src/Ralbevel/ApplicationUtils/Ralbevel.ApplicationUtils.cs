@@ -84,4 +84,88 @@ namespace Ralbevel.ApplicationUtils
 
         public bool SearchForUpdate { get; private set; }
     }
+
+    #region Enums
+
+    /// <summary>
+    /// The licence engine model the entry assembly uses.
+    /// </summary>
+    public enum EMREGSYSMODEL
+    {
+        EMRegSysModelUnkown = 0,
+        EMRegSysModelVersion4,
+        EMRegSysModelSerialWithDuration
+    }
+
+    /// <summary>
+    /// What the settings' registry path and data folder are made of.
+    /// </summary>
+    public enum USE_FEATURES
+    {
+        USE_PRODUCTTITLE_FOR_SETTINGS = 0,
+        USE_PRODUCTCODE_FOR_SETTINGS,
+        USE_PRODUCTID_FOR_SETTINGS
+    }
+
+    /// <summary>
+    /// Options of the application's dialogs.
+    /// </summary>
+    [Flags]
+    public enum Options
+    {
+        None = 0,
+        HideMessages = 1,
+        HideCompanyLogoInDialogHeader = 2
+    }
+
+    public enum HDX4VIDEOSITESVERSION
+    {
+        HDX4VideoSitesVersion1 = 1,
+        HDX4VideoSitesVersion2,
+        HDX4VideoSitesVersion3
+    }
+
+    /// <summary>
+    /// The translation providers in Ralbevel.Localization.
+    /// </summary>
+    public enum TRANSLATION_PROVIDER
+    {
+        XMLTranslationProvider = 0,
+        ResxTranslationProvider
+    }
+
+    #endregion
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class AssemblySetupUpgradeCode : Attribute
+    {
+        public AssemblySetupUpgradeCode(string setupUpgradeCode)
+        {
+            this.SetupUpgradeCode = setupUpgradeCode;
+        }
+
+        public string SetupUpgradeCode { get; private set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class AssemblyEMRegSysFreeDemoDays : Attribute
+    {
+        public AssemblyEMRegSysFreeDemoDays(int days)
+        {
+            this.EMRegSysFreeDemoDays = days;
+        }
+
+        public int EMRegSysFreeDemoDays { get; private set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class AssemblyEMRegSysRegisteredDemoDays : Attribute
+    {
+        public AssemblyEMRegSysRegisteredDemoDays(int days)
+        {
+            this.EMRegSysRegisteredDemoDays = days;
+        }
+
+        public int EMRegSysRegisteredDemoDays { get; private set; }
+    }
 }
