@@ -163,7 +163,7 @@ namespace MovieSaver4
             video.StatusEnum = ResultStatus.CONVERTING;
             encoder.AddVideoFile(this, video.FilePathAndName, Path.GetFileNameWithoutExtension(video.FilePathAndName),
                 Path.GetDirectoryName(video.FilePathAndName) + Path.DirectorySeparatorChar, "mp4",
-                AppHelper.Instance.GetRegistryString("Settings", "Quality"), 0, -1);
+                AppHelper.Instance.GetRegistryString("Settings", "Quality", "Medium"), 0, -1);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 encoder.Run();
