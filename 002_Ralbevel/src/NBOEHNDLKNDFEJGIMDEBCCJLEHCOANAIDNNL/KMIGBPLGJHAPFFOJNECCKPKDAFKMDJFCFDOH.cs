@@ -30,6 +30,12 @@ namespace NBOEHNDLKNDFEJGIMDEBCCJLEHCOANAIDNNL
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(object window)
+        {
+            ((KMIGBPLGJHAPFFOJNECCKPKDAFKMDJFCFDOH)window).InitializeComponent();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetString(int id)
         {
             return MDKNOLMJIHAOOGKIBPAGIKFJHEMIPPOMFLDL.OBFMIKMJHHLBMPKGNFOFNCICLKNEKPMBHPBE.DNAHBJHLODABAAGAOBNAGFHGEJPDNLFCAIFG(id);

@@ -4,9 +4,23 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Windows.Input;
+using IMEEKMGJFIDOAJJODHGIPBEOIDKGNNEMLFDD = EMApplication.Tools.StackCommand;
 
 namespace PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL {
     internal class LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA : BaseViewModel {
+        #region Constructors
+        /// <summary>
+        /// Position in its list and whether it is the last entry; shown until its condition says
+        /// otherwise.
+        /// </summary>
+        public LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA(int position, bool isLast) {
+            _position = position;
+            _isFirstItem = position == 0;
+            _isLastItem = isLast;
+            _visibilty = true;
+        }
+        #endregion
+
         #region Properties
         public string Id {
             get {

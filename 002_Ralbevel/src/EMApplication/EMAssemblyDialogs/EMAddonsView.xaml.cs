@@ -1,5 +1,13 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+
+using EMApplication.Tools;
+using EMApplication.ViewModel;
+using Ralbevel.ApplicationUtils;
+using LicensePlateViewModel = PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL.LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA;
 
 namespace EMApplication.EMAssemblyDialogs {
 	/// <summary>
@@ -8,6 +16,20 @@ namespace EMApplication.EMAssemblyDialogs {
 	public partial class EMAddonsView : UserControl {
 		public EMAddonsView() {
 			this.InitializeComponent();
+
+			// The licences are read for the model the entry assembly declares, the attribute
+			// EMApplicationAssembly picks its engine by; the registration dialog reads them back
+			// from the DataContext.
+			AssemblyEMRegSysVersionAttribute versionAttribute = Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyEMRegSysVersionAttribute)) as AssemblyEMRegSysVersionAttribute;
+			LicenseCommands licenseCommands = new LicenseCommands();
+			licenseCommands.Licenses = new ObservableCollection<LicensePlateViewModel>();
+			licenseCommands.Teasers = new ObservableCollection<LicensePlateViewModel>();
+			licenseCommands.InitLicenses(versionAttribute != null ? versionAttribute.EMRegSysVersion : EMREGSYSMODEL.EMRegSysModelUnkown);
+			foreach (LicensePlateViewModel plate in licenseCommands.Licenses) {
+				if (plate.Visibilty)
+					panelLicenses.Children.Add(new EMAddonsLicenseElement { DataContext = new FeatureViewModel(plate) });
+			}
+			this.DataContext = licenseCommands;
 		}
 
 		/// <summary>

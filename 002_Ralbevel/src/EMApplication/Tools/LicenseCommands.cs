@@ -1,10 +1,11 @@
-using EMApplication.CustomControls;
 using EMApplication.ViewModels;
+using SyreFen.ViewModels;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Xml;
+using LicensePlateViewModel = PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL.LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA;
 
 namespace EMApplication.Tools
 {

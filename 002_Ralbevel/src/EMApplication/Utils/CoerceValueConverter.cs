@@ -5,10 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Ralbevel.ApplicationUtils;
-using Ralbevel.EasyMonitor.Video;
-using EMApplication.Interfaces;
 using EMApplication.ViewModels;
-using Utils;
+using SyreFen.Utils;
 
 namespace EMApplication.Utils
 {
