@@ -129,8 +129,8 @@ namespace Ralbevel.Registration.RegSys
         }
 
         /// <summary>
-        /// Reads the state cached by the last RegState call and does not query the engine. Only the
-        /// three usable states unlock.
+        /// Reads the state cached by the constructor or the last RegState call and does not query
+        /// the engine. Only the three usable states unlock.
         /// </summary>
         public bool IsLocked
         {
@@ -415,7 +415,7 @@ namespace Ralbevel.Registration.RegSys
                     string xurl = (x.Element("url") != null ? x.Element("url").Value : "");
                     string xvarid = (x.Element("varid") != null ? x.Element("varid").Value : "");
 
-                    xu = new UpdateInfo(xtemp, xdes, xurl, xvarid);
+                    xu = new UpdateInfo(xtemp, xdes, xvarid, xurl);
                     return xu;
                 }
                 else

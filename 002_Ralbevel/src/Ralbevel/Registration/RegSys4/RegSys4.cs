@@ -22,6 +22,12 @@ namespace Ralbevel.Registration.RegSys4
     {
         private readonly IEMRegSys3 emregSys;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private RegSys4()
+        {
+            emregSys = CreateComObject<IEMRegSys3>(typeof(EMRegSys3Class));
+        }
+
         public static RegSys4 Instance
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -70,10 +76,10 @@ namespace Ralbevel.Registration.RegSys4
                 Regex rxState = new Regex(@"\(GET STATE\)");
                 MatchEvaluator stateevaluatorCallback = new MatchEvaluator(StateEvaluator);
                 sCondition = rxState.Replace(sCondition, stateevaluatorCallback);
-                // The state is substituted as an enum name such as FULL. Enum names are then
-                // replaced with their numbers so that Compute sees numeric comparisons, for
-                // example (GET STATE) = FULL becomes 9 = 9. This replacement runs only when (GET
-                // STATE) occurs in the condition.
+                // The state is substituted as an enum name such as @FULL@. Enum names between @
+                // are then replaced with their numbers so that Compute sees numeric comparisons,
+                // for example (GET STATE) = @FULL@ becomes 9 = 9. This replacement runs only when
+                // (GET STATE) occurs in the condition.
                 sCondition = StringExtensionsClass.ReplaceEnumNamesWithValues(sCondition, typeof(ApplicationState));
             }
 
@@ -89,10 +95,9 @@ namespace Ralbevel.Registration.RegSys4
             // RUNS("featurename") -> GetFeatureRunsAvailable("featurename")
             if (sCondition.Contains("RUNS("))
             {
-                // In this pattern the parentheses are regex groups, not literal characters. The
-                // quoted name inside them is group 1, which RunsEvaluator reads; the lazy .*?
-                // stops at the first closing quote.
-                matchpattern = "RUNS(\"(.*?)\")";
+                // The outer parentheses are literal; the quoted name is group 1, which
+                // RunsEvaluator reads; the lazy .*? stops at the first closing quote.
+                matchpattern = "RUNS\\(\"(.*?)\"\\)";
                 rex = new Regex(matchpattern);
                 MatchEvaluator runsevaluatorCallback = new MatchEvaluator(RunsEvaluator);
                 sCondition = rex.Replace(sCondition, runsevaluatorCallback);
@@ -101,7 +106,8 @@ namespace Ralbevel.Registration.RegSys4
             // FEATURE("featurename") -> IsFeatureAvailable("featurename")
             if (sCondition.Contains("FEATURE("))
             {
-                matchpattern = "FEATURE(\"(.*?)\")";
+                // \b keeps the pattern from matching inside NFEATURE(.
+                matchpattern = "\\bFEATURE\\(\"(.*?)\"\\)";
                 rex = new Regex(matchpattern);
                 MatchEvaluator featureevaluatorCallback = new MatchEvaluator(FeatureEvaluator);
                 sCondition = rex.Replace(sCondition, featureevaluatorCallback);
@@ -110,7 +116,7 @@ namespace Ralbevel.Registration.RegSys4
             // NFEATURE("featurename") -> IsNamedLicenseAvailable("featurename")
             if (sCondition.Contains("NFEATURE("))
             {
-                matchpattern = "NFEATURE(\"(.*?)\")";
+                matchpattern = "NFEATURE\\(\"(.*?)\"\\)";
                 rex = new Regex(matchpattern);
                 MatchEvaluator nfeatureevaluatorCallback = new MatchEvaluator(NFeatureEvaluator);
                 sCondition = rex.Replace(sCondition, nfeatureevaluatorCallback);
@@ -136,7 +142,7 @@ namespace Ralbevel.Registration.RegSys4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string StateEvaluator(Match m)
         {
-            return GetApplicationState().ToString();
+            return "@" + GetApplicationState().ToString() + "@";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
