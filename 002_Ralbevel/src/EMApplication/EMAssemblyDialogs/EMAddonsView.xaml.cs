@@ -24,12 +24,21 @@ namespace EMApplication.EMAssemblyDialogs {
 			LicenseCommands licenseCommands = new LicenseCommands();
 			licenseCommands.Licenses = new ObservableCollection<LicensePlateViewModel>();
 			licenseCommands.Teasers = new ObservableCollection<LicensePlateViewModel>();
+			// Refilled on every change, so a later InitLicenses (the dialog's update) shows too.
+			licenseCommands.Licenses.CollectionChanged += (sender, e) => ShowLicenses(licenseCommands);
 			licenseCommands.InitLicenses(versionAttribute != null ? versionAttribute.EMRegSysVersion : EMREGSYSMODEL.EMRegSysModelUnkown);
+			this.DataContext = licenseCommands;
+		}
+
+		/// <summary>
+		/// One element per licence that is to be shown.
+		/// </summary>
+		private void ShowLicenses(LicenseCommands licenseCommands) {
+			panelLicenses.Children.Clear();
 			foreach (LicensePlateViewModel plate in licenseCommands.Licenses) {
 				if (plate.Visibilty)
 					panelLicenses.Children.Add(new EMAddonsLicenseElement { DataContext = new FeatureViewModel(plate) });
 			}
-			this.DataContext = licenseCommands;
 		}
 
 		/// <summary>
