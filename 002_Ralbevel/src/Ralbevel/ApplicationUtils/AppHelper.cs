@@ -1020,6 +1020,10 @@ namespace Ralbevel.ApplicationUtils
         /// </summary>
         public static readonly AppHelper Instance = new();
 
+        // An explicit static constructor keeps the runtime from building Instance before the
+        // first use of AppHelper (for example when a method that names it is compiled).
+        static AppHelper() { }
+
         /// <summary>
         /// This wraps a folder under the shared program data folder, created on construction with
         /// write access for the Users group.

@@ -132,19 +132,11 @@ namespace Ralbevel.Registration.RegSys4
             }
             catch (Exception m_ex)
             {
-                TraceError(m_ex.Message);
+                AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 0, m_ex.Message);
                 bConditionEvaluation = false;
             }
 
             return bConditionEvaluation;
-        }
-
-        // Apart from EvaluateCondition, so that AppHelper is created only when an error is traced,
-        // not when EvaluateCondition is compiled.
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void TraceError(string message)
-        {
-            AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 0, message);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
