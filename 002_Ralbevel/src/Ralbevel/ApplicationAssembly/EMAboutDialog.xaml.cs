@@ -2,7 +2,7 @@ using Ralbevel.ApplicationUtils;
 using Ralbevel.Localization;
 using Ralbevel.Registration.RegSys;
 using Ralbevel.Registration.RegSys4;
-using SyreFenAssembly;
+using static Ralbevel.ApplicationAssembly.EMApplicationAssembly;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -28,6 +28,12 @@ namespace Ralbevel.ApplicationAssembly
         WindowInteropHelper helper;
         VideoSitesVersion _videositesversion;
         EMREGSYSMODEL emRegSysModelUsed;
+        public EMAboutDialog(IntPtr owner, int demodays, int trialdays, EMREGSYSMODEL emRegSysModel, HDX4VIDEOSITESVERSION eHDX4VideoSitesVersion)
+            : this((Window)null, demodays, trialdays, emRegSysModel, eHDX4VideoSitesVersion)
+        {
+            helper = new WindowInteropHelper(this) { Owner = owner };
+        }
+
         public EMAboutDialog(Window owner, int demodays, int trialdays, EMREGSYSMODEL emRegSysModel, HDX4VIDEOSITESVERSION eHDX4VideoSitesVersion)
         {
             InitializeComponent();
@@ -59,7 +65,7 @@ namespace Ralbevel.ApplicationAssembly
                 // A missing file, missing node or wrong cast throws and is caught below, so every
                 // failure here ends with a null version text.
                 XmlNode node = (XmlNode)element.SelectSingleNode("//appSettings/add[@key='ApplicationConfigFilepath']");
-                versiontext = (string)node.Value;
+                versiontext = ((XmlElement)node).GetAttribute("value");
             }
             catch
             {
@@ -191,14 +197,16 @@ namespace Ralbevel.ApplicationAssembly
             {
                 try
                 {
-                    // A failure here shows a modeless message and the dialog still goes on to read
+                    // A failure here shows a message and the dialog still goes on to read
                     // the end date.
                     RegSys4.Instance.GetLicenseInfoXML();
                 }
                 catch (RegSys4Exception)
                 {
-                    EMMessageDialog dlg = new EMMessageDialog(this, TranslationManager.Instance.Translate("LICENSE_FILE_NOT_FOUND").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
-                    dlg.Show();
+                    // This dialog is not shown yet and cannot own another window, so the message
+                    // belongs to this dialog's owner.
+                    EMMessageDialog dlg = new EMMessageDialog(this.Owner, TranslationManager.Instance.Translate("LICENSE_FILE_NOT_FOUND").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                    dlg.ShowDialog();
                 }
 
                 // A null end date means the licence has no end, so the date panel is hidden and

@@ -68,6 +68,11 @@ namespace Ralbevel.ApplicationAssembly
 
         #region variables
 
+        /// <summary>
+        /// Picture of the subscription dialog's buy button; an absolute pack URI into this library.
+        /// </summary>
+        public const string RESWBUY = "pack://application:,,,/SyreFen;component/Images/buy.png";
+
         private Options _options;
         private Window _owner;
         private IntPtr _calledFrom;
@@ -408,7 +413,9 @@ namespace Ralbevel.ApplicationAssembly
 
                     // ShowDialog returns bool?. Comparing with true treats both false and null
                     // (closed without a result) as a refusal.
-                    if (true == subscriptionDialog.ShowDialog())
+                    // The dialog also closes with true after opening or creating a project, so the
+                    // engine must report an active subscription again before the program may run.
+                    if (true == subscriptionDialog.ShowDialog() && _regSys4.IsSubscriptionActive())
                         dialogResult = true;
                 }
                 else if (_regSys4.GetApplicationState() == Ralbevel.Registration.RegSys4.RegSys4.ApplicationState.FULL ||
@@ -464,20 +471,20 @@ namespace Ralbevel.ApplicationAssembly
         /// </summary>
         public void CheckUpgradeNotifier()
         {
-            Notifiers.EMNotifier.Instance.Initialize(_daysFree, _daysDemo, emRegSysModel);
-            Notifiers.EMNotifier.Instance.CheckUpgrade();
+            ((AsyncRegSys)AsyncRegSys.Instance).SetLight(_daysFree, _daysDemo, emRegSysModel);
+            ((AsyncRegSys)AsyncRegSys.Instance).GetUpgradeNotifier();
         }
 
         public void CheckServiceNotifier()
         {
-            Notifiers.EMNotifier.Instance.Initialize(_daysFree, _daysDemo, emRegSysModel);
-            Notifiers.EMNotifier.Instance.CheckService();
+            ((AsyncRegSys)AsyncRegSys.Instance).SetLight(_daysFree, _daysDemo, emRegSysModel);
+            ((AsyncRegSys)AsyncRegSys.Instance).GetServiceNotifier();
         }
 
         public void CheckPluginNotifier()
         {
-            Notifiers.EMNotifier.Instance.Initialize(_daysFree, _daysDemo, emRegSysModel);
-            Notifiers.EMNotifier.Instance.CheckPlugin();
+            ((AsyncRegSys)AsyncRegSys.Instance).SetLight(_daysFree, _daysDemo, emRegSysModel);
+            ((AsyncRegSys)AsyncRegSys.Instance).GetPluginNotifier();
         }
 
         /// <summary>
@@ -486,7 +493,8 @@ namespace Ralbevel.ApplicationAssembly
         /// </summary>
         public IList<string> GetTeaserData()
         {
-            var refl = new Teasers.TeaserCatalog();
+            var refl = new EMApplication.Tools.LicenseCommands { Licenses = new(), Teasers = new() };
+            refl.InitLicenses(emRegSysModel);
 
             IList<string> result = new List<string>();
             if (refl.Teasers != null && refl.Teasers.Count > 0)
@@ -623,7 +631,7 @@ namespace Ralbevel.ApplicationAssembly
                 xmlDocument.XmlResolver = null;
                 xmlDocument.Load(sFilePath);
                 XmlElement Root = xmlDocument.DocumentElement;
-                sInstalledVersion = Root.SelectSingleNode("Version").Value;
+                sInstalledVersion = Root.SelectSingleNode("Version").InnerText;
             }
             catch
             {
@@ -846,13 +854,15 @@ namespace Ralbevel.ApplicationAssembly
                 sBasePath = FTP_Address + @"/";
 
             sProfiles = sBasePath + sProfiles;
+
+            ShowProfilesDialogIfAvailable();
         }
 
         private void ShowProfilesDialogIfAvailable()
         {
             if (sProfiles != null)
             {
-                EMProfilesDialog profilesDialog = new EMProfilesDialog(_owner, _daysFree, _daysDemo);
+                EMProfilesDialog profilesDialog = new EMProfilesDialog(_owner, _daysFree, _daysDemo, sProfiles);
                 profilesDialog.ShowDialog();
             }
         }

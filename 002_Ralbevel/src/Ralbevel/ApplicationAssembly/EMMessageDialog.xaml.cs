@@ -7,7 +7,7 @@ using Ralbevel.ApplicationUtils;
 
 namespace Ralbevel.ApplicationAssembly
 {
-	using SyreFenAssembly;
+	using static Ralbevel.ApplicationAssembly.EMApplicationAssembly;
 
 	/// <summary>
 	/// Interaction logic for EMMessageDialog.xaml
@@ -15,6 +15,15 @@ namespace Ralbevel.ApplicationAssembly
 	public partial class EMMessageDialog : Window
 	{
 		private System.Windows.Interop.WindowInteropHelper helper;
+
+		/// <summary>
+		/// For hosts without a WPF window: the owner is a native window handle.
+		/// </summary>
+		public EMMessageDialog(IntPtr owner, string message, EMMessageDialogButtons buttonflags, EMMessageBoxImage messageBoxImage)
+			: this((Window)null, message, buttonflags, messageBoxImage)
+		{
+			helper = new System.Windows.Interop.WindowInteropHelper(this) { Owner = owner };
+		}
 
 		public EMMessageDialog(Window owner, string message, EMMessageDialogButtons buttonflags, EMMessageBoxImage messageBoxImage)
 		{
@@ -59,25 +68,25 @@ namespace Ralbevel.ApplicationAssembly
 			{
 				case EMMessageBoxImage.Error:
 					MessageBoxImage.Visibility = Visibility.Visible;
-					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFens;component/Images/Error.png"));
+					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFen;component/Images/Error.png"));
 					txtHeaderInformation.Text = TranslationManager.Instance.GetString("Errormessage");
 					break;
 				
 				case EMMessageBoxImage.Exclamation:
 					MessageBoxImage.Visibility = Visibility.Visible;
-					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFens;component/Images/Exclamation.png"));
+					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFen;component/Images/Exclamation.png"));
 					txtHeaderInformation.Text = TranslationManager.Instance.GetString("Warning");
 					break;
 				
 				case EMMessageBoxImage.Information:
 					MessageBoxImage.Visibility = Visibility.Visible;
-					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFens;component/Images/Information.png"));
+					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFen;component/Images/Information.png"));
 					txtHeaderInformation.Text = TranslationManager.Instance.GetString("Information");
 					break;
 				
 				case EMMessageBoxImage.Question:
 					MessageBoxImage.Visibility = Visibility.Visible;
-					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFens;component/Images/Question.png"));
+					MessageBoxImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/SyreFen;component/Images/Question.png"));
 					txtHeaderInformation.Text = TranslationManager.Instance.GetString("Question");
 					break;
 				

@@ -6,10 +6,17 @@ namespace Ralbevel.ApplicationAssembly
 {
     public partial class EMProfilesDialog : Window
     {
-        public EMProfilesDialog(Window owner, int demodays, int trialdays)
+        public EMProfilesDialog(Window owner, int demodays, int trialdays, string profiles = null)
         {
             PrepareDialog(this);
             InitializeComponent();
+            // The location of the downloaded profile list, when the profiles check found one.
+            txtUpdateStatus.Text = profiles;
+        }
+
+        private static void PrepareDialog(Window dialog)
+        {
+            dialog.Title = Ralbevel.ApplicationUtils.AppHelper.Instance.ProductTitle;
         }
 
         private void GridTitleBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

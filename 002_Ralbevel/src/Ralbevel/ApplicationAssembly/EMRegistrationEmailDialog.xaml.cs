@@ -22,7 +22,7 @@ using Ralbevel.Localization;
 using Microsoft.Win32;
 
 #region
-using EMApplicationAssembly;
+using static Ralbevel.ApplicationAssembly.EMApplicationAssembly;
 #endregion
 
 
@@ -43,6 +43,13 @@ private string serviceUrl = null;
 #region Constructor
 #pragma warning disable 1591
 [MethodImplAttribute(MethodImplOptions.NoInlining)]
+public EMRegistrationEmailDialog(IntPtr owner, EMREGSYSMODEL emRegSysModel, string message, bool bForceMessage = false)
+    : this((System.Windows.Window)null, emRegSysModel, message, bForceMessage)
+{
+    windowInteropHelper = new WindowInteropHelper(this) { Owner = owner };
+}
+
+[MethodImplAttribute(MethodImplOptions.NoInlining)]
 public EMRegistrationEmailDialog(System.Windows.Window owner, EMREGSYSMODEL emRegSysModel, string message, bool bForceMessage = false)
 {
     this.InitializeComponent();
@@ -52,7 +59,7 @@ public EMRegistrationEmailDialog(System.Windows.Window owner, EMREGSYSMODEL emRe
     // Set Header
     txtHeaderProduct.Text = AppHelper.Instance.ProductTitle;
     MessageBoxImage.Visibility = System.Windows.Visibility.Visible;
-    MessageBoxImage.Source = new BitmapImage(new Uri(@"/Ralbevel;component/Images/icon32x32.png", UriKind.Relative));
+    MessageBoxImage.Source = new BitmapImage(new Uri(@"/SyreFen;component/Images/icon32x32.png", UriKind.Relative));
 
     serviceUrl = AppHelper.Instance.GetRegistryString(@"", "Hostname", null, Registry.LocalMachine, Registry.CurrentUser);
     string releaseType = AppHelper.Instance.GetRegistryString(@"", "RELEASE_TYPE", null, Registry.LocalMachine, Registry.CurrentUser);
@@ -184,8 +191,7 @@ private void btnApply_Click(object sender, RoutedEventArgs e)
 private void ShowMessage(string key, EMMessageBoxImage image)
 {
     EMMessageDialog messageDialog;
-    // windowInteropHelper is never assigned in this class, so the owner-window overload is the
-    // path taken.
+    // windowInteropHelper is set when the dialog was opened with a native owner handle.
     if (windowInteropHelper != null)
         messageDialog = new EMMessageDialog(windowInteropHelper.Handle, TranslationManager.Instance.Translate(key).ToString(), EMMessageDialogButtons.ButtonOk, image);
     else

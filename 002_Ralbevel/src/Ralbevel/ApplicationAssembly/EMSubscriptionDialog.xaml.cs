@@ -56,6 +56,12 @@ namespace Ralbevel.ApplicationAssembly
 		/// Opens on the overview page with the confirmation page hidden. The price lists start
 		/// empty and are filled by the row buttons.
 		/// </summary>
+		public EMSubscriptionDialog(IntPtr owner, int demodays, int trialdays, EMREGSYSMODEL emRegSysModel, EMApplicationAssembly appAssembly = null)
+			: this((Window)null, demodays, trialdays, emRegSysModel, appAssembly)
+		{
+			this.helper = new WindowInteropHelper(this) { Owner = owner };
+		}
+
 		public EMSubscriptionDialog(Window owner, int demodays, int trialdays, EMREGSYSMODEL emRegSysModel, EMApplicationAssembly appAssembly = null)
 		{
 			this.InitializeComponent();

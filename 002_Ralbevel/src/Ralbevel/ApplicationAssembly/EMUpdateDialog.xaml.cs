@@ -13,7 +13,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using Microsoft.Win32;
 using EMApplication.ViewModels;
-using EMApplicationAssembly;
+using static Ralbevel.ApplicationAssembly.EMApplicationAssembly;
 using Ralbevel.ApplicationUtils;
 using Ralbevel.Localization;
 
@@ -35,7 +35,7 @@ namespace Ralbevel.ApplicationAssembly
         private string NewsURL;
         private string xml;
         private string updateFileName;
-        private EMWebClient updateWebClient;
+        private ActiveFtpWebClient updateWebClient;
         private int DEMO_DAYS = 2;
         private int TRIAL_DAYS = 5;
         private bool IsInternetAvailable;
@@ -50,6 +50,12 @@ namespace Ralbevel.ApplicationAssembly
         /// <param name="demodays">number of demo days</param>
         /// <param name="trialdays">number of trial days</param>
         /// <param name="emRegSysModel"></param>
+        public EMUpdateDialog(IntPtr owner, int demodays, int trialdays, EMREGSYSMODEL emRegSysModel)
+            : this((Window)null, demodays, trialdays, emRegSysModel)
+        {
+            HelperWindow = new WindowInteropHelper(this) { Owner = owner };
+        }
+
         public EMUpdateDialog(Window owner, int demodays, int trialdays, EMREGSYSMODEL emRegSysModel)
         {
             string version;
@@ -73,7 +79,7 @@ namespace Ralbevel.ApplicationAssembly
                 doc.XmlResolver = null;
                 doc.Load(projectFile);
                 XmlElement s = doc.DocumentElement;
-                version = s.SelectSingleNode("0chSevvgh0nViuResion6").Value;
+                version = s.SelectSingleNode("0chSevvgh0nViuResion6").InnerText;
             }
             catch
             {
@@ -124,7 +130,7 @@ namespace Ralbevel.ApplicationAssembly
                     catch (Ralbevel.Registration.RegSys4.RegSys4Exception)
                     {
                         EMMessageDialog dialog = new EMMessageDialog(this, TranslationManager.Instance.Translate("RegSysConnectionError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
-                        dialog.Show();
+                        dialog.ShowDialog();
                     }
                 }
                 else
@@ -259,7 +265,7 @@ namespace Ralbevel.ApplicationAssembly
                 doc.XmlResolver = null;
                 doc.Load(projectFile);
                 XmlElement s = doc.DocumentElement;
-                currentVersion = s.SelectSingleNode("0chSevvgh0nViuResion6").Value;
+                currentVersion = s.SelectSingleNode("0chSevvgh0nViuResion6").InnerText;
             }
             catch
             {
@@ -304,7 +310,7 @@ namespace Ralbevel.ApplicationAssembly
             try
             {
                 UriUpdateDownload = new Uri(DownloadURL);
-                this.updateWebClient = new EMWebClient();
+                this.updateWebClient = new ActiveFtpWebClient();
             }
             catch
             {
@@ -461,7 +467,7 @@ namespace Ralbevel.ApplicationAssembly
                 catch (Ralbevel.Registration.RegSys4.RegSys4Exception)
                 {
                     EMMessageDialog dialog = new EMMessageDialog(this, TranslationManager.Instance.Translate("RegSysConnectionError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
-                    dialog.Show();
+                    dialog.ShowDialog();
                 }
             }
             else

@@ -13,6 +13,12 @@ namespace Ralbevel.ApplicationAssembly
 	public partial class EMUpgradeDialog : Window
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public EMUpgradeDialog(IntPtr owner) : this((Window)null)
+		{
+			new System.Windows.Interop.WindowInteropHelper(this).Owner = owner;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public EMUpgradeDialog(Window owner)
 		{
 			InitializeComponent();

@@ -46,6 +46,40 @@ namespace Ralbevel.ApplicationAssembly
             return decryptedBytes;
         }
 
+        /// <summary>
+        /// Salt of the password derivation; encryption and decryption must use the same one.
+        /// </summary>
+        private static readonly byte[] s_Salt = { 0x52, 0x61, 0x6C, 0x62, 0x65, 0x76, 0x65, 0x6C, 0x53, 0x79, 0x72, 0x65, 0x46 };
+
+        /// <summary>
+        /// Unicode bytes of the text, Rijndael with a 32-byte key and the 16-byte IV derived in turn
+        /// from the password, returned as Base64.
+        /// </summary>
+        public static string EncryptString(string clearText, string Password)
+        {
+            object clearBytes = Encryption.GetBytes(Encryption.GetUnicodeEncoding(), clearText);
+            DeriveBytes deriveBytes = new Rfc2898DeriveBytes(Password, s_Salt);
+            object encryptedData = Encryption.InvokeEncrypt(clearBytes, Encryption.DeriveBytes(deriveBytes, 32), Encryption.DeriveBytes(deriveBytes, 16));
+            return (string)Encryption.ToBase64(encryptedData);
+        }
+
+        /// <summary>
+        /// Reverses EncryptString; a wrong password throws CryptographicException or gives other text.
+        /// </summary>
+        public static string DecryptString(string cipherText, string Password)
+        {
+            object cipherBytes = Encryption.FromBase64(cipherText);
+            DeriveBytes deriveBytes = new Rfc2898DeriveBytes(Password, s_Salt);
+            object decryptedData = Encryption.InvokeDecrypt(cipherBytes, Encryption.DeriveBytes(deriveBytes, 32), Encryption.DeriveBytes(deriveBytes, 16));
+            return (string)Encryption.GetString(Encryption.GetUnicodeEncoding(), decryptedData);
+        }
+
+        /// <summary>
+        /// The obfuscator's per-instance hook; nothing is left to do here once the start-up call
+        /// in Initialize has run.
+        /// </summary>
+        static partial void aha(Encryption sender);
+
         public Encryption()
         {
             // Initialize runs before aha, so aha sees the state it sets up.
