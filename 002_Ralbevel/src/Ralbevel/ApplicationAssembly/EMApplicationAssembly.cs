@@ -69,7 +69,7 @@ namespace Ralbevel.ApplicationAssembly
         #region variables
 
         /// <summary>
-        /// Picture of the subscription dialog's buy button; an absolute pack URI into this library.
+        /// Picture the subscription dialog shows; an absolute pack URI into this library.
         /// </summary>
         public const string RESWBUY = "pack://application:,,,/SyreFen;component/Images/buy.png";
 
@@ -466,7 +466,7 @@ namespace Ralbevel.ApplicationAssembly
         }
 
         /// <summary>
-        /// Initialize runs before every check, so the notifier always sees this object's current
+        /// SetLight runs before every check, so the notifier always sees this object's current
         /// day counts and model.
         /// </summary>
         public void CheckUpgradeNotifier()
