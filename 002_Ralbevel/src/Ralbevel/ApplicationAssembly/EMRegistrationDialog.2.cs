@@ -13,8 +13,9 @@ using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 
 using Ralbevel.ApplicationUtils;
-using Ralbevel.NameHandling;
-using EMApplicationAssembly;
+using Ralbevel.Localization;
+using Ralbevel.Registration.RegSys4;
+using static Ralbevel.ApplicationAssembly.EMApplicationAssembly;
 
 namespace Ralbevel.ApplicationAssembly
 {
@@ -30,10 +31,10 @@ namespace Ralbevel.ApplicationAssembly
         /// </summary>
         private void btnRegisterOnline_Click(object sender, RoutedEventArgs e)
         {
-            if (LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD == EMREGSYSMODEL.EMRegSysModelVersion4 &&
-                RegSysHandler.Instance != null &&
-                HJFEFNJMAJOKNGJMAIBCHEBODKDIADCMDOHB != null &&
-                File.Exists(HJFEFNJMAJOKNGJMAIBCHEBODKDIADCMDOHB))
+            if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 &&
+                RegSys4.Instance != null &&
+                textValue3 != null &&
+                File.Exists(textValue3))
             {
                 // Checked before the e-mail dialog opens, so no request is started without a
                 // network.
@@ -41,15 +42,15 @@ namespace Ralbevel.ApplicationAssembly
                 {
                     // Message boxes take the other window's Owner when that field is set, else
                     // this dialog's Owner; the same choice recurs below.
-                    if (ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH == null)
+                    if (windowInteropHelper == null)
                     {
-                        EMMessageDialog Dlg = new EMMessageDialog(Owner, NameTable.Instance.GetName(14358).ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                        EMMessageDialog Dlg = new EMMessageDialog(Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
                         Dlg.ShowDialog();
                         return;
                     }
                     else
                     {
-                        EMMessageDialog Dlg = new EMMessageDialog(ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH.Owner, NameTable.Instance.GetName(14358).ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                        EMMessageDialog Dlg = new EMMessageDialog(windowInteropHelper.Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
                         Dlg.ShowDialog();
                         return;
                     }
@@ -58,18 +59,18 @@ namespace Ralbevel.ApplicationAssembly
                 EMRegistrationEmailDialog DlgRegEmail = null;
                 bool? DlgRes = null;
 
-                String stInfo = NameTable.Instance.GetName(14434);
+                String stInfo = "";
 
                 // Repeats the model check from the outer condition; the alternative text is used
                 // only while GetRegistrationState() is 0.
-                if (LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD == EMREGSYSMODEL.EMRegSysModelVersion4 &&
-                    RegSysHandler.Instance.GetRegistrationState() == 0)
-                    stInfo = NameTable.Instance.GetName(14506);
+                if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 &&
+                    RegSys4.Instance.GetApplicationState() == 0)
+                    stInfo = "";
 
-                stInfo = TextResolver.Instance.Resolve(stInfo).ToString();
+                stInfo = TranslationManager.Instance.Translate(stInfo).ToString();
 
-                DlgRegEmail = (ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH == null)?new EMRegistrationEmailDialog(Owner, LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD, stInfo, false)
-                                                                           :new EMRegistrationEmailDialog(ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH.Owner, LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD, stInfo, false);
+                DlgRegEmail = (windowInteropHelper == null)?new EMRegistrationEmailDialog(Owner, regSysModel, stInfo, false)
+                                                                           :new EMRegistrationEmailDialog(windowInteropHelper.Owner, regSysModel, stInfo, false);
 
                 DlgRes = DlgRegEmail.ShowDialog();
 
@@ -85,7 +86,7 @@ namespace Ralbevel.ApplicationAssembly
 
                 // Only the first regex match counts; it is upper-cased so the fields hold one case
                 // whatever was typed.
-                string RegExpStr = Regex.Match(Request, NameTable.Instance.GetName(13718), RegexOptions.IgnoreCase).Value.ToUpper();
+                string RegExpStr = Regex.Match(Request, "", RegexOptions.IgnoreCase).Value.ToUpper();
 
                 // A key is 34 characters, e.g. five groups of 6 plus 4 dashes; any other length is
                 // ignored.
@@ -109,7 +110,7 @@ namespace Ralbevel.ApplicationAssembly
                 // Passes null for the event args, so the entry handler must not rely on them.
                 btnEnterLicenseKey_Click(btnEnterLicenseKey, null);
 
-                RegisterHeaderText.Text = NameTable.Instance.GetName(13840).ToString();
+                RegisterHeaderText.Text = "";
 
                 // Clipboard paste is turned off once the key came from the e-mail dialog, while
                 // the fields stay editable.
@@ -121,49 +122,46 @@ namespace Ralbevel.ApplicationAssembly
                 txtKey4.IsEnabled = true;
                 txtKey5.IsEnabled = true;
             }
-            else if (File.Exists(BLFJGNCHNBJEGCBHNIFFOLJLHGCOCIALFHPN))
+            else if (File.Exists(textValue2))
             {
                 // Process.Start opens the file with its associated program.
-                Process.Start(BLFJGNCHNBJEGCBHNIFFOLJLHGCOCIALFHPN);
+                Process.Start(textValue2);
             }
-            else if (!string.IsNullOrEmpty(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL))
+            else if (!string.IsNullOrEmpty(textValue1))
             {
-                Process.Start(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL);
+                Process.Start(textValue1);
             }
             else
             {
                 // Appends the file path that was checked so the message names what was missing.
-                MessageBox.Show(NameTable.Instance.GetName(14692) + BLFJGNCHNBJEGCBHNIFFOLJLHGCOCIALFHPN, "Ralbevel.ApplicationAssembly.EMRegistrationDialog");
+                MessageBox.Show("" + textValue2, "Ralbevel.ApplicationAssembly.EMRegistrationDialog");
             }
         }
 
         private void btnOpenLicenseInfo_Click(object sender, RoutedEventArgs e)
         {
-            if (File.Exists(LOOKPKCDHOCHNEJBINNAKLCFNEJOMJLIPEIF))
+            if (File.Exists(textValue6))
             {
-                Process.Start(LOOKPKCDHOCHNEJBINNAKLCFNEJOMJLIPEIF);
+                Process.Start(textValue6);
             }
-            else if (!string.IsNullOrEmpty(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL))
+            else if (!string.IsNullOrEmpty(textValue1))
             {
-                Process.Start(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL);
+                Process.Start(textValue1);
             }
             else
             {
-                MessageBox.Show(NameTable.Instance.GetName(14766) + LOOKPKCDHOCHNEJBINNAKLCFNEJOMJLIPEIF, "Ralbevel.ApplicationAssembly.EMRegistrationDialog");
+                MessageBox.Show("" + textValue6, "Ralbevel.ApplicationAssembly.EMRegistrationDialog");
             }
         }
 
         /// <summary>
-        /// OK and Close both return true; callers cannot tell them apart by DialogResult.
+        /// Start demo and start full version: the dialog returns true only in a state in which
+        /// CheckRegistration lets the program run.
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
-        }
-
-        private void btnClose_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
+            if (IsRunAllowed())
+                DialogResult = true;
         }
 
         private void PopulateLicenseEntryFields(object sender, RoutedEventArgs e)
@@ -176,7 +174,7 @@ namespace Ralbevel.ApplicationAssembly
                 string CRKString = System.Windows.Clipboard.GetDataObject().GetData(System.Windows.DataFormats.Text).ToString();
                 // Uses the same pattern, upper-casing and length rule as the online path, so both
                 // fill the fields alike.
-                string matches = Regex.Match(CRKString, NameTable.Instance.GetName(13718), RegexOptions.IgnoreCase).Value.ToUpper();
+                string matches = Regex.Match(CRKString, "", RegexOptions.IgnoreCase).Value.ToUpper();
                 if (!string.IsNullOrEmpty(matches) && matches.Length == 34)
                 {
                     string[] trimstring = matches.Split('-');
@@ -199,11 +197,11 @@ namespace Ralbevel.ApplicationAssembly
         private void RequestRegCode(string MachineCode, string SyncCode)
         {
             string RegCode = null;
-            string urlreq = OEBGLPDOINMEJLJFIJAEJIEBOGPIDDAAFMAK;
+            string urlreq = textValue4;
 
             // Query text comes from the name table with SyncCode as argument 0, a fixed value as 1
             // and MachineCode as 2.
-            string Query = string.Format(NameTable.Instance.GetName(14836), SyncCode, NameTable.Instance.GetName(14854), MachineCode);
+            string Query = string.Format("", SyncCode, "", MachineCode);
 
             urlreq = urlreq + Query;
             RegCode = "";
@@ -211,7 +209,7 @@ namespace Ralbevel.ApplicationAssembly
             try
             {
                 WebClient client = new WebClient();
-                client.Headers.Add(NameTable.Instance.GetName(14874), NameTable.Instance.GetName(14898));
+                client.Headers.Add("", "");
                 Stream objStream = client.OpenRead(urlreq);
 
                 StreamReader objReader = new StreamReader(objStream);
@@ -222,38 +220,38 @@ namespace Ralbevel.ApplicationAssembly
             }
             catch (Exception Ex)
             {
-                AppHelper.Instance.GetMessageProtocol().TraceEvent(TraceEventType.Critical, 0, Ex.ToString());
+                AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Critical, 0, Ex.ToString());
                 // Any failure, network or parsing, is logged and mapped to the same value the
                 // server may send, so both show one error.
-                RegCode = NameTable.Instance.GetName(8820);
+                RegCode = "";
             }
 
             // Clears a busy cursor that the caller may have set, before any message box.
             Mouse.OverrideCursor = null;
 
-            if (string.Equals(RegCode, NameTable.Instance.GetName(8820)))
+            if (string.Equals(RegCode, ""))
             {
-                if (ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH == null)
+                if (windowInteropHelper == null)
                 {
-                    EMMessageDialog Dlg = new EMMessageDialog(Owner, NameTable.Instance.GetName(15042).ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                    EMMessageDialog Dlg = new EMMessageDialog(Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
                     Dlg.ShowDialog();
                 }
                 else
                 {
-                    EMMessageDialog Dlg = new EMMessageDialog(ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH.Owner, NameTable.Instance.GetName(15042).ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                    EMMessageDialog Dlg = new EMMessageDialog(windowInteropHelper.Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
                     Dlg.ShowDialog();
                 }
             }
-            else if (string.Equals(RegCode, NameTable.Instance.GetName(8800)))
+            else if (string.Equals(RegCode, ""))
             {
-                if (ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH == null)
+                if (windowInteropHelper == null)
                 {
-                    EMMessageDialog Dlg1 = new EMMessageDialog(Owner, NameTable.Instance.GetName(15116).ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
+                    EMMessageDialog Dlg1 = new EMMessageDialog(Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
                     Dlg1.ShowDialog();
                 }
                 else
                 {
-                    EMMessageDialog Dlg1 = new EMMessageDialog(ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH.Owner, NameTable.Instance.GetName(15116).ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
+                    EMMessageDialog Dlg1 = new EMMessageDialog(windowInteropHelper.Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
                     Dlg1.ShowDialog();
                 }
             }

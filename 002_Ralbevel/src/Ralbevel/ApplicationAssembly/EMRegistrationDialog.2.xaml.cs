@@ -2,9 +2,11 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
+using EMApplication.Tools;
 using Ralbevel.ApplicationUtils;
 using ApplicationState = Ralbevel.Registration.RegSys4.RegSys4.ApplicationState;
 using RegStates = Ralbevel.Registration.RegSys.RegSys.RegStates;
+using RegSys = Ralbevel.Registration.RegSys.RegSys;
 using RegSys4 = Ralbevel.Registration.RegSys4.RegSys4;
 
 namespace Ralbevel.ApplicationAssembly
@@ -30,53 +32,45 @@ namespace Ralbevel.ApplicationAssembly
 
             // Each licensing model has its own bean. If the one for the active model is null, the
             // method returns here with only the cursor and the type label changed.
-            if (RegSysModel == EMREGSYSMODEL.EMRegSysModelVersion4)
+            if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4)
             {
-                if (LicenseController.LicenseBean4 == null)
+                if (RegSys4.Instance == null)
                     return;
             }
-            else if (LicenseController.LicenseBean == null)
+            else if (RegSys.Instance == null)
             {
                 return;
             }
 
             // The date panel is only visible for the serial-with-duration model. In every other
             // model, including Version4, it starts collapsed on each refresh.
-            panelDate.Visibility = RegSysModel == EMREGSYSMODEL.EMRegSysModelSerialWithDuration
+            panelDate.Visibility = regSysModel == EMREGSYSMODEL.EMRegSysModelSerialWithDuration
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 
-            var resources = Properties.Resources.ResourceManager;
-
-            if (RegSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 && LicenseController.LicenseBean4 != null)
+            if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 && RegSys4.Instance != null)
             {
-                // This cast requires the add-ons view's DataContext to be an AddonsViewModel,
-                // otherwise it throws InvalidCastException. The add-ons button is shown only when
-                // that model holds at least one license.
-                var addonsModel = (AddonsViewModel)addonsView.DataContext;
+                // The add-ons view's DataContext is the LicenseCommands the constructor set. The
+                // add-ons button is shown only when that model holds at least one license.
+                var addonsModel = (LicenseCommands)addonsView.DataContext;
                 btnEnterAddons.Visibility = addonsModel.Licenses.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
-                // This field is only ever made visible here, never hidden, so it stays visible on
-                // later refreshes.
-                if (ExistingSerials != null && ExistingSerials.Count > 0)
-                    txtEmailForExistingSerial.Visibility = Visibility.Visible;
-
-                var licenseBean = (RegSys4)LicenseController.LicenseBean4;
+                var licenseBean = RegSys4.Instance;
 
                 // States without a case here leave every text and button as they were.
-                switch (LicenseController.LicenseBean4.State)
+                switch (licenseBean.AppState)
                 {
                     case ApplicationState.PREACTIVATED:
                         // The preactivated state shows no type label and replaces the dialog
                         // header text.
-                        txtLICENSEType.Text = resources.GetString(preactivatedLicenseString.StringID);
+                        txtLICENSEType.Text = "";
                         txtLICENSETypeLabel.Visibility = Visibility.Collapsed;
-                        RegisterHeaderText.Text = resources.GetObject(preactivatedHeaderString.StringID).ToString();
+                        RegisterHeaderText.Text = "";
                         break;
 
                     case ApplicationState.UNREGISTERED:
-                        txtRegisterStatus.Text = resources.GetString(firstregistrationString.StringID);
-                        txtLICENSEType.Text = resources.GetString(firstregistrationString.StringID);
+                        txtRegisterStatus.Text = "";
+                        txtLICENSEType.Text = "";
                         break;
 
                     case ApplicationState.FREE_DEMO:
@@ -85,11 +79,11 @@ namespace Ralbevel.ApplicationAssembly
                         // first-registration text, formatted with no arguments.
                         int? remainingDays = licenseBean.GetRemainingRuntimeDays();
                         if (remainingDays.HasValue)
-                            txtRegisterStatus.Text = string.Format(resources.GetString(freedemoString.StringID), remainingDays);
+                            txtRegisterStatus.Text = string.Format("", remainingDays);
                         else
-                            txtRegisterStatus.Text = string.Format(resources.GetString(firstregistrationString.StringID), new object[0]);
+                            txtRegisterStatus.Text = string.Format("", new object[0]);
 
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtLICENSEType.Text = "";
 
                         DateTime? endDate = licenseBean.GetLicenseEndDate();
                         if (endDate.HasValue)
@@ -102,20 +96,20 @@ namespace Ralbevel.ApplicationAssembly
                     case ApplicationState.FREE_DEMO_EXPIRED:
                         // The expired states reuse the running-state format strings with 0 as the
                         // day count, so the status reads as zero days left.
-                        txtRegisterStatus.Text = string.Format(resources.GetString(freedemoString.StringID), 0);
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", 0);
+                        txtLICENSEType.Text = "";
                         break;
 
                     case ApplicationState.REGISTERED_DEMO:
-                        txtRegisterStatus.Text = string.Format(resources.GetString(RegisteredDemoString.StringID), licenseBean.GetRemainingRuntimeDays());
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", licenseBean.GetRemainingRuntimeDays());
+                        txtLICENSEType.Text = "";
                         btnStartDemoVersion.Visibility = Visibility.Visible;
                         btnGetDemoLicense.Visibility = Visibility.Collapsed;
                         break;
 
                     case ApplicationState.REGISTERED_DEMO_EXPIRED:
-                        txtRegisterStatus.Text = string.Format(resources.GetString(RegisteredDemoString.StringID), 0);
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", 0);
+                        txtLICENSEType.Text = "";
                         // This case also hides the free-license button, which the non-expired
                         // registered demo leaves untouched.
                         btnGetFreeLicense.Visibility = Visibility.Collapsed;
@@ -124,8 +118,8 @@ namespace Ralbevel.ApplicationAssembly
 
                     case ApplicationState.FREE_TRIAL:
                     case ApplicationState.FREE_TRIAL_EXPIRED:
-                        txtRegisterStatus.Text = string.Format(resources.GetString(RegisteredDemoString.StringID), 0);
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", 0);
+                        txtLICENSEType.Text = "";
                         btnGetDemoLicense.Visibility = Visibility.Collapsed;
                         break;
 
@@ -136,8 +130,8 @@ namespace Ralbevel.ApplicationAssembly
                         // Expired full, press and subscription licenses show 0 days. The date
                         // panel is collapsed when no end date exists, and the start-full button is
                         // hidden so the full version cannot be launched from here.
-                        txtRegisterStatus.Text = string.Format(resources.GetString(beforeExpiredString.StringID), 0);
-                        txtLICENSEType.Text = resources.GetString(licenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", 0);
+                        txtLICENSEType.Text = "";
 
                         DateTime? endDate = licenseBean.GetLicenseEndDate();
                         if (endDate.HasValue)
@@ -158,15 +152,15 @@ namespace Ralbevel.ApplicationAssembly
                     {
                         int? remainingDays = licenseBean.GetRemainingRuntimeDays();
                         if (remainingDays.HasValue)
-                            txtRegisterStatus.Text = string.Format(resources.GetString(beforeExpiredString.StringID), remainingDays);
+                            txtRegisterStatus.Text = string.Format("", remainingDays);
                         else
-                            txtRegisterStatus.Text = string.Format(resources.GetString(licenseTypeString.StringID), new object[0]);
+                            txtRegisterStatus.Text = string.Format("", new object[0]);
 
-                        txtLICENSEType.Text = resources.GetString(licenseTypeString.StringID);
+                        txtLICENSEType.Text = "";
 
                         // A subscription shows its subscription end date. Full and press licenses
                         // show the license end date.
-                        DateTime? endDate = LicenseController.LicenseBean4.State == ApplicationState.SUBSCRIPTION
+                        DateTime? endDate = licenseBean.AppState == ApplicationState.SUBSCRIPTION
                             ? licenseBean.GetSubscriptionEndDate()
                             : licenseBean.GetLicenseEndDate();
                         if (endDate.HasValue)
@@ -188,43 +182,43 @@ namespace Ralbevel.ApplicationAssembly
             else
             {
                 // Legacy model: the state comes from RegState and the day counts from
-                // GetRemainingDays.
-                var regSys = LicenseController.LicenseBean;
+                // RemainingDemoDays.
+                var regSys = RegSys.Instance;
 
                 switch (regSys.RegState)
                 {
                     case RegStates.UNREGISTERED:
-                        txtRegisterStatus.Text = resources.GetString(firstregistrationString.StringID);
-                        txtLICENSEType.Text = resources.GetString(firstregistrationString.StringID);
+                        txtRegisterStatus.Text = "";
+                        txtLICENSEType.Text = "";
                         break;
 
                     case RegStates.FREEDEMO:
-                        txtRegisterStatus.Text = string.Format(resources.GetString(freedemoString.StringID), regSys.GetRemainingDays());
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", regSys.RemainingDemoDays);
+                        txtLICENSEType.Text = "";
                         btnStartDemoVersion.Visibility = Visibility.Visible;
                         break;
 
                     case RegStates.FREEDEMO_EXPIRED:
-                        txtRegisterStatus.Text = string.Format(resources.GetString(freedemoString.StringID), 0);
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", 0);
+                        txtLICENSEType.Text = "";
                         break;
 
                     case RegStates.REGISTEREDDEMO:
-                        txtRegisterStatus.Text = string.Format(resources.GetString(RegisteredDemoString.StringID), regSys.GetRemainingDays());
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", regSys.RemainingDemoDays);
+                        txtLICENSEType.Text = "";
                         btnStartDemoVersion.Visibility = Visibility.Visible;
                         btnGetDemoLicense.Visibility = Visibility.Collapsed;
                         break;
 
                     case RegStates.REGISTEREDDEMO_EXPIRED:
-                        txtRegisterStatus.Text = string.Format(resources.GetString(RegisteredDemoString.StringID), 0);
-                        txtLICENSEType.Text = resources.GetString(demoLicenseTypeString.StringID);
+                        txtRegisterStatus.Text = string.Format("", 0);
+                        txtLICENSEType.Text = "";
                         btnGetDemoLicense.Visibility = Visibility.Collapsed;
                         break;
 
                     case RegStates.REGISTERED:
                     {
-                        int licenseDays = regSys.GetLicenseDurationDays();
+                        int licenseDays = regSys.RemainingUpdateDays;
                         // The expiry date is computed from the current time, not stored, so it
                         // moves forward on every refresh. For example, 30 duration days refreshed
                         // on the 1st gives the 31st.
@@ -234,11 +228,11 @@ namespace Ralbevel.ApplicationAssembly
                         // shows the unlimited text while 365 days still shows a date, though the
                         // expiry-date field gets the computed date in both cases.
                         if (licenseDays > 365)
-                            txtRegisterStatus.Text = resources.GetString(unlimitedLicenseString.StringID);
+                            txtRegisterStatus.Text = "";
                         else
-                            txtRegisterStatus.Text = string.Format(resources.GetString(serial_valid_until.StringID), validUntil.ToShortDateString());
+                            txtRegisterStatus.Text = string.Format("", validUntil.ToShortDateString());
 
-                        txtLICENSEType.Text = resources.GetString(licenseTypeString.StringID);
+                        txtLICENSEType.Text = "";
                         txtKeyExpireDate.Text = validUntil.ToShortDateString();
 
                         btnStartDemoVersion.Visibility = Visibility.Collapsed;

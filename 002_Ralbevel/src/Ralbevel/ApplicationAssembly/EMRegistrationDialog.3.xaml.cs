@@ -8,8 +8,10 @@ using System.Windows.Controls;
 using Ralbevel.Registration.RegSys4;
 using Ralbevel.ApplicationAssembly;
 using Ralbevel.ApplicationUtils;
+using Ralbevel.Localization;
 
 using EMApplication.EMAssemblyDialogs;
+using EMApplication.Tools;
 
 namespace Ralbevel.ApplicationAssembly
 {
@@ -91,7 +93,7 @@ namespace Ralbevel.ApplicationAssembly
             // Ctrl+V is forwarded to the window's key handler before the text box pastes. Only the
             // left Ctrl key is checked, so right Ctrl+V pastes normally.
             if (Keyboard.IsKeyDown(Key.LeftCtrl) && (e.Key == Key.V))
-                window_KeyDown(this, new RoutedEventArgs());
+                PopulateLicenseEntryFields(this, new RoutedEventArgs());
         }
 
         /// <summary>
@@ -191,13 +193,13 @@ namespace Ralbevel.ApplicationAssembly
             borderAddons.Visibility = Visibility.Visible;
 
             // Get addons modules.
-            if (!string.IsNullOrEmpty(MKIMKDBPBEEEFIHKHJKJDEHGPFGFIIFNPIEB))
-                addonsView.SetRegistrySession(MKIMKDBPBEEEFIHKHJKJDEHGPFGFIIFNPIEB);
+            if (!string.IsNullOrEmpty(additionalMessage))
+                addonsView.SetAdditionalHeader(additionalMessage);
 
-            txtHeaderInformation.Text = EMRegistrationLocalizers.EMRegistrationStrings.StartInformationWithSerialKey.ToString();
+            txtHeaderInformation.Text = TranslationManager.Instance.Translate("StartInformationWithSerialKey").ToString();
 
-            if (NLOBMJOJIJDHFAGJFDMMAKCEMCFBJBIBFGCD)
-                btnCloseLicenseText.Text = EMRegistrationLocalizers.EMRegistrationStrings.ShowAddonsText.ToString();
+            if (showLicenseOverviewOnLoad)
+                btnCloseLicenseText.Text = TranslationManager.Instance.Translate("ShowAddonsText").ToString();
         }
 
         /// <summary>
@@ -208,14 +210,14 @@ namespace Ralbevel.ApplicationAssembly
         private void btnKeyAddons_Click(Object sender, RoutedEventArgs e)
         {
             // When both flags are set, the window closes instead of returning to the start view.
-            if (NLOBMJOJIJDHFAGJFDMMAKCEMCFBJBIBFGCD && PGCGCAIMEECHEBKNGLFNINLGNMAPFCFFMDLC)
+            if (showLicenseOverviewOnLoad && isCloseable)
             {
                 Close();
                 return;
             }
 
             // Restore to message info text.
-            txtHeaderInformation.Text = EMRegistrationLocalizers.EMRegistrationStrings.StartInformationNoSerialKey.ToString();
+            txtHeaderInformation.Text = TranslationManager.Instance.Translate("StartInformationNoSerialKey").ToString();
 
             btnMessage.Visibility = Visibility.Visible;
 
@@ -234,7 +236,7 @@ namespace Ralbevel.ApplicationAssembly
         private void btnStart_OnClick(object sender, RoutedEventArgs e)
         {
             // Restore to message info text.
-            txtHeaderInformation.Text = EMRegistrationLocalizers.EMRegistrationStrings.StartInformationNoSerialKey.ToString();
+            txtHeaderInformation.Text = TranslationManager.Instance.Translate("StartInformationNoSerialKey").ToString();
 
             // Restore to start info view.
             borderAddons.Visibility = Visibility.Collapsed;
@@ -246,9 +248,116 @@ namespace Ralbevel.ApplicationAssembly
             // After restoring the start view, the messages view is opened on top of it.
             btnMessage_OnClick(sender, e);
         }
+
+        /// <summary>
+        /// Called from 'btnMessage_OnClick': opens the news view when the engine has news.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnMessage_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (newsAvailable)
+                getMessages();
+        }
+
+        /// <summary>
+        /// Called from 'btnRegister_Click' and Return in the last key block: registers the serial
+        /// of the five key blocks with the engine of the model in use, shows the engine's answer
+        /// and then the state the engine reports.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void btnRegister_Click(object sender, RoutedEventArgs e)
+        {
+            string serial = string.Join("-", txtKey1.Text, txtKey2.Text, txtKey3.Text, txtKey4.Text, txtKey5.Text);
+            object answer;
+
+            // RefreshRegistrationDialog clears the wait cursor again.
+            Mouse.OverrideCursor = Cursors.Wait;
+            try
+            {
+                if ((regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4) && (RegSys4.Instance != null))
+                    answer = RegSys4.Instance.RegisterSerial(serial);
+                else
+                    answer = Ralbevel.Registration.RegSys.RegSys.Instance.registerSerial(serial);
+            }
+            catch (RegSys4Exception ex)
+            {
+                answer = ex.Error;
+            }
+
+            txtKeyInfo.Text = Convert.ToString(answer);
+            dockKeyInfo.Visibility = Visibility.Visible;
+            RefreshRegistrationDialog();
+        }
+
+        /// <summary>
+        /// Called from 'btnCloseLicense' on the key page and in the add-ons view: closes the key
+        /// page and leaves the add-ons view as 'btnKeyAddons_Click' does.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void CloseLicense_Click(object sender, RoutedEventArgs e)
+        {
+            borderLicense.Visibility = Visibility.Collapsed;
+            borderStart.IsEnabled = true;
+            btnKeyAddons_Click(sender, e);
+        }
+
+        /// <summary>
+        /// Called from the add-ons view's apply button: reads the licenses from the engine again.
+        /// </summary>
+        /// <param name="sender">Reference to the control/object raised this event.</param>
+        /// <param name="e">Event arguments.</param>
+        private void UpdateAddOns_Click(object sender, RoutedEventArgs e)
+        {
+            ((LicenseCommands)addonsView.DataContext).InitLicenses(regSysModel);
+            RefreshRegistrationDialog();
+        }
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// Shows the start page with its buttons set from the license settings and closes the
+        /// add-ons view; a key page opened by the constructor stays open.
+        /// </summary>
+        private void ResetPanels()
+        {
+            borderStart.Visibility = Visibility.Visible;
+            borderAddons.Visibility = Visibility.Collapsed;
+            btnKeyAddons.Visibility = Visibility.Collapsed;
+            btnKey.Visibility = Visibility.Visible;
+            InitializeLicenseButtons();
+        }
+
+        /// <summary>
+        /// Shows the news and remembers that they were shown in this run.
+        /// </summary>
+        private void ShowNews()
+        {
+            getMessages();
+            newsShown = true;
+        }
+
+        /// <summary>
+        /// True only in the states in which CheckRegistration lets the program run without this
+        /// dialog: FULL, PRESS or an active SUBSCRIPTION, or the legacy REGISTERED state with
+        /// update days left.
+        /// </summary>
+        private bool IsRunAllowed()
+        {
+            if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4)
+            {
+                RegSys4.ApplicationState state = RegSys4.Instance.GetApplicationState();
+
+                return (state == RegSys4.ApplicationState.FULL) || (state == RegSys4.ApplicationState.PRESS) ||
+                       ((state == RegSys4.ApplicationState.SUBSCRIPTION) && RegSys4.Instance.IsSubscriptionActive());
+            }
+
+            return (Ralbevel.Registration.RegSys.RegSys.Instance.RegState == Ralbevel.Registration.RegSys.RegSys.RegStates.REGISTERED) &&
+                   (Ralbevel.Registration.RegSys.RegSys.Instance.RemainingUpdateDays != 0);
+        }
 
         /// <summary>
         /// Get news messages from serial key pool and show them.
@@ -265,17 +374,17 @@ namespace Ralbevel.ApplicationAssembly
 
             // The version 4 registry is used only when the model is version 4 and its instance
             // exists; otherwise the older registry is asked.
-            if ((LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD == EMREGSYSMODEL.EMRegSysModelVersion4) && (EMRegistry4.Instance != null))
+            if ((regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4) && (RegSys4.Instance != null))
             {
                 try
                 {
                     // Get log history from serialkeypool.
-                    news = EMRegistry4.Instance.GetApplicationLogHistory();
+                    news = RegSys4.Instance.GetNewsXML();
                 }
                 catch (RegSys4Exception)
                 {
                     EMMessageDialog messageDialog = new EMMessageDialog(this, 
-                                                                        EMRegistrationLocalizers.EMRegistrationStrings.GetMessageFailed.ToString(), 
+                                                                        TranslationManager.Instance.Translate("GetMessageFailed").ToString(), 
                                                                         EMApplicationAssembly.EMMessageDialogButtons.ButtonOk, 
                                                                         EMApplicationAssembly.EMMessageBoxImage.Error);
                     messageDialog.ShowDialog();
@@ -283,12 +392,12 @@ namespace Ralbevel.ApplicationAssembly
             }
             else
             {
-                news = EMRegistry.Instance.GetApplicationLogHistory();
+                news = Ralbevel.Registration.RegSys.RegSys.Instance.GetNewsXML();
             }
 
             // If the history contains the mac log messages node, both the button and the grid are
             // hidden, but parsing still runs afterwards and fills the news fields.
-            if (!string.IsNullOrWhiteSpace(news) && news.Contains(EMApplicationAssemblyStrings.NewsXmlMacLogMessagesNode))
+            if (!string.IsNullOrWhiteSpace(news) && news.Contains("NoNews"))
             {
                 btnMessage.Visibility = Visibility.Hidden;
                 gridMessages.Visibility = Visibility.Hidden;
@@ -311,16 +420,16 @@ namespace Ralbevel.ApplicationAssembly
             while (reader.Read())
             {
                 // Fetch message.
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == EMApplicationAssemblyStrings.NewsXmlLogNode)
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == "News")
                     counter++;
 
                 // ReadString leaves the reader on the element's end tag, so the next Read moves
                 // past it. Comment and link are kept across iterations, so a log entry without its
                 // own comment or url shows the values of the previous entry.
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == EMApplicationAssemblyStrings.NewsXmlLogCommentNode)
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == "MessageEnglish")
                     comment = reader.ReadString();
 
-                if (reader.NodeType == XmlNodeType.Element && reader.Name == EMApplicationAssemblyStrings.NewsXmlLogUrlNode)
+                if (reader.NodeType == XmlNodeType.Element && reader.Name == "LinkEnglish")
                     urlLink = reader.ReadString();
 
                 // The news fields are assigned on every Read while counter is 1 to 3, so each box

@@ -2,14 +2,11 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 
 using Ralbevel.ApplicationUtils;
-using Ralbevel.ScriptingCore.Commands;
 using Ralbevel.Registration;
 using System.Windows.Controls;
-using EMApplication.EMApp;
 using EMApplication.EMAssemblyDialogs;
 using System.Windows;
 using EMApplication;
-using EMApplication.AppAssemblies;
 
 namespace Ralbevel.ApplicationAssembly
 {

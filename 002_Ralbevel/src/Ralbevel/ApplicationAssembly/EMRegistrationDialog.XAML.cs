@@ -13,6 +13,7 @@ using System.ComponentModel;
 using Ralbevel;
 using Ralbevel.ApplicationUtils;
 using Ralbevel.Registration.RegSys4;
+using EMApplication.Tools;
 namespace Ralbevel.ApplicationAssembly
 {
     public partial class EMRegistrationDialog : Window
@@ -32,6 +33,18 @@ namespace Ralbevel.ApplicationAssembly
         string textValue6;
         RegistrationType registrationType = RegistrationType.e_NOT_DEFINED;
         EMREGSYSMODEL regSysModel;
+        /// <summary>
+        /// The news are shown once per run, in the first dialog that loads them.
+        /// </summary>
+        static bool newsShown;
+        /// <summary>
+        /// For hosts without a WPF window: the owner is a native window handle.
+        /// </summary>
+        public EMRegistrationDialog(IntPtr owner, int demodays, int trialdays, EMREGSYSMODEL emRegSysModel, string serial = null, bool closeAble = true, bool showAsOverview = false, string additionalMessage = "")
+            : this((Window)null, demodays, trialdays, emRegSysModel, serial, closeAble, showAsOverview, additionalMessage)
+        {
+            windowInteropHelper = new WindowInteropHelper(this) { Owner = owner };
+        }
         public EMRegistrationDialog(
             Window owner,
             int demodays,
@@ -39,22 +52,24 @@ namespace Ralbevel.ApplicationAssembly
             EMREGSYSMODEL emRegSysModel,
             string serial = null,
             bool closeAble = true,
-            bool showInitialLicenseOverview = false,
-            string sAdditionalMessage = "")
+            bool showAsOverview = false,
+            string additionalMessage = "")
         {
             InitializeComponent();
-            showLicenseOverviewOnLoad = showInitialLicenseOverview;
-            additionalMessage = sAdditionalMessage;
+            showLicenseOverviewOnLoad = showAsOverview;
+            this.additionalMessage = additionalMessage;
             isCloseable = closeAble;
             Owner = owner;
             demoDays = demodays;
             trialDays = trialdays;
             regSysModel = emRegSysModel;
-            txtHeaderProduct.Text = AppHelper.Instance.ProductName;
+            txtHeaderProduct.Text = AppHelper.Instance.ProductTitle;
             dockKeyInfo.Visibility = System.Windows.Visibility.Collapsed;
             // News availability is decided once at construction; any exception while loading news
             // counts as unavailable.
             newsAvailable = IsNewsAvailable();
+            addonsView.DataContext = new LicenseCommands { Licenses = new(), Teasers = new() };
+            ((LicenseCommands)addonsView.DataContext).InitLicenses(regSysModel);
             addonsView.btnApply.Click += new RoutedEventHandler(UpdateAddOns_Click);
             addonsView.btnCloseLicense.Click += CloseLicense_Click;
             // With no serial, or one that fails any check below, the constructor returns early and
@@ -63,16 +78,16 @@ namespace Ralbevel.ApplicationAssembly
             {
                 return;
             }
-            // The pattern needs five groups of five digits, each later group optionally preceded
+            // The pattern needs five groups of six digits, each later group optionally preceded
             // by a hyphen, so both hyphenated and unhyphenated serials match.
-            String defKeyRegEx = @"^[0-9]{5}(\-?[0-9]{5}){4}$";
+            String defKeyRegEx = @"^[0-9]{6}(\-?[0-9]{6}){4}$";
             string newSerial = Regex.Match(serial, defKeyRegEx, RegexOptions.IgnoreCase).Value.Trim();
             if (string.IsNullOrEmpty(newSerial))
             {
                 return;
             }
-            // Only the hyphenated form passes: 5 groups of 5 digits plus 4 hyphens is 25 + 4 = 34
-            // characters, while an unhyphenated serial is 25 and returns here.
+            // Only the hyphenated form passes: 5 groups of 6 digits plus 4 hyphens is 30 + 4 = 34
+            // characters, while an unhyphenated serial is 30 and returns here.
             if (newSerial.Length != 34)
             {
                 return;
@@ -91,8 +106,8 @@ namespace Ralbevel.ApplicationAssembly
             txtKey5.Text = v[4];
             // Runs the same handler as the button, with null event args, to switch to key entry
             // before the fields are locked.
-            EnterLicenseKey_Click(btnEnterLicenseKey, null);
-            RegisterHeaderText.Text = Application.Current.FindResource("RegisterHeaderText").ToString();
+            btnEnterLicenseKey_Click(btnEnterLicenseKey, null);
+            RegisterHeaderText.Text = (string)Application.Current.TryFindResource("RegisterHeaderText");
             // A supplied serial locks the key fields and clipboard paste, so the user cannot
             // replace the prefilled key.
             btnCopyFromClipboard.IsEnabled = false;
@@ -128,15 +143,14 @@ namespace Ralbevel.ApplicationAssembly
         }
         private void Close_Click(object c, RoutedEventArgs e)
         {
-            // A closeable dialog returns here without setting DialogResult, so the result is set
-            // only for non-closeable dialogs.
-            if (isCloseable)
+            // A dialog that is not closeable returns here without setting DialogResult.
+            if (!isCloseable)
             {
                 return;
             }
             // DialogResult is true only when the active registration system reports full
-            // licensing, RegSys4 when that model is selected and present, otherwise
-            // RegistrationManager.
+            // licensing, RegSys4 when that model is selected and present, otherwise RegSys in the
+            // state CheckRegistration lets run.
             if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 && RegSys4.Instance != null)
             {
                 if (RegSys4.Instance.GetApplicationState() == Ralbevel.Registration.RegSys4.RegSys4.ApplicationState.FULL)
@@ -150,7 +164,7 @@ namespace Ralbevel.ApplicationAssembly
             }
             else
             {
-                if (RegistrationManager.Instance.GetRegistrationComplete() == RegistrationComplete.COMPLETE)
+                if (IsRunAllowed())
                 {
                     DialogResult = true;
                 }
@@ -164,7 +178,7 @@ namespace Ralbevel.ApplicationAssembly
         {
             try
             {
-                LoadNews("KeyPress");
+                getMessages();
                 return true;
             }
             catch
@@ -189,7 +203,7 @@ namespace Ralbevel.ApplicationAssembly
                 {
                     // News is shown only once, and a failure while showing it is traced rather
                     // than stopping the load.
-                    if (!WebClient.Instance.NewsShown)
+                    if (!newsShown)
                     {
                         ShowNews();
                     }
@@ -208,7 +222,7 @@ namespace Ralbevel.ApplicationAssembly
                     && regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4
                     && RegSys4.Instance != null)
                 {
-                    GetFreeLicense_Click(c, e);
+                    btnRequestLicense_Click(c, e);
                 }
             }
             if (showLicenseOverviewOnLoad)

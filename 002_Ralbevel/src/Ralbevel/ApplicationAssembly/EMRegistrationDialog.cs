@@ -7,22 +7,16 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Interop;
 using Microsoft.Win32;
-using SyreFenAssembly;
+using System.Net.NetworkInformation;
 using Ralbevel.ApplicationUtils;
+using Ralbevel.Localization;
 using Ralbevel.Registration.RegSys4;
+using static Ralbevel.ApplicationAssembly.EMApplicationAssembly;
 
 namespace Ralbevel.ApplicationAssembly
 {
 	public partial class EMRegistrationDialog : System.Windows.Window
 	{
-		public enum RegistrationType
-		{
-			e_FREE_VERSION,
-			e_DEMO_VERSION,
-			e_FULL_WITH_DEMO,
-			e_FULL_WITHOUT_DEMO
-		}
-
 		//********************************************************************************
 		// Logic for licenses and registration dialog initialization
 		//********************************************************************************
@@ -37,71 +31,71 @@ namespace Ralbevel.ApplicationAssembly
 			btnGetFreeLicense.Visibility = System.Windows.Visibility.Collapsed;
 			btnStartFullVersion.Visibility = System.Windows.Visibility.Collapsed;
 
-			LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
-			BLFJGNCHNBJEGCBHNIFFOLJLHGCOCIALFHPN = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
-			HJFEFNJMAJOKNGJMAIBCHEBODKDIADCMDOHB = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
+			textValue1 = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
+			textValue2 = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
+			textValue3 = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
 
-			if (LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD == EMREGSYSMODEL.EMRegSysModelVersion4 && RegSys4.Instance != null)
+			if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 && RegSys4.Instance != null)
 			{
 				// This value is read only while the application state is the default or
 				// PREACTIVATED. Otherwise it keeps its previous value.
 				if (RegSys4.Instance.GetApplicationState() == default(RegSys4.ApplicationState) ||
 						RegSys4.Instance.GetApplicationState() == RegSys4.ApplicationState.PREACTIVATED)
 				{
-					OEBGLPDOINMEJLJFIJAEJIEBOGPIDDAAFMAK = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
+					textValue4 = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
 				}
 
-				CNIIDODMMFCDHMKCAINJNKBKKHOOKDONIAPO = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
-				LOOKPKCDHOCHNEJBINNAKLCFNEJOMJLIPEIF = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
+				textValue5 = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
+				textValue6 = AppHelper.Instance.GetRegistryString("", "", null, new RegistryKey[] { Registry.LocalMachine, Registry.CurrentUser });
 			}
 
-			if (LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL != null)
+			if (textValue1 != null)
 			{
-				NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG = RegistrationType.e_FREE_VERSION;
+				registrationType = RegistrationType.e_FREE_VERSION;
 			}
 
 			// The order of these checks sets precedence, because a later match overwrites an
 			// earlier one. A full version with demo beats a full version without demo, which beats
 			// the free version. The block at line 73 can still override all three.
-			if (LOOKPKCDHOCHNEJBINNAKLCFNEJOMJLIPEIF != null)
+			if (textValue6 != null)
 			{
-				NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG = RegistrationType.e_FULL_WITHOUT_DEMO;
+				registrationType = RegistrationType.e_FULL_WITHOUT_DEMO;
 			}
 
-			if (BLFJGNCHNBJEGCBHNIFFOLJLHGCOCIALFHPN != null)
+			if (textValue2 != null)
 			{
-				NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG = RegistrationType.e_FULL_WITH_DEMO;
+				registrationType = RegistrationType.e_FULL_WITH_DEMO;
 			}
 
 			// This block runs only for a non-empty value. When it matches, it overrides the type
 			// chosen above.
-			if (HJFEFNJMAJOKNGJMAIBCHEBODKDIADCMDOHB != null && HJFEFNJMAJOKNGJMAIBCHEBODKDIADCMDOHB.Length > 0)
+			if (textValue3 != null && textValue3.Length > 0)
 			{
-				if (CNIIDODMMFCDHMKCAINJNKBKKHOOKDONIAPO != null && CNIIDODMMFCDHMKCAINJNKBKKHOOKDONIAPO == "")
+				if (textValue5 != null && textValue5 == "")
 				{
-					NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG = RegistrationType.e_FULL_WITH_DEMO;
+					registrationType = RegistrationType.e_FULL_WITH_DEMO;
 				}
-				else if (CNIIDODMMFCDHMKCAINJNKBKKHOOKDONIAPO != null && CNIIDODMMFCDHMKCAINJNKBKKHOOKDONIAPO == "")
+				else if (textValue5 != null && textValue5 == "")
 				{
-					NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG = RegistrationType.e_FREE_VERSION;
+					registrationType = RegistrationType.e_FREE_VERSION;
 				}
-				else if (CNIIDODMMFCDHMKCAINJNKBKKHOOKDONIAPO != null && CNIIDODMMFCDHMKCAINJNKBKKHOOKDONIAPO == "")
+				else if (textValue5 != null && textValue5 == "")
 				{
-					NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG = RegistrationType.e_FULL_WITHOUT_DEMO;
+					registrationType = RegistrationType.e_FULL_WITHOUT_DEMO;
 				}
 			}
 
 			// If no setting matched, the type keeps whatever value it already held. Only the Enter
 			// License Key button is then guaranteed visible.
-			if (NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG == RegistrationType.e_FREE_VERSION)
+			if (registrationType == RegistrationType.e_FREE_VERSION)
 			{
 				btnGetFreeLicense.Visibility = System.Windows.Visibility.Visible;
 			}
-			else if (NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG == RegistrationType.e_FULL_WITHOUT_DEMO)
+			else if (registrationType == RegistrationType.e_FULL_WITHOUT_DEMO)
 			{
 				btnBuyFullVersion.Visibility = System.Windows.Visibility.Visible;
 			}
-			else if (NKNIBGBONOMNBJNBKGLPMCNPDOMBEAONHIIG == RegistrationType.e_FULL_WITH_DEMO)
+			else if (registrationType == RegistrationType.e_FULL_WITH_DEMO)
 			{
 				btnGetDemoLicense.Visibility = System.Windows.Visibility.Visible;
 				btnBuyFullVersion.Visibility = System.Windows.Visibility.Visible;
@@ -122,20 +116,20 @@ namespace Ralbevel.ApplicationAssembly
 
 			// This path is taken only for the version 4 model with an existing file. Otherwise the
 			// code falls through to opening the local file or folder below.
-			if (LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD == EMREGSYSMODEL.EMRegSysModelVersion4 &&
+			if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 &&
 					RegSys4.Instance != null &&
-					HJFEFNJMAJOKNGJMAIBCHEBODKDIADCMDOHB != null &&
-					File.Exists(HJFEFNJMAJOKNGJMAIBCHEBODKDIADCMDOHB))
+					textValue3 != null &&
+					File.Exists(textValue3))
 			{
 				// Show an error and stop, attaching the message to the other window's owner when
 				// that window exists.
-				if (!PKICDMIMGNDKAOOOHPEPIANEGCGFMGJBOFPA() && RegSys4.Instance.GetApplicationState() == default(RegSys4.ApplicationState))
+				if (!NetworkInterface.GetIsNetworkAvailable() && RegSys4.Instance.GetApplicationState() == default(RegSys4.ApplicationState))
 				{
 					EMMessageDialog oEMMessage;
 
-					if (ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH != null)
+					if (windowInteropHelper != null)
 					{
-						oEMMessage = new EMMessageDialog(ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH.Owner, Application.Current.FindResource("").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+						oEMMessage = new EMMessageDialog(windowInteropHelper.Owner, Application.Current.FindResource("").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
 					}
 					else
 					{
@@ -149,21 +143,21 @@ namespace Ralbevel.ApplicationAssembly
 
 				// The e-mail resource used depends on whether the application is still in its
 				// default state.
-				if (LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD == EMREGSYSMODEL.EMRegSysModelVersion4 &&
+				if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 &&
 						RegSys4.Instance.GetApplicationState() == default(RegSys4.ApplicationState))
 				{
 					szEmail = (string)Application.Current.TryFindResource("");
 				}
 
-				szEmail = AppHelper.Instance.GetStringFromTable(szEmail).ToString();
+				szEmail = TranslationManager.Instance.Translate(szEmail).ToString();
 
-				if (ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH != null)
+				if (windowInteropHelper != null)
 				{
-					oEMRegistrationEmailDialog = new EMRegistrationEmailDialog(ODEHNOBEJHJPMNEEMODNKOKLFGHKICDBCCPH.Handle, LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD, szEmail, false);
+					oEMRegistrationEmailDialog = new EMRegistrationEmailDialog(windowInteropHelper.Handle, regSysModel, szEmail, false);
 				}
 				else
 				{
-					oEMRegistrationEmailDialog = new EMRegistrationEmailDialog(this.Owner, LFFAOGGLMPFOPOKDGCLNECHFCDFDCLPNJLCD, szEmail, false);
+					oEMRegistrationEmailDialog = new EMRegistrationEmailDialog(this.Owner, regSysModel, szEmail, false);
 				}
 
 				bDialogResult = oEMRegistrationEmailDialog.ShowDialog();
@@ -228,23 +222,23 @@ namespace Ralbevel.ApplicationAssembly
 
 			// File.Exists returns false for null, so a missing setting skips straight to the
 			// directory check.
-			if (File.Exists(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL))
+			if (File.Exists(textValue1))
 			{
-				Process.Start(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL);
+				Process.Start(textValue1);
 				return;
 			}
 
 			// A folder is opened only for a rooted path. Path.IsPathRooted also returns false for
 			// null.
-			if (System.IO.Path.IsPathRooted(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL) && Directory.Exists(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL))
+			if (System.IO.Path.IsPathRooted(textValue1) && Directory.Exists(textValue1))
 			{
-				Process.Start(LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL);
+				Process.Start(textValue1);
 				return;
 			}
 
 			// Neither a file nor a folder was found, so the path is only traced and the user sees
 			// nothing.
-			Trace.WriteLine("" + LKBJJFKCCKNHDNONJFGKFJJKFGJLJMCAHGHL, "Ralbevel.ApplicationAssembly.EMRegistrationDialog");
+			Trace.WriteLine("" + textValue1, "Ralbevel.ApplicationAssembly.EMRegistrationDialog");
 		}
 	}
 }
