@@ -261,9 +261,9 @@ namespace Ralbevel.ApplicationAssembly
         }
 
         /// <summary>
-        /// Called from 'btnRegister_Click' and Return in the last key block: registers the serial
-        /// of the five key blocks with the engine of the model in use, shows the engine's answer
-        /// and then the state the engine reports.
+        /// Called from 'btnRegister_Click' (also by Return in the last key block): registers the
+        /// serial of the five key blocks with the engine of the model in use, shows the engine's
+        /// answer and then the state the engine reports.
         /// </summary>
         /// <param name="sender">Reference to the control/object raised this event.</param>
         /// <param name="e">Event arguments.</param>
