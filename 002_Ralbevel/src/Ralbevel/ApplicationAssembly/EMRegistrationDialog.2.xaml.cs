@@ -50,8 +50,8 @@ namespace Ralbevel.ApplicationAssembly
 
             if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 && RegSys4.Instance != null)
             {
-                // The add-ons view's DataContext is the LicenseCommands the constructor set. The
-                // add-ons button is shown only when that model holds at least one license.
+                // The add-ons view's DataContext is the LicenseCommands it filled. The add-ons
+                // button is shown only when that model holds at least one license.
                 var addonsModel = (LicenseCommands)addonsView.DataContext;
                 btnEnterAddons.Visibility = addonsModel.Licenses.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 

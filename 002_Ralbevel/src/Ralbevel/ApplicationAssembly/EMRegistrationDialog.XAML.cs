@@ -13,7 +13,6 @@ using System.ComponentModel;
 using Ralbevel;
 using Ralbevel.ApplicationUtils;
 using Ralbevel.Registration.RegSys4;
-using EMApplication.Tools;
 namespace Ralbevel.ApplicationAssembly
 {
     public partial class EMRegistrationDialog : Window
@@ -68,8 +67,6 @@ namespace Ralbevel.ApplicationAssembly
             // News availability is decided once at construction; any exception while loading news
             // counts as unavailable.
             newsAvailable = IsNewsAvailable();
-            addonsView.DataContext = new LicenseCommands { Licenses = new(), Teasers = new() };
-            ((LicenseCommands)addonsView.DataContext).InitLicenses(regSysModel);
             addonsView.btnApply.Click += new RoutedEventHandler(UpdateAddOns_Click);
             addonsView.btnCloseLicense.Click += CloseLicense_Click;
             // With no serial, or one that fails any check below, the constructor returns early and
