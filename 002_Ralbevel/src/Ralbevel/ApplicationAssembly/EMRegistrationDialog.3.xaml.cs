@@ -384,7 +384,7 @@ namespace Ralbevel.ApplicationAssembly
                 catch (RegSys4Exception)
                 {
                     EMMessageDialog messageDialog = new EMMessageDialog(this, 
-                                                                        TranslationManager.Instance.Translate("GetMessageFailed").ToString(), 
+                                                                        TranslationManager.Instance.Translate("RegSysConnectionError").ToString(), 
                                                                         EMApplicationAssembly.EMMessageDialogButtons.ButtonOk, 
                                                                         EMApplicationAssembly.EMMessageBoxImage.Error);
                     messageDialog.ShowDialog();
