@@ -25,7 +25,7 @@ namespace Ralbevel.ApplicationAssembly
     public partial class EMRegistrationDialog : Window
     {
         /// <summary>
-        /// Online registration runs only under model version 4 with a live RegSysHandler and an
+        /// Online registration runs only under model version 4 with a live RegSys4 and an
         /// existing file at the configured path; otherwise a local file is opened, then a web
         /// address, and failing both the missing file path is reported.
         /// </summary>
@@ -62,7 +62,7 @@ namespace Ralbevel.ApplicationAssembly
                 String stInfo = "";
 
                 // Repeats the model check from the outer condition; the alternative text is used
-                // only while GetRegistrationState() is 0.
+                // only while GetApplicationState() is 0.
                 if (regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4 &&
                     RegSys4.Instance.GetApplicationState() == 0)
                     stInfo = "";
