@@ -8,7 +8,6 @@ using System.Windows.Media.Imaging;
 using Ralbevel.ApplicationAssembly;
 using Ralbevel.ApplicationUtils;
 
-using MovieSaver4.Helper;
 using System.Windows.Threading;
 using System.Reflection;
 using System.Drawing;

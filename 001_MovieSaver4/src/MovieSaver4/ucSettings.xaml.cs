@@ -75,6 +75,10 @@ namespace MovieSaver4
                 checkAutoRemoveFromList.IsChecked = false;
             }
 
+            // The converter's profile names; the saved one is selected, so Close always has one.
+            comboBoxDesiredQuality.ItemsSource = new string[] { "Low", "Medium", "High" };
+            comboBoxDesiredQuality.SelectedItem = AppHelper.Instance.GetRegistryString("Settings", "Quality", "Medium");
+
             // The converter path is looked up in the current user's hive first, then the machine
             // hive; a stored path whose file no longer exists leaves the box empty.
             string path = AppHelper.Instance.GetRegistryString("FFMPEGPATH", "PATH", null, new Microsoft.Win32.RegistryKey[] { Microsoft.Win32.Registry.CurrentUser, Microsoft.Win32.Registry.LocalMachine });
@@ -297,6 +301,8 @@ namespace MovieSaver4
         /// </summary>
         private void comboLanguage_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The binding selects the current language while the screen is built, before items exists.
+            if (!initialized) return;
             // The list is re-translated whenever a language is picked.
             initialized = false;
             updateItems();
