@@ -21,3 +21,5 @@ using System.Windows.Markup;
 [assembly: NeutralResourcesLanguage("en-US")]
 [assembly: AssemblyVersion("1.0.18.1004")]
 [assembly: AssemblyFileVersion("1.0.18.1004")]
+// The tests reach the add-ons view models (LicenseCommands, the licence plate), which are internal.
+[assembly: InternalsVisibleTo("SyreFen.Tests")]
