@@ -75,7 +75,7 @@ namespace MovieSaver4
                 checkAutoRemoveFromList.IsChecked = false;
             }
 
-            // The converter's profile names; the saved one is selected, so Close always has one.
+            // The converter's profile names, with the saved one (Medium by default) selected.
             comboBoxDesiredQuality.ItemsSource = new string[] { "Low", "Medium", "High" };
             comboBoxDesiredQuality.SelectedItem = AppHelper.Instance.GetRegistryString("Settings", "Quality", "Medium");
 

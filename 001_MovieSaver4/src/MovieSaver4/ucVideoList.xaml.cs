@@ -45,7 +45,9 @@ namespace MovieSaver4
             video.FileName = url;
             video.StatusEnum = ResultStatus.PENDING;
             m_Videos.Add(video);
-            if (AppHelper.Instance.GetRegistryInt("Settings", "AutoDownload") == 1)
+            // Only once the window is up: URLs queued from the command line, while the window is
+            // being built, wait behind its licence check for the user's start.
+            if (IsLoaded && AppHelper.Instance.GetRegistryInt("Settings", "AutoDownload") == 1)
                 StartDownloads();
         }
 

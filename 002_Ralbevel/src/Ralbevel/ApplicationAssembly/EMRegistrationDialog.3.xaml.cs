@@ -395,8 +395,8 @@ namespace Ralbevel.ApplicationAssembly
                 news = Ralbevel.Registration.RegSys.RegSys.Instance.GetNewsXML();
             }
 
-            // If the history contains the mac log messages node, both the button and the grid are
-            // hidden, but parsing still runs afterwards and fills the news fields.
+            // If the news contain the NoNews node, both the button and the grid are hidden, but
+            // parsing still runs afterwards and fills the news fields.
             if (!string.IsNullOrWhiteSpace(news) && news.Contains("NoNews"))
             {
                 btnMessage.Visibility = Visibility.Hidden;
