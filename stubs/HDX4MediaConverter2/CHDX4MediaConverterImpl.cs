@@ -1,6 +1,6 @@
 // Stands in for the HDX4MediaConverter2 COM interop (the licensed HDX4 media converter): the
-// converter that runs the queued jobs. Each job is handed to ffmpeg (Debian's `ffmpeg`, found on
-// the PATH).
+// converter that runs the queued jobs. Each job is handed to ffmpeg: the file given in FFmpegPath,
+// else `ffmpeg` from the PATH (Debian's `ffmpeg`).
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -14,6 +14,7 @@ namespace HDX4MediaConverter2
     {
         event EncStartEventHandler OnEncStart;
         event EncErrorEventHandler OnEncError;
+        string FFmpegPath { get; set; }
         void AddJob(CHDX4MediaConverterJobImpl job);
         void EncRun();
         void EncStop();
@@ -27,6 +28,9 @@ namespace HDX4MediaConverter2
 
         public event EncStartEventHandler OnEncStart;
         public event EncErrorEventHandler OnEncError;
+
+        /// <summary>The ffmpeg executable to start; null or empty takes `ffmpeg` from the PATH.</summary>
+        public string FFmpegPath { get; set; }
 
         public void AddJob(CHDX4MediaConverterJobImpl job)
         {
@@ -49,7 +53,7 @@ namespace HDX4MediaConverter2
                 {
                     if (m_bStopped || m_Jobs.Count == 0)
                         return;
-                    ProcessStartInfo start = new ProcessStartInfo("ffmpeg", m_Jobs.Dequeue().Arguments());
+                    ProcessStartInfo start = new ProcessStartInfo(string.IsNullOrEmpty(FFmpegPath) ? "ffmpeg" : FFmpegPath, m_Jobs.Dequeue().Arguments());
                     start.UseShellExecute = false;
                     start.RedirectStandardError = true;
                     start.CreateNoWindow = true;

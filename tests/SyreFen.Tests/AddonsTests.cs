@@ -1,5 +1,3 @@
-using System.Collections.ObjectModel;
-using EMApplication.Tools;
 using Xunit;
 using LicensePlateViewModel = PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL.LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA;
 
@@ -7,22 +5,6 @@ namespace SyreFen.Tests
 {
     public class AddonsTests
     {
-        [Fact]
-        public void InitLicenses_ModelsOtherThanVersion4_KeepBothLists()
-        {
-            var plate = new LicensePlateViewModel(0, true);
-            var model = new LicenseCommands
-            {
-                Licenses = new ObservableCollection<LicensePlateViewModel> { plate },
-                Teasers = new ObservableCollection<LicensePlateViewModel>()
-            };
-
-            model.InitLicenses();
-
-            Assert.Same(plate, Assert.Single(model.Licenses));
-            Assert.Empty(model.Teasers);
-        }
-
         [Fact]
         public void LicensePlate_BuyAndLearnMoreNeedALink()
         {

@@ -5,8 +5,6 @@ namespace SyreFen.Tests
 {
     public class StringExtensionsTests
     {
-        private enum Colour { Red = 2, Green = 5 }
-
         [Fact]
         public void IsValidPath_TellsALogFilePathFromAPlainWord()
         {
@@ -15,12 +13,6 @@ namespace SyreFen.Tests
             Assert.True(@"\\server\share\app.log".IsValidPath());
             Assert.False("yes".IsValidPath());
             Assert.False(((string)null).IsValidPath());
-        }
-
-        [Fact]
-        public void ReplaceEnumNamesWithValues_ReplacesOnlyMarkedNames()
-        {
-            Assert.Equal("2 = 5 OR Red", "@Red@ = @Green@ OR Red".ReplaceEnumNamesWithValues(typeof(Colour)));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace SyreFen.Tests
     public class TraceListenerTests
     {
         [Fact]
-        public void TraceSource_WritesTimedLinesToTheLogFile()
+        public void TraceSource_WritesTimedLinesAndKeepsLongEntriesWholeAtRollOver()
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
@@ -17,15 +17,20 @@ namespace SyreFen.Tests
             {
                 string file = Path.Combine(dir, "App.log");
                 var source = new TraceSource("App", SourceLevels.All);
-                var stream = new FileStreamWithBackup(file, 1000000, 10, FileMode.Append) { CanSplitData = false };
+                var stream = new FileStreamWithBackup(file, 1200, 10, FileMode.Append) { CanSplitData = false };
                 var listener = new TextWriterTraceListenerWithTime(stream);
                 source.Listeners.Add(listener);
                 Trace.AutoFlush = true;
 
                 source.TraceEvent(TraceEventType.Information, 0, "hello");
+                // An entry of about 1180 bytes, more than a default writer's 1024 characters, that
+                // does not fit beside the first in 1200 bytes: it goes whole to the next file.
+                source.TraceEvent(TraceEventType.Information, 0, new string('x', 1134));
                 listener.Close();
 
-                Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} App Information: 0 : hello\r?\n$", File.ReadAllText(file));
+                string time = @"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} ";
+                Assert.Matches(time + @"App Information: 0 : hello\r?\n$", File.ReadAllText(Path.Combine(dir, "App.1.log")));
+                Assert.Matches(time + @"App Information: 0 : x{1134}\r?\n$", File.ReadAllText(file));
             }
             finally
             {

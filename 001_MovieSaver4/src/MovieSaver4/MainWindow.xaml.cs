@@ -146,14 +146,19 @@ namespace MovieSaver4
                 try
                 {
                     // The loop also visits argument 0; it is skipped only because it does not
-                    // start with "/help" or "http". Every http argument is queued, and urlStart
-                    // keeps the last one.
+                    // start with "/help", "/trace" or "http". Every http argument is queued, and
+                    // urlStart keeps the last one.
                     foreach (string strArgument in System.Environment.GetCommandLineArgs())
                     {
-                        // Check if args contain /help or an URL
+                        // Check if args contain /help, /trace or an URL
                         if (strArgument.ToLower().StartsWith("/help"))
                         {
                             AppHelper.Instance.CallHelp(null, AppHelper.c_strDefaultChm, false);
+                        }
+                        else if (strArgument.ToLower() == "/trace" || strArgument.ToLower().StartsWith("/trace="))
+                        {
+                            // Without a log file the library reads /trace and /tracing itself.
+                            AppHelper.Instance.SetTracing(System.Diagnostics.SourceLevels.Error, null);
                         }
                         else if (strArgument.ToLower().StartsWith("http"))
                         {
@@ -179,6 +184,10 @@ namespace MovieSaver4
                 Close();
                 return;     // exit
             }
+
+            // Links queued from the command line start only now, behind the licence check.
+            if (AppHelper.Instance.GetRegistryInt("Settings", "AutoDownload") == 1)
+                ctrlVideoList.StartDownloads();
 
             // Check for upgrade notifier
             appAssembly.CheckUpgradeNotifier();

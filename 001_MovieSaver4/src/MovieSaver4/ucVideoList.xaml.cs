@@ -46,7 +46,7 @@ namespace MovieSaver4
             video.StatusEnum = ResultStatus.PENDING;
             m_Videos.Add(video);
             // Only once the window is up: URLs queued from the command line, while the window is
-            // being built, wait behind its licence check for the user's start.
+            // being built, wait for MainWindow's licence check, which then starts them.
             if (IsLoaded && AppHelper.Instance.GetRegistryInt("Settings", "AutoDownload") == 1)
                 StartDownloads();
         }
@@ -91,7 +91,7 @@ namespace MovieSaver4
         }
 
         /// <summary>Starts waiting items while fewer than MaxParallelDownloads are downloading.</summary>
-        private void StartDownloads()
+        public void StartDownloads()
         {
             int max = AppHelper.Instance.GetRegistryInt("Settings", "MaxParallelDownloads", 3);
             foreach (FlashVideo video in m_Videos.Where(v => v.StatusEnum == ResultStatus.PENDING).ToList())
@@ -143,6 +143,9 @@ namespace MovieSaver4
         {
             m_Downloads[video].Dispose();
             m_Downloads.Remove(video);
+            // A cancelled download leaves no partial file behind.
+            if (video.StatusEnum == ResultStatus.DOWNLOADCANCELED && video.FilePathAndName != null)
+                File.Delete(video.FilePathAndName);
             if (video.StatusEnum != ResultStatus.DOWNLOADING)
                 return;
             if (e.Error != null)

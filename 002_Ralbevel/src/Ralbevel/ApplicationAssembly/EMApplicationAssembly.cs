@@ -1132,7 +1132,7 @@ namespace Ralbevel.ApplicationAssembly
 
         public void ShowProfilesDialog()
         {
-            EMProfilesDialog profilesDialog = new EMProfilesDialog(_owner, _daysFree, _daysDemo);
+            EMProfilesDialog profilesDialog = new EMProfilesDialog(_owner, _daysFree, _daysDemo, sProfiles);
             profilesDialog.ShowDialog();
         }
 

@@ -55,6 +55,11 @@ namespace Ralbevel.ApplicationAssembly
                 var addonsModel = (LicenseCommands)addonsView.DataContext;
                 btnEnterAddons.Visibility = addonsModel.Licenses.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
+                // This field is only ever made visible here, never hidden, so it stays visible on
+                // later refreshes.
+                if (ExistingSerials != null && ExistingSerials.Count > 0)
+                    txtEmailForExistingSerial.Visibility = Visibility.Visible;
+
                 var licenseBean = RegSys4.Instance;
 
                 // States without a case here leave every text and button as they were.

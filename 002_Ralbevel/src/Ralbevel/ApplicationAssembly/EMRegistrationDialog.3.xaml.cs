@@ -263,7 +263,8 @@ namespace Ralbevel.ApplicationAssembly
         /// <summary>
         /// Called from 'btnRegister_Click' (also by Return in the last key block): registers the
         /// serial of the five key blocks with the engine of the model in use, shows the engine's
-        /// answer and then the state the engine reports.
+        /// answer and then the state the engine reports. With the e-mail box for an existing
+        /// serial shown and filled, the version 4 engine pre-registers the serial with it.
         /// </summary>
         /// <param name="sender">Reference to the control/object raised this event.</param>
         /// <param name="e">Event arguments.</param>
@@ -277,7 +278,9 @@ namespace Ralbevel.ApplicationAssembly
             try
             {
                 if ((regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4) && (RegSys4.Instance != null))
-                    answer = RegSys4.Instance.RegisterSerial(serial);
+                    answer = txtEmailForExistingSerial.Visibility == Visibility.Visible && !string.IsNullOrWhiteSpace(txtEmailForExistingSerialText.Text)
+                        ? RegSys4.Instance.PreRegisterSerial(serial, txtEmailForExistingSerialText.Text.Trim())
+                        : RegSys4.Instance.RegisterSerial(serial);
                 else
                     answer = Ralbevel.Registration.RegSys.RegSys.Instance.registerSerial(serial);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
@@ -36,6 +37,11 @@ namespace Ralbevel.ApplicationAssembly
         /// The news are shown once per run, in the first dialog that loads them.
         /// </summary>
         static bool newsShown;
+        /// <summary>
+        /// Serials the user already holds, handed in by the caller; when there are any, the key
+        /// page asks for the e-mail they were bought with.
+        /// </summary>
+        public List<string> ExistingSerials { get; set; }
         /// <summary>
         /// For hosts without a WPF window: the owner is a native window handle.
         /// </summary>
@@ -104,7 +110,7 @@ namespace Ralbevel.ApplicationAssembly
             // Runs the same handler as the button, with null event args, to switch to key entry
             // before the fields are locked.
             btnEnterLicenseKey_Click(btnEnterLicenseKey, null);
-            RegisterHeaderText.Text = (string)Application.Current.TryFindResource("RegisterHeaderText");
+            RegisterHeaderText.Text = Application.Current.FindResource("RegisterHeaderText").ToString();
             // A supplied serial locks the key fields and clipboard paste, so the user cannot
             // replace the prefilled key.
             btnCopyFromClipboard.IsEnabled = false;
