@@ -186,11 +186,9 @@ namespace MovieSaver4
             m_Convert = new HDX4MediaConverter2.CHDX4MediaConverterImplClass();
             m_Convert.OnEncStart += OnBatchEncoderStart;
             m_Convert.OnEncError += OnBatchEncoderError;
-            // The ffmpeg.exe chosen on the settings screen, looked up as ucSettings does; without
-            // one the converter takes ffmpeg from the PATH.
-            string ffmpegPath = AppHelper.Instance.GetRegistryString("FFMPEGPATH", "PATH", null, new Microsoft.Win32.RegistryKey[] { Microsoft.Win32.Registry.CurrentUser, Microsoft.Win32.Registry.LocalMachine });
-            if (ffmpegPath != null && File.Exists(ffmpegPath))
-                m_Convert.FFmpegPath = ffmpegPath;
+            // The ffmpeg.exe chosen on the settings screen; without one the converter takes ffmpeg
+            // from the PATH.
+            m_Convert.FFmpegPath = ucSettings.GetFFmpegPath();
         }
 
         // CLSCTX flags.

@@ -79,15 +79,10 @@ namespace MovieSaver4
             comboBoxDesiredQuality.ItemsSource = new string[] { "Low", "Medium", "High" };
             comboBoxDesiredQuality.SelectedItem = AppHelper.Instance.GetRegistryString("Settings", "Quality", "Medium");
 
-            // The converter path is looked up in the current user's hive first, then the machine
-            // hive; a stored path whose file no longer exists leaves the box empty.
-            string path = AppHelper.Instance.GetRegistryString("FFMPEGPATH", "PATH", null, new Microsoft.Win32.RegistryKey[] { Microsoft.Win32.Registry.CurrentUser, Microsoft.Win32.Registry.LocalMachine });
+            string path = GetFFmpegPath();
             if(path!=null)
             {
-                if (File.Exists(path))
-                {
-                    txtFFmpegPath.Text = path;
-                }
+                txtFFmpegPath.Text = path;
             }
 
             
@@ -191,6 +186,17 @@ namespace MovieSaver4
             AppHelper.Instance.SetRegistryString("Settings", "Quality", comboBoxDesiredQuality.SelectedItem.ToString());
 
             mFrm.SlideTo(mFrm.ctrlVideoList);
+        }
+
+        /// <summary>
+        /// The chosen ffmpeg.exe, looked up in the current user's hive first, then the machine
+        /// hive; null when none is stored or its file no longer exists. BatchEncoder hands it to
+        /// the converter.
+        /// </summary>
+        public static string GetFFmpegPath()
+        {
+            string path = AppHelper.Instance.GetRegistryString("FFMPEGPATH", "PATH", null, new Microsoft.Win32.RegistryKey[] { Microsoft.Win32.Registry.CurrentUser, Microsoft.Win32.Registry.LocalMachine });
+            return path != null && File.Exists(path) ? path : null;
         }
 
         private void txtFFmpegPath_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
