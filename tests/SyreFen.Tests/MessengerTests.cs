@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Ralbevel.Mvvm;
 using Xunit;
 
@@ -12,6 +14,13 @@ namespace SyreFen.Tests
         private class Tokened { }
         private class Closed { }
         private class Opened { }
+        private class Joined { }
+        private class Held { }
+
+        private class Screen
+        {
+            public void OnHeld(Held notification) { }
+        }
 
         [Fact]
         public void Send_ReachesRecipientsRegisteredForItsType()
@@ -60,6 +69,49 @@ namespace SyreFen.Tests
 
             Assert.Equal(new[] { "opened" }, received);
             System.GC.KeepAlive(recipient);
+        }
+
+        [Fact]
+        public void Send_LetsAHandlerRegisterAnotherRecipient()
+        {
+            var first = new object();
+            var second = new object();
+            var received = new List<string>();
+            Messenger.Instance.Register<Joined>(first, n =>
+            {
+                received.Add("first");
+                Messenger.Instance.Register<Joined>(second, m => received.Add("second"));
+            });
+
+            Messenger.Instance.Send(new Joined());
+            Messenger.Instance.Send(new Joined());
+
+            Assert.Equal(new[] { "first", "first", "second" }, received);
+            System.GC.KeepAlive(first);
+            System.GC.KeepAlive(second);
+        }
+
+        [Fact]
+        public void Recipients_AreNotKeptAliveByTheirOwnHandlersOrAfterUnregister()
+        {
+            WeakReference[] recipients = RegisterRecipients();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+
+            Assert.False(recipients[0].IsAlive);
+            Assert.False(recipients[1].IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference[] RegisterRecipients()
+        {
+            var screen = new Screen();
+            Messenger.Instance.Register<Held>(screen, screen.OnHeld);
+            var unregistered = new Screen();
+            Messenger.Instance.Register<Held>(unregistered, n => unregistered.OnHeld(n));
+            Messenger.Instance.Unregister<Held>(unregistered);
+            return new[] { new WeakReference(screen), new WeakReference(unregistered) };
         }
     }
 }

@@ -224,9 +224,10 @@ namespace GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN
             {
                 return
                     this.IsSeparator &&
+                    (this.Previous == null ||
                     !GetIsSeparator(
                          this.Previous
-                    );
+                    ));
             }
         }
 

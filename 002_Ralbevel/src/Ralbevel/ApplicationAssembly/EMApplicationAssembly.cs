@@ -814,6 +814,12 @@ namespace Ralbevel.ApplicationAssembly
                 sBinRead = sourceStream.ReadToEnd();
             }
             catch { }
+            finally
+            {
+                // closing the response closes the stream that the reader reads
+                if (response != null)
+                    response.Close();
+            }
 
             sProfiles = sBinRead;
         }
@@ -1005,8 +1011,8 @@ namespace Ralbevel.ApplicationAssembly
         /// <summary>
         /// Replaces each "%Method(arg)%" token with the result of calling that public method on the
         /// active engine, with a single string argument. For example, "%GetX( a, b )%" calls
-        /// GetX("a,b"), because every space and parenthesis is removed. A token whose result is
-        /// null stays in the text.
+        /// GetX("a,b"), because every space and parenthesis is removed. A token that names no
+        /// public method, or whose result is null, stays in the text.
         /// </summary>
         public object CallEmRegSysReflection(string value)
         {
@@ -1034,12 +1040,12 @@ namespace Ralbevel.ApplicationAssembly
                 if (emRegSysModel == EMREGSYSMODEL.EMRegSysModelVersion4)
                 {
                     methodInfo = _regSys4.GetType().GetMethod(sCommand);
-                    methodResult = methodInfo.Invoke(_regSys4, new object[] { sParameter });
+                    methodResult = methodInfo != null ? methodInfo.Invoke(_regSys4, new object[] { sParameter }) : null;
                 }
                 else
                 {
                     methodInfo = _regSys.GetType().GetMethod(sCommand);
-                    methodResult = methodInfo.Invoke(_regSys, new object[] { sParameter });
+                    methodResult = methodInfo != null ? methodInfo.Invoke(_regSys, new object[] { sParameter }) : null;
                 }
 
                 if (methodResult != null)

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
@@ -389,7 +390,9 @@ namespace Ralbevel.ApplicationAssembly
             if (e.Cancelled)
                 return;
 
-            if (e.Error != null)
+            // A failed download, or an installer that is unsigned or does not start, shows the
+            // error and leaves the application running.
+            if (e.Error != null || !StartUpdate())
             {
                 if (HelperWindow != null)
                 {
@@ -419,9 +422,6 @@ namespace Ralbevel.ApplicationAssembly
                 return;
             }
 
-            // updateFileName is the downloaded file
-            StartUpdate();
-
             if (HelperWindow == null)
                 Application.Current.Shutdown();
             else
@@ -430,8 +430,12 @@ namespace Ralbevel.ApplicationAssembly
             this.Close();
         }
 
-        private void StartUpdate()
+        private bool StartUpdate()
         {
+            // updateFileName is the downloaded file; it runs only with a valid Authenticode signature
+            if (!IsSignedFile(this.updateFileName))
+                return false;
+
             Process updateProcess = new Process();
             updateProcess.StartInfo.FileName = this.updateFileName;
             try
@@ -440,6 +444,60 @@ namespace Ralbevel.ApplicationAssembly
             }
             catch
             {
+                return false;
+            }
+            return true;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WINTRUST_DATA pWVTData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WINTRUST_FILE_INFO
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_DATA
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        // WINTRUST_ACTION_GENERIC_VERIFY_V2, checked without UI (2) for a file (1)
+        private static bool IsSignedFile(string fileName)
+        {
+            WINTRUST_FILE_INFO fileInfo = new WINTRUST_FILE_INFO { cbStruct = Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)), pcwszFilePath = fileName };
+            IntPtr pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, pFile, false);
+                WINTRUST_DATA data = new WINTRUST_DATA { cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA)), dwUIChoice = 2, dwUnionChoice = 1, pFile = pFile };
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), ref data) == 0;
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(pFile);
             }
         }
         #endregion
@@ -594,6 +652,10 @@ namespace Ralbevel.ApplicationAssembly
                     number = null;
                     continue;
                 }
+
+                // other characters, such as a suffix letter, are skipped
+                if (!char.IsDigit(version[i]))
+                    continue;
 
                 if (part == 1)
                 {

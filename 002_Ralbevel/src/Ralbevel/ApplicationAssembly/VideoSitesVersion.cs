@@ -66,11 +66,11 @@ namespace Ralbevel.ApplicationAssembly
 
         /// <summary>
         /// Returns true only when the server version is strictly higher. Equal or lower versions
-        /// return false. bNewVersionFound is never reset here, so a true from an earlier call stays
-        /// true.
+        /// return false.
         /// </summary>
         public bool VersionCheck()
         {
+            bNewVersionFound = false;
             sCurrentVersion = GetCurrentVersion();
             sServerVersion = GetServerVersion();
             if (sCurrentVersion == null)

@@ -309,7 +309,8 @@ namespace Ralbevel.ApplicationUtils
                 // startup entry behind.
                 _registry = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 if (_registry != null)
-                    return (_registry.GetValue(this.ProductTitle) != null);
+                    using (_registry)
+                        return (_registry.GetValue(this.ProductTitle) != null);
                 else
                     return false;
             }
@@ -320,10 +321,11 @@ namespace Ralbevel.ApplicationUtils
 
                 _registry = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 if (_registry != null)
-                    if (value)
-                        _registry.SetValue(this.ProductTitle, Assembly.GetEntryAssembly().Location);
-                    else
-                        _registry.DeleteValue(this.ProductTitle, false);
+                    using (_registry)
+                        if (value)
+                            _registry.SetValue(this.ProductTitle, Assembly.GetEntryAssembly().Location);
+                        else
+                            _registry.DeleteValue(this.ProductTitle, false);
                 return;
             }
         }

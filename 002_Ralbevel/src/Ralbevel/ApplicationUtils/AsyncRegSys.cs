@@ -188,7 +188,7 @@ namespace Ralbevel.ApplicationUtils
 			// at a time. IsBusy is already false inside RunWorkerCompleted, so RunWorkerAsync can
 			// be called here without throwing.
 			if (this.requestQueue.Count > 0)
-				this.backgroundWorker.RunWorkerAsync((RegSys.NotifierType)this.requestQueue.Dequeue());
+				this.backgroundWorker.RunWorkerAsync(this.requestQueue.Dequeue());
 		}
 		#endregion
 	}

@@ -25,10 +25,11 @@ namespace Ralbevel.ApplicationUtils
             foreach (string key in src.GetSubKeyNames()) {
                 // Subkeys are opened read-only because they are only read, and each is disposed
                 // after its branch is copied; recursion depth follows the depth of the key tree.
-                using (RegistryKey srckey = src.OpenSubKey(key, false)) {
-                    // CreateSubKey opens the destination subkey if it already exists, so existing
-                    // values with the same name are overwritten rather than duplicated.
-                    srckey.CopyTo(dst.CreateSubKey(key));
+                // CreateSubKey opens the destination subkey if it already exists, so existing
+                // values with the same name are overwritten rather than duplicated.
+                using (RegistryKey srckey = src.OpenSubKey(key, false))
+                using (RegistryKey dstkey = dst.CreateSubKey(key)) {
+                    srckey.CopyTo(dstkey);
                 }
             }
         }

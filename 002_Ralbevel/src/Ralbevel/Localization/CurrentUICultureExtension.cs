@@ -21,8 +21,6 @@ namespace Ralbevel.Localization
         /// <summary>
         /// Returns an <see cref="Binding"/> object bound to the CurrentUICulture property
         /// of the CurrentThread.
-        /// 
-        /// InterfaceLanguage.QuellText must be set to DataContext to make this work.
         /// </summary>
         /// <param name="serviceProvider">data context service</param>
         /// <returns>returns a binding</returns>
@@ -31,10 +29,10 @@ namespace Ralbevel.Localization
             Binding currentUICultureBinding;
 
 
-                // The source is the CultureInfo instance current when ProvideValue runs, so this
-                // binding does not follow a later change of the thread's culture.
-                Binding designTimeBinding = new Binding("CognitionCardSystem.Static.InterfaceLanguage.QuellText");
-                designTimeBinding.Source = Thread.CurrentThread.CurrentUICulture;
+                // The source is the thread current when ProvideValue runs; a thread raises no change
+                // notification, so this binding does not follow a later change of its culture.
+                Binding designTimeBinding = new Binding("CurrentUICulture");
+                designTimeBinding.Source = Thread.CurrentThread;
 
                 currentUICultureBinding = designTimeBinding;
                 

@@ -98,19 +98,20 @@ namespace Ralbevel.Localization
 
                         Assembly.GetEntryAssembly().GetName().Name+ @".g.resources");
 
-                    var resourceReader = new ResourceReader(assemblyManifestStream);
+                    using (var resourceReader = new ResourceReader(assemblyManifestStream))
                     foreach (System.Collections.DictionaryEntry resource in resourceReader)
                     {
                         resourceKey = (string)resource.Key;
                         // Matches a two-letter, dash, two-letter segment followed by a backslash
                         // inside the resource key, so a satellite folder key such as "fr-FR\..."
-                        // yields "fr-FR"; the first five characters drop the backslash. One
-                        // culture is added per matching resource entry, not per folder.
+                        // yields "fr-FR"; the first five characters drop the backslash. Each culture
+                        // is added once, however many resources its folder holds.
                         var match = Regex.Match(resourceKey, @"\w\w-\w\w\\", RegexOptions.IgnoreCase);
                         if (match.Success)
                         {
-                            this.languages.Add(
-                                new CultureInfo(match.Value.Substring(0, 5)));
+                            var culture = new CultureInfo(match.Value.Substring(0, 5));
+                            if (!this.languages.Contains(culture))
+                                this.languages.Add(culture);
                         }
                     }
                 }

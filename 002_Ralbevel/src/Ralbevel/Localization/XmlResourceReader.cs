@@ -143,7 +143,7 @@ namespace Ralbevel.Localization
 					// Keys are full element names including namespace, not the path built by
 					// GetMergedValues.
 					string key = element.Name.ToString ();
-					if (hashtable.ContainsKey (key))
+					if (hashtable.ContainsKey (key) || fallbackHashtable.ContainsKey (key))
 						continue;
 					if (element.Value.StartsWith (""))
 						fallbackHashtable.Add (key, element.Value);

@@ -105,8 +105,9 @@ namespace Ralbevel.Mvvm
             List<ActionIdentifier> people;
             if (!collectionOfActions.TryGetValue(actionType, out people))
                 return;
-            // Coded registrations are left to the coded Send.
-            foreach (var identifier in people)
+            // Coded registrations are left to the coded Send. A copy is walked, so a handler may
+            // register further recipients.
+            foreach (var identifier in people.ToArray())
             {
                 if (identifier.IdentificationCode != null) continue;
                 var refAc = identifier.Action as IExecuteWithObject;
@@ -129,7 +130,7 @@ namespace Ralbevel.Mvvm
             List<ActionIdentifier> people;
             if (!collectionOfActions.TryGetValue(actionType, out people))
                 return;
-            foreach (var identifier in people)
+            foreach (var identifier in people.ToArray())
             {
                 // Plain equality, so a null code only matches registrations made without a code.
                 if (identifier.IdentificationCode == identCode)

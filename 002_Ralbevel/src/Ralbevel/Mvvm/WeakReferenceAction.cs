@@ -26,7 +26,7 @@ namespace Ralbevel.Mvvm
             }
         }
 
-        public void Unload()
+        public virtual void Unload()
         {
             _targetRef = null;
             _action = null;
@@ -41,10 +41,16 @@ namespace Ralbevel.Mvvm
     {
 
         private Action<T> _typeAction;
+        private System.Reflection.MethodInfo _method;
         public WeakReferenceAction(object target, Action<T> action)
             : base(target, null)
         {
-            _typeAction = action;
+            // An action that is a method of the target itself keeps only that method, so the weak
+            // reference stays the one link to the target.
+            if (action != null && target != null && ReferenceEquals(action.Target, target))
+                _method = action.Method;
+            else
+                _typeAction = action;
         }
 
         /// <summary>
@@ -53,10 +59,11 @@ namespace Ralbevel.Mvvm
         /// </summary>
         public new void Execute()
         {
-            if (_typeAction != null && Target != null && Target.IsAlive)
+            Action<T> action = Action;
+            if (action != null && Target != null && Target.IsAlive)
             {
                 // Invokes with default(T), e.g. null for reference types or 0 for int.
-                _typeAction(default(T));
+                action(default(T));
             }
         }
 
@@ -65,15 +72,27 @@ namespace Ralbevel.Mvvm
 
             // The action runs only while the recipient is still alive, so collected screens stop
             // receiving without unregistering.
-            if (_typeAction != null && Target != null && Target.IsAlive)
+            Action<T> action = Action;
+            if (action != null && Target != null && Target.IsAlive)
             {
-                _typeAction(parameter);
+                action(parameter);
             }
         }
 
         public Action<T> Action
         {
-            get { return _typeAction; }
+            get
+            {
+                object target = Target != null ? Target.Target : null;
+                return _method != null && target != null ? (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), target, _method) : _typeAction;
+            }
+        }
+
+        public override void Unload()
+        {
+            base.Unload();
+            _typeAction = null;
+            _method = null;
         }
 
         public void ExecuteWithParameter(object parameter)
