@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
+using System.Windows;
 using Ralbevel.Localization;
 
 namespace DownloadData
@@ -36,14 +37,14 @@ namespace DownloadData
 
     public FlashVideo()
 		{
-			// Only the parameterless constructor subscribes to language changes; items made with
-			// the other constructor keep their old status text until StatusEnum changes.
-			TranslationManager.Instance.LanguageChanged += OnLanguageChanged;
+			// Both constructors subscribe to language changes, weakly, so the singleton does not
+			// keep items alive after they are removed from the list.
+			WeakEventManager<TranslationManager, EventArgs>.AddHandler(TranslationManager.Instance, "LanguageChanged", OnLanguageChanged);
 		}
 
 
 
-		public FlashVideo(string name, string url)
+		public FlashVideo(string name, string url) : this()
 		{
 			m_FileName = name;
 			m_InputUrl = url;
@@ -156,8 +157,8 @@ namespace DownloadData
 
 		public override string ToString()
 		{
-			// Throws when no file name has been set.
-			return m_FileName.ToString();
+			// Empty text while no file name has been set.
+			return m_FileName ?? string.Empty;
 		}
 	}
 

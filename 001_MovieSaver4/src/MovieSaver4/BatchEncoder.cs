@@ -80,10 +80,12 @@ namespace MovieSaver4
             {
                 m_Convert.AddJob(Job2);
             }
-            catch
+            catch (Exception e)
             {
-                // A failed add is dropped without any trace, unlike the audio path, which logs it.
-                return;
+				// Logged as in the audio path; the flag tells the caller nothing was queued.
+				string s = string.Format(TranslationManager.Instance.GetString("edmConvertingError"), inputfile, outputfile, e.Message);
+				AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, s);
+				bErrorConvert = true;
             }
 		}
 

@@ -91,8 +91,8 @@ namespace MovieSaver4
             {
                 string strSubkeyName = String.Format(@"SOFTWARE\{0}\{1}", strCompany, strProduct);
                 // CreateSubKey opens the key if it already exists, so this is repeatable on every
-                // start.
-                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(strSubkeyName);
+                // start; the returned handle is closed at once.
+                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(strSubkeyName).Close();
             }
             catch // for simplicity reason, do not process return code
             { }
@@ -132,9 +132,11 @@ namespace MovieSaver4
         {
             wndSplashScreen screen = new wndSplashScreen();
             screen.Show();
-            // Blocks the UI thread for two seconds inside the constructor, so the window cannot
-            // appear or respond before the splash closes.
-            System.Threading.Thread.Sleep(2000);
+            // Waits two seconds inside the constructor while the dispatcher keeps pumping, so the
+            // splash renders; the window appears only after the splash closes.
+            DispatcherFrame frame = new DispatcherFrame();
+            new DispatcherTimer(TimeSpan.FromSeconds(2), DispatcherPriority.Normal, (s, e) => { ((DispatcherTimer)s).Stop(); frame.Continue = false; }, Dispatcher);
+            Dispatcher.PushFrame(frame);
             screen.Close();
         }
 

@@ -311,7 +311,10 @@ namespace MovieSaver4
             if (!initialized) return;
             // The list is re-translated whenever a language is picked.
             initialized = false;
+            // Replacing the selected slot clears the selection, so it is put back afterwards.
+            int selected = comboMaxParallelDownloads.SelectedIndex;
             updateItems();
+            comboMaxParallelDownloads.SelectedIndex = selected;
             initialized = true;
         }
         private void comboMaxParallelDownloads_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -171,7 +171,9 @@ namespace MovieSaver4
                 AppHelper.Instance.GetRegistryString("Settings", "Quality", "Medium"), 0, -1);
             ThreadPool.QueueUserWorkItem(delegate
             {
-                encoder.Run();
+                // A job the converter refused is not run, as Run would clear its error.
+                if (!encoder.bErrorConvert)
+                    encoder.Run();
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     m_Encoders.Remove(video);
