@@ -161,6 +161,10 @@ namespace Ralbevel.ApplicationAssembly
             {
                 content = null;
             }
+            finally
+            {
+                client.Dispose();
+            }
             return content;
         }
 

@@ -419,6 +419,7 @@ namespace Ralbevel.ApplicationUtils
                     _pFileStreamWithBackup = new FileStreamWithBackup(sLogFile, nFileSizeInBytes, 10, FileMode.Append);
                     _pFileStreamWithBackup.CanSplitData = false;
                     _pTextWriterTraceListenerWithTime = new TextWriterTraceListenerWithTime(_pFileStreamWithBackup);
+                    _pTextWriterTraceListenerWithTime.TraceOutputOptions = traceOptions;
                     // Flushing after every write keeps the log complete if the process ends
                     // abruptly.
                     Trace.AutoFlush = true;
@@ -499,9 +500,14 @@ namespace Ralbevel.ApplicationUtils
             _registryRootKey = Registry.CurrentUser;
             // CreateSubKey opens or creates the key under manufacturer and product ID, not under
             // RegistryPath.
-            _registryRootKey = _registryRootKey.CreateSubKey(@"SOFTWARE\" + this.ProductManufacturer + @"\" + this.ProductID);
+            using (_registryRootKey = _registryRootKey.CreateSubKey(@"SOFTWARE\" + this.ProductManufacturer + @"\" + this.ProductID))
+                _commonVideoFolder = _registryRootKey.GetValue(@"CommonVideoFolder", _appDataFolder) as string;
 
-            _commonVideoFolder = _registryRootKey.GetValue(@"CommonVideoFolder", _appDataFolder) as string;
+            // as GetProgramDataFolder: an optional subfolder, created only when create is true
+            if (!StringExtensionsClass.IsNullOrWhiteSpace(subfolder))
+                _commonVideoFolder = Path.Combine(_commonVideoFolder, subfolder);
+            if (!(Directory.Exists(_commonVideoFolder)) && create)
+                Directory.CreateDirectory(_commonVideoFolder);
 
             return (_commonVideoFolder);
         }

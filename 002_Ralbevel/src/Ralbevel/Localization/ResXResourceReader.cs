@@ -288,6 +288,7 @@ public sealed class ResXResourceReader : IResourceReader
         }
 
         XDocument dataFile = XDocument.Load(resourceStream);
+        resourceStream.Close();
         // ToDictionary throws if two TestData entries share a name, and a missing name attribute
         // or value element throws as well, so each file must hold unique, complete entries.
         Dictionary<string, string> primaryCodesResources = dataFile.Root.Elements("TestData").ToDictionary(listValue => listValue.Attribute("name").Value, listValue => listValue.Element("value").Value);
@@ -309,6 +310,7 @@ public sealed class ResXResourceReader : IResourceReader
         }
 
         dataFile = XDocument.Load(resourceStream);
+        resourceStream.Close();
         Dictionary<string, string> secondaryCodesResources = dataFile.Root.Elements("TestData").ToDictionary(listValue => listValue.Attribute("name").Value, listValue => listValue.Element("value").Value);
 
         foreach (KeyValuePair<string, string> rd in secondaryCodesResources)

@@ -35,13 +35,14 @@ namespace Ralbevel.Localization
             get
             {
                 // The instance is rebuilt whenever the provider is null, so setting
-                // TranslationProvider to null forces a full reload on the next access. There is no
-                // second null check inside the lock, so two threads racing here can each create an
-                // instance.
+                // TranslationProvider to null forces a full reload on the next access. The check is
+                // repeated inside the lock, so of two threads racing here only one builds it.
                 if (instance == null || instance.TranslationProvider == null)
                 {
                     lock (syncRoot)
                     {
+                        if (instance != null && instance.TranslationProvider != null)
+                            return instance;
                         instance = new TranslationManager();
                         // The entry assembly's AssemblyTranslationProvider attribute picks the provider, XML when it has none.
                         var providerAttribute = (AssemblyTranslationProvider)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyTranslationProvider));

@@ -64,7 +64,7 @@ namespace Ralbevel.Localization
                     Assembly asm = Assembly.GetEntryAssembly();
                     string baseName = asm.GetName().Name + ".g.resources";
                     Stream resourceStream = asm.GetManifestResourceStream(baseName);
-                    ResourceReader resourceReader = new ResourceReader(resourceStream);
+                    using (ResourceReader resourceReader = new ResourceReader(resourceStream))
                     foreach (var resource in resourceReader)
                     {
                         System.Collections.DictionaryEntry resourceEntry = (System.Collections.DictionaryEntry) resource;
@@ -84,6 +84,7 @@ namespace Ralbevel.Localization
                         // or DTDs while loading.
                         document.XmlResolver = null;
                         document.Load(languageStream);
+                        languageStream.Close();
                         if (!document.DocumentElement.HasAttribute(@"xml:lang"))
                         {
                             continue;

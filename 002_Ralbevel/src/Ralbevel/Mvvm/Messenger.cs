@@ -48,19 +48,21 @@ namespace Ralbevel.Mvvm
         public void Register<TNotification>(object recipient, string identCode, Action<TNotification> action)
         {
             var actionType = typeof (TNotification);
-            // Register does not lock, so this check and Add can race with a concurrent Unregister
-            // or Send.
-            if (!collectionOfActions.ContainsKey(actionType))
+            // The same lock as Unregister and Send, so the check and Add cannot race with them.
+            lock (collectionOfActions)
             {
-                collectionOfActions.Add(actionType, new List<ActionIdentifier>());
-            }
+                if (!collectionOfActions.ContainsKey(actionType))
+                {
+                    collectionOfActions.Add(actionType, new List<ActionIdentifier>());
+                }
 
-            var identifier = new ActionIdentifier();
-            identifier.Action = new WeakReferenceAction<TNotification>(recipient, action);
-            identifier.IdentificationCode = identCode;
-            // Registering the same recipient twice adds a second entry, and each send then runs
-            // the action twice.
-            collectionOfActions[actionType].Add(identifier);
+                var identifier = new ActionIdentifier();
+                identifier.Action = new WeakReferenceAction<TNotification>(recipient, action);
+                identifier.IdentificationCode = identCode;
+                // Registering the same recipient twice adds a second entry, and each send then runs
+                // the action twice.
+                collectionOfActions[actionType].Add(identifier);
+            }
         }
         
         public void Unregister<TNotification>(object recipient)
@@ -103,11 +105,16 @@ namespace Ralbevel.Mvvm
         {
             var actionType = typeof (TNotification);
             List<ActionIdentifier> people;
-            if (!collectionOfActions.TryGetValue(actionType, out people))
-                return;
-            // Coded registrations are left to the coded Send. A copy is walked, so a handler may
-            // register further recipients.
-            foreach (var identifier in people.ToArray())
+            // A copy taken under the lock is walked, so a handler, or another thread, may register
+            // further recipients.
+            lock (collectionOfActions)
+            {
+                if (!collectionOfActions.TryGetValue(actionType, out people))
+                    return;
+                people = new List<ActionIdentifier>(people);
+            }
+            // Coded registrations are left to the coded Send.
+            foreach (var identifier in people)
             {
                 if (identifier.IdentificationCode != null) continue;
                 var refAc = identifier.Action as IExecuteWithObject;
@@ -128,9 +135,13 @@ namespace Ralbevel.Mvvm
         {
             var actionType = typeof (TNotification);
             List<ActionIdentifier> people;
-            if (!collectionOfActions.TryGetValue(actionType, out people))
-                return;
-            foreach (var identifier in people.ToArray())
+            lock (collectionOfActions)
+            {
+                if (!collectionOfActions.TryGetValue(actionType, out people))
+                    return;
+                people = new List<ActionIdentifier>(people);
+            }
+            foreach (var identifier in people)
             {
                 // Plain equality, so a null code only matches registrations made without a code.
                 if (identifier.IdentificationCode == identCode)

@@ -2019,10 +2019,8 @@ namespace Ralbevel.Registration.RegSys4
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get { return this.bCancel; }
 
-                // The assigned value is ignored. Any assignment sets Cancel to true, so once
-                // cancelled it cannot be reset through this property.
                 [MethodImpl(MethodImplOptions.NoInlining)]
-                set { bCancel = true; }
+                set { bCancel = value; }
             }
         }
 
