@@ -699,8 +699,8 @@ namespace Ralbevel.ApplicationAssembly
 
         /// <summary>
         /// Splits on '.' or ',' into up to four numeric parts. Missing parts stay 0 and parts after
-        /// the fourth are ignored. For example, "2,5.17" gives 2, 5, 17, 0. A non-digit character
-        /// makes Convert.ToInt32 throw a FormatException.
+        /// the fourth are ignored. For example, "2,5.17" gives 2, 5, 17, 0. Other characters, such
+        /// as a suffix letter, are skipped.
         /// </summary>
         private void ParseVersion(string version, out int mayor, out int minor, out int build, out int revision)
         {
@@ -720,6 +720,8 @@ namespace Ralbevel.ApplicationAssembly
                     str = null;
                     continue;
                 }
+                if (!char.IsDigit(version[i]))
+                    continue;
 
                 // The running text is parsed after each character, so the last conversion in a
                 // part holds the whole part. "17" is parsed as 1, then as 17.

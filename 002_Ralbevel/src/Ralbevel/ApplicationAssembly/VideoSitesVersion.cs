@@ -183,6 +183,8 @@ namespace Ralbevel.ApplicationAssembly
                     part++;
                     number = null;
                 }
+                else if (!char.IsDigit(text[i]))
+                    continue; // other characters, such as a suffix letter, are skipped
                 else if (part == 1)
                 {
                     number += text[i];
