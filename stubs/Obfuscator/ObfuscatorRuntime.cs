@@ -3,32 +3,26 @@
 // code run and decodes nothing: the hook does nothing, every string look-up gives back null, and
 // every type look-up gives no hidden type (a default RuntimeTypeHandle).
 
-namespace GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO
+namespace Obfuscator
 {
-    public static class DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA
+    public static class StartupHook
     {
-        public static void DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH()
+        public static void Run()
         {
         }
     }
-}
 
-namespace MDKNOLMJIHAOOGKIBPAGIKFJHEMIPPOMFLDL
-{
-    public static class OBFMIKMJHHLBMPKGNFOFNCICLKNEKPMBHPBE
+    public static class HiddenStrings
     {
-        public static object DNAHBJHLODABAAGAOBNAGFHGEJPDNLFCAIFG(int id)
+        public static object Get(int id)
         {
             return null;
         }
     }
-}
 
-namespace CFJHKEAEFBAMNECACBCDONAKCBAEICAFJPEJ
-{
-    public static class BCHCEJPMLONOGNCJOEEGHKPABFGJEHLOOBAD
+    public static class HiddenTypes
     {
-        public static System.RuntimeTypeHandle NJGMBMEHECJGMAMKNIDKAABPPONFLNPBANJK(int token)
+        public static System.RuntimeTypeHandle GetTypeHandle(int token)
         {
             return default(System.RuntimeTypeHandle);
         }

@@ -1,5 +1,5 @@
 using Xunit;
-using LicensePlateViewModel = PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL.LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA;
+using EMApplication.ViewModels;
 
 namespace SyreFen.Tests
 {

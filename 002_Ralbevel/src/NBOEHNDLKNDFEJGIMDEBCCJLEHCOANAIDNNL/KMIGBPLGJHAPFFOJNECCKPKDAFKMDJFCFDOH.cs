@@ -11,7 +11,7 @@ namespace NBOEHNDLKNDFEJGIMDEBCCJLEHCOANAIDNNL
         {
             // Runs first, before any other call in the constructor.
             EnsureRuntime();
-            AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(this);
+            InitializeWindow(this);
             // Regex.Match throws ArgumentNullException when text is null, so a null argument fails
             // construction here.
             Match match = (Match)MatchPattern(text, GetString(10166));
@@ -26,11 +26,11 @@ namespace NBOEHNDLKNDFEJGIMDEBCCJLEHCOANAIDNNL
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void EnsureRuntime()
         {
-            GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO.DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA.DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH();
+            Obfuscator.StartupHook.Run();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void AENHFKOMDOELCJJKFJCDPBLMPIFDPLMEIOHL(object window)
+        internal static void InitializeWindow(object window)
         {
             ((KMIGBPLGJHAPFFOJNECCKPKDAFKMDJFCFDOH)window).InitializeComponent();
         }
@@ -38,7 +38,7 @@ namespace NBOEHNDLKNDFEJGIMDEBCCJLEHCOANAIDNNL
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetString(int id)
         {
-            return MDKNOLMJIHAOOGKIBPAGIKFJHEMIPPOMFLDL.OBFMIKMJHHLBMPKGNFOFNCICLKNEKPMBHPBE.DNAHBJHLODABAAGAOBNAGFHGEJPDNLFCAIFG(id);
+            return Obfuscator.HiddenStrings.Get(id);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

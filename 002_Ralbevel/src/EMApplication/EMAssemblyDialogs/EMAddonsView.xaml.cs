@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using EMApplication.Tools;
 using EMApplication.ViewModel;
 using Ralbevel.ApplicationUtils;
-using LicensePlateViewModel = PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL.LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA;
+using EMApplication.ViewModels;
 
 namespace EMApplication.EMAssemblyDialogs {
 	/// <summary>

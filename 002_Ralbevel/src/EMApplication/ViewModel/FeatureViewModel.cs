@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using LicensePlateViewModel = PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL.LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA;
+using EMApplication.ViewModels;
 
 namespace EMApplication.ViewModel
 {

@@ -190,7 +190,7 @@ namespace Ralbevel.ApplicationAssembly
 
         internal static void Initialize()
         {
-            GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO.DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA.DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH();
+            Obfuscator.StartupHook.Run();
         }
     }
 }

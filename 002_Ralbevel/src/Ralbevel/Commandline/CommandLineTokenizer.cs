@@ -3,7 +3,6 @@ namespace Ralbevel.Commandline
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN;
 
     internal class CommandLineTokenizer
     {

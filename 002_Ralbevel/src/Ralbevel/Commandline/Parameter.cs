@@ -2,7 +2,6 @@ namespace Ralbevel.Commandline
 {
     using System.Collections.Generic;
     using System.Linq;
-    using GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN;
 
     /// <summary>
     /// One argument of a command line: an optional option prefix ('/' or '-'), the key and, after

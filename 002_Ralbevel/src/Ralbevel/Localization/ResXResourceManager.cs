@@ -15,7 +15,7 @@ namespace Ralbevel.Localization
 
 		static ResXResourceManager()
 		{
-			GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO.DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA.DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH();
+			Obfuscator.StartupHook.Run();
 			ResXResourceManager.syncRoot = new object();
 		}
 
@@ -121,7 +121,7 @@ namespace Ralbevel.Localization
 
 		internal static object GetDecryptedString(int id)
 		{
-			return MDKNOLMJIHAOOGKIBPAGIKFJHEMIPPOMFLDL.OBFMIKMJHHLBMPKGNFOFNCICLKNEKPMBHPBE.DNAHBJHLODABAAGAOBNAGFHGEJPDNLFCAIFG(id);
+			return Obfuscator.HiddenStrings.Get(id);
 		}
     }
 }

@@ -112,12 +112,12 @@ namespace Ralbevel.Localization
 
         internal static RuntimeTypeHandle ResolveTypeHandle(int token)
         {
-            return CFJHKEAEFBAMNECACBCDONAKCBAEICAFJPEJ.BCHCEJPMLONOGNCJOEEGHKPABFGJEHLOOBAD.NJGMBMEHECJGMAMKNIDKAABPPONFLNPBANJK(token);
+            return Obfuscator.HiddenTypes.GetTypeHandle(token);
         }
 
         internal static object GetDecryptedString(int id)
         {
-            return MDKNOLMJIHAOOGKIBPAGIKFJHEMIPPOMFLDL.OBFMIKMJHHLBMPKGNFOFNCICLKNEKPMBHPBE.DNAHBJHLODABAAGAOBNAGFHGEJPDNLFCAIFG(id);
+            return Obfuscator.HiddenStrings.Get(id);
         }
     }
 }

@@ -4,16 +4,16 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Windows.Input;
-using IMEEKMGJFIDOAJJODHGIPBEOIDKGNNEMLFDD = EMApplication.Tools.StackCommand;
+using EMApplication.Tools;
 
-namespace PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL {
-    internal class LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA : BaseViewModel {
+namespace EMApplication.ViewModels {
+    internal class LicensePlateViewModel : BaseViewModel {
         #region Constructors
         /// <summary>
         /// Position in its list and whether it is the last entry; shown until its condition says
         /// otherwise.
         /// </summary>
-        public LKKJMEKOHLHAHONAADINPBJOPIAHDJOKOOAA(int position, bool isLast) {
+        public LicensePlateViewModel(int position, bool isLast) {
             _position = position;
             _isFirstItem = position == 0;
             _isLastItem = isLast;
@@ -158,11 +158,11 @@ namespace PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL {
             get {
                 // The command is created on first access and reused after that. Its CanExecute
                 // reads BuyLink each time it is asked.
-                return _buyCommand ?? (_buyCommand = new IMEEKMGJFIDOAJJODHGIPBEOIDKGNNEMLFDD(new Action<object>(BuyCommand2), new Predicate<object>(CanBuyCommand)));
+                return _buyCommand ?? (_buyCommand = new StackCommand(ExecuteBuyCommand, CanBuyCommand));
             }
         }
 
-        private void BuyCommand2(object parameter) {
+        private void ExecuteBuyCommand(object parameter) {
             // Each pass writes the result back into BuyLink, so after one run the placeholders are
             // gone and a later run finds nothing left to replace. The link keeps the language that
             // was current at the first click, even if the language changes afterwards.
@@ -196,10 +196,10 @@ namespace PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL {
         /// reach it.
         /// </summary>
         public virtual ICommand GetLearnMoreCommand() {
-            return _learnMoreCommand ?? (_learnMoreCommand = new IMEEKMGJFIDOAJJODHGIPBEOIDKGNNEMLFDD(new Action<object>(LearnMoreCommand2), new Predicate<object>(CanLearnMoreCommand)));
+            return _learnMoreCommand ?? (_learnMoreCommand = new StackCommand(ExecuteLearnMoreCommand, CanLearnMoreCommand));
         }
 
-        private void LearnMoreCommand2(object parameter) {
+        private void ExecuteLearnMoreCommand(object parameter) {
             OpenLink(InfoLink);
         }
 
@@ -214,7 +214,7 @@ namespace PGHHGMMLEEMCANGAGCNEEEBGKLAMDKPDCGEL {
         /// an id changes which notification or token is used.
         /// </summary>
         internal static object DecryptString(int id) {
-            return MDKNOLMJIHAOOGKIBPAGIKFJHEMIPPOMFLDL.OBFMIKMJHHLBMPKGNFOFNCICLKNEKPMBHPBE.DNAHBJHLODABAAGAOBNAGFHGEJPDNLFCAIFG(id);
+            return Obfuscator.HiddenStrings.Get(id);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-namespace GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN
+namespace Ralbevel.Commandline
 {
     using System;
     using System.Collections.Generic;
@@ -272,7 +272,7 @@ namespace GNFGIAGAMEAADOFBCMAEFDLCKOGMFCKAJMEN
 
         internal static void EnsureRuntime()
         {
-            GIKFNJHBAJEAMHFHOLFIENCBONEGMKKDOHGO.DCJGEECJNPHHHAMBFLFCJNJPDHPNEJNNKOCA.DNNBADIPCFCMJHEENIJOBODPNEGAOBNDFPNH();
+            Obfuscator.StartupHook.Run();
         }
 
         /// <summary>
