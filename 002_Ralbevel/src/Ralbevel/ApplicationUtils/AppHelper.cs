@@ -490,18 +490,18 @@ namespace Ralbevel.ApplicationUtils
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetCommonVideoFolder(string subfolder = null, bool create = false) {
-            string _appDataFolder;
+            string _defaultVideoFolder;
             RegistryKey _registryRootKey;
             string _commonVideoFolder;
 
             // This is the fallback when the key has no CommonVideoFolder value.
-            _appDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Videos");
+            _defaultVideoFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Videos");
 
             _registryRootKey = Registry.CurrentUser;
             // CreateSubKey opens or creates the key under manufacturer and product ID, not under
             // RegistryPath.
             using (_registryRootKey = _registryRootKey.CreateSubKey(@"SOFTWARE\" + this.ProductManufacturer + @"\" + this.ProductID))
-                _commonVideoFolder = _registryRootKey.GetValue(@"CommonVideoFolder", _appDataFolder) as string;
+                _commonVideoFolder = _registryRootKey.GetValue(@"CommonVideoFolder", _defaultVideoFolder) as string;
 
             // as GetProgramDataFolder: an optional subfolder, created only when create is true
             if (!StringExtensionsClass.IsNullOrWhiteSpace(subfolder))
@@ -743,14 +743,12 @@ namespace Ralbevel.ApplicationUtils
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string RemoveInvalidFileNameChars(string fileName) {
             char[] _invalidChars;
-            char _invalidChar;
 
             // For example, "a:b?.txt" becomes "ab.txt". Characters are removed, not replaced.
             _invalidChars = Path.GetInvalidFileNameChars();
             foreach (char _item in _invalidChars)
             {
-                _invalidChar = _item;
-                fileName = fileName.Replace(_invalidChar.ToString(), "");
+                fileName = fileName.Replace(_item.ToString(), "");
             }
             return fileName;
         }
@@ -761,7 +759,6 @@ namespace Ralbevel.ApplicationUtils
             string _cultureInfoName;
             bool _exactCultureRequired;
             string _helpFileName, _helpPath;
-            string[] _strArrayFilePath;
             FileInfo[] _fileInfoHelpFiles;
 
             // The help directory is resolved against the program folder. If it does not exist, the
@@ -788,15 +785,9 @@ namespace Ralbevel.ApplicationUtils
             else
                 _cultureInfoName = CultureInfo.CurrentUICulture.Name;
 
-            _strArrayFilePath = new string[5];
-            _strArrayFilePath[0] = Assembly.GetEntryAssembly().GetName().Name; // Assemblyname
-            _strArrayFilePath[1] = @"\";
-            _strArrayFilePath[2] = _cultureInfoName;
-            _strArrayFilePath[3] = ".";
-            _strArrayFilePath[4] = helpFile;
             // This gives "<assembly name>\<culture>.<ext>", for example "App\de-DE.chm" inside the
             // help directory.
-            _helpFileName = string.Concat(_strArrayFilePath);
+            _helpFileName = string.Concat(Assembly.GetEntryAssembly().GetName().Name, @"\", _cultureInfoName, ".", helpFile);
             _helpPath = Path.Combine(helpDirectory, _helpFileName);
 
             if (!File.Exists(_helpPath))
@@ -1077,7 +1068,7 @@ namespace Ralbevel.ApplicationUtils
                 DirectoryInfo _directory;
                 DirectorySecurity _directorySecurity = null;
                 FileSystemAccessRule _rule;
-                bool DaclPresent;
+                bool _modified;
                 SecurityIdentifier _securityIdentifier;
 
                 // Create a SecurityIdentifier for Users
@@ -1092,7 +1083,7 @@ namespace Ralbevel.ApplicationUtils
 
                     // Create a rule that allows the Users group modify rights
                     _rule = new FileSystemAccessRule(_securityIdentifier, FileSystemRights.Modify, AccessControlType.Allow);
-                    _directorySecurity.ModifyAccessRule(AccessControlModification.Add, _rule, out DaclPresent);
+                    _directorySecurity.ModifyAccessRule(AccessControlModification.Add, _rule, out _modified);
                     _directory.SetAccessControl(_directorySecurity);
                 }
 
@@ -1106,7 +1097,7 @@ namespace Ralbevel.ApplicationUtils
 
                         // Create an inherited rule that allows the Users group modify rights
                         _rule = new FileSystemAccessRule(_securityIdentifier, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
-                        _directorySecurity.ModifyAccessRule(AccessControlModification.Add, _rule, out DaclPresent);
+                        _directorySecurity.ModifyAccessRule(AccessControlModification.Add, _rule, out _modified);
                         _directory.SetAccessControl(_directorySecurity);
                     }
                 }

@@ -26,16 +26,10 @@ namespace Ralbevel.Localization
         /// <returns>returns a binding</returns>
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            Binding currentUICultureBinding;
-
-
-                // The source is the thread current when ProvideValue runs; a thread raises no change
-                // notification, so this binding does not follow a later change of its culture.
-                Binding designTimeBinding = new Binding("CurrentUICulture");
-                designTimeBinding.Source = Thread.CurrentThread;
-
-                currentUICultureBinding = designTimeBinding;
-                
+            // The source is the thread current when ProvideValue runs; a thread raises no change
+            // notification, so this binding does not follow a later change of its culture.
+            Binding currentUICultureBinding = new Binding("CurrentUICulture");
+            currentUICultureBinding.Source = Thread.CurrentThread;
 
             // Binding.ProvideValue yields a BindingExpression for a dependency property target,
             // and the Binding itself otherwise, such as inside templates.

@@ -100,7 +100,7 @@ namespace Ralbevel.Localization
 					return null;
 				}
 				// Consecutive parents can resolve to the same set; it is searched only once.
-				if ((object)resourceSet != (object)previousSet)
+				if (resourceSet != previousSet)
 				{
 					string result = resourceSet.GetString(name, false);
 					if (result != null)

@@ -96,11 +96,11 @@ public sealed class ResXResourceReader : IResourceReader
     /// </summary>
     /// <param name="c"></param>
     /// <returns></returns>
-    private string ParentName(XElement c)
+    private string ElementPath(XElement c)
     {
         // Builds a dotted path from the root, e.g. root "a" with child "b" gives ".a.b".
         if (c.Parent != null)
-            return ParentName(c.Parent) + "." + c.Name.LocalName;
+            return ElementPath(c.Parent) + "." + c.Name.LocalName;
         return "." + c.Name.LocalName;
     }
 
@@ -242,15 +242,15 @@ public sealed class ResXResourceReader : IResourceReader
             System.Diagnostics.Process[] processList = Process.GetProcesses();
             for (int rIndex = 0; rIndex < processList.Length; rIndex++)
             {
-                System.Diagnostics.Process processes = processList[rIndex];
+                System.Diagnostics.Process process = processList[rIndex];
                 // Reading another process's name or path can fail for access reasons, so such
                 // processes are skipped rather than aborting setup.
                 try
                 {
-                    if (processes.ProcessName.Contains("TranslationEditor"))
+                    if (process.ProcessName.Contains("TranslationEditor"))
                     {
-                        string secondaryCultureCode = PathOfExecutable(processes.Id);
-                        _searchPaths.Add(Path.GetDirectoryName(secondaryCultureCode));
+                        string executablePath = PathOfExecutable(process.Id);
+                        _searchPaths.Add(Path.GetDirectoryName(executablePath));
                     }
                 }
                 catch
@@ -275,7 +275,7 @@ public sealed class ResXResourceReader : IResourceReader
         }
         else
         {
-            code = string.Format("en/Resources.xml", new object[0]);
+            code = "en/Resources.xml";
         }
 
         // Both files share the same relative path, so a culture needs an entry under both

@@ -24,10 +24,10 @@ namespace Ralbevel.Localization
 
         public override string GetString(string name)
 		{
-            object United = this.GetObjectInternal(name);
+            object value = this.GetObjectInternal(name);
             try
             {
-                return (string)United;
+                return (string)value;
             }
             catch (InvalidCastException)
             {

@@ -56,7 +56,7 @@ namespace Ralbevel.Localization
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
             bool newDesignMode;
-            Binding designTimeBinding;
+            Binding binding;
             PropertyMetadata metaData;
             
             // try to get dependency information about the IsInDesignMode
@@ -73,21 +73,21 @@ namespace Ralbevel.Localization
                 // Written on every ProvideValue call, so the shared manager keeps whatever the
                 // last evaluated extension found.
                 TranslationManager.Instance.IsInDesignMode = true;
-                designTimeBinding = new Binding("CognitionCardSystem.Static.InterfaceLanguage.QuellText");
+                binding = new Binding("CognitionCardSystem.Static.InterfaceLanguage.QuellText");
                 // Each call creates its own TranslationData for the key held at this moment, so a
                 // later change of Key does not reach bindings already returned.
-                designTimeBinding.Source = new TranslationData(this.key);
+                binding.Source = new TranslationData(this.key);
             }
             else
             {
                 TranslationManager.Instance.IsInDesignMode = false;
-                designTimeBinding = new Binding("CognitionCardSystem.Static.InterfaceLanguage.QuellText");
-                designTimeBinding.Source = new TranslationData(this.key);
+                binding = new Binding("CognitionCardSystem.Static.InterfaceLanguage.QuellText");
+                binding.Source = new TranslationData(this.key);
             }
 
             // Yields a BindingExpression for a dependency property target, otherwise the Binding
             // itself.
-            return designTimeBinding.ProvideValue(serviceProvider);
+            return binding.ProvideValue(serviceProvider);
         }
     }
 }

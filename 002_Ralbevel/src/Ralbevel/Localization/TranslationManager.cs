@@ -60,7 +60,7 @@ namespace Ralbevel.Localization
                             var attribute = (NeutralResourcesLanguageAttribute)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(NeutralResourcesLanguageAttribute));
                             if (attribute != null)
                             {
-                                culture = ((NeutralResourcesLanguageAttribute)attribute).CultureName;
+                                culture = attribute.CultureName;
                             }
                             else
                             {

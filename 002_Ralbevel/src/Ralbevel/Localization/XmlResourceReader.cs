@@ -44,7 +44,7 @@ namespace Ralbevel.Localization
 		/// </returns>
 		public IDictionaryEnumerator GetEnumerator ()
 		{
-			return (IDictionaryEnumerator)hashtable.GetEnumerator ();
+			return hashtable.GetEnumerator ();
 		}
 
 		/// <summary>
@@ -82,10 +82,10 @@ namespace Ralbevel.Localization
 		/// <summary>
 		/// Returns the name path of the supplied <see cref="XElement"/>, including the names of all of its parents.
 		/// </summary>
-		string GetMergedValues (XElement element)
+		string GetElementPath (XElement element)
 		{
 			if (element.Parent != null)
-				return GetMergedValues (element.Parent) + "\\" + element.Name.LocalName;
+				return GetElementPath (element.Parent) + "\\" + element.Name.LocalName;
 			return "\\" + element.Name.LocalName;
 		}
 
@@ -141,7 +141,7 @@ namespace Ralbevel.Localization
 			if (defaultDocument != null) {
 				foreach (XElement element in defaultDocument.Root.Descendants ()) {
 					// Keys are full element names including namespace, not the path built by
-					// GetMergedValues.
+					// GetElementPath.
 					string key = element.Name.ToString ();
 					if (hashtable.ContainsKey (key) || fallbackHashtable.ContainsKey (key))
 						continue;

@@ -83,8 +83,8 @@ namespace Ralbevel.Mvvm
                 foreach (var key in collectionOfActions.Keys)
                 {
                     if (key != typeof(TNotification)) continue;
-                    var people = collectionOfActions[key];
-                    foreach (var identifier in people)
+                    var identifiers = collectionOfActions[key];
+                    foreach (var identifier in identifiers)
                     {
                         if (identifier.Action != null && identifier.Action.Target != null && identifier.Action.Target.Target == recipient)
                         {
@@ -104,17 +104,17 @@ namespace Ralbevel.Mvvm
         public void Send<TNotification>(TNotification notification)
         {
             var actionType = typeof (TNotification);
-            List<ActionIdentifier> people;
+            List<ActionIdentifier> identifiers;
             // A copy taken under the lock is walked, so a handler, or another thread, may register
             // further recipients.
             lock (collectionOfActions)
             {
-                if (!collectionOfActions.TryGetValue(actionType, out people))
+                if (!collectionOfActions.TryGetValue(actionType, out identifiers))
                     return;
-                people = new List<ActionIdentifier>(people);
+                identifiers = new List<ActionIdentifier>(identifiers);
             }
             // Coded registrations are left to the coded Send.
-            foreach (var identifier in people)
+            foreach (var identifier in identifiers)
             {
                 if (identifier.IdentificationCode != null) continue;
                 var refAc = identifier.Action as IExecuteWithObject;
@@ -134,14 +134,14 @@ namespace Ralbevel.Mvvm
         public void Send<TNotification>(TNotification notification, string identCode)
         {
             var actionType = typeof (TNotification);
-            List<ActionIdentifier> people;
+            List<ActionIdentifier> identifiers;
             lock (collectionOfActions)
             {
-                if (!collectionOfActions.TryGetValue(actionType, out people))
+                if (!collectionOfActions.TryGetValue(actionType, out identifiers))
                     return;
-                people = new List<ActionIdentifier>(people);
+                identifiers = new List<ActionIdentifier>(identifiers);
             }
-            foreach (var identifier in people)
+            foreach (var identifier in identifiers)
             {
                 // Plain equality, so a null code only matches registrations made without a code.
                 if (identifier.IdentificationCode == identCode)
