@@ -115,69 +115,69 @@ namespace EMApplication.Tools
 
                         // Passes the position and whether this is the last entry, e.g. for 3
                         // entries the third gets (2, true).
-                        LicensePlateViewModel lVM = new LicensePlateViewModel(i, i + 1 == licenses.Count);
+                        LicensePlateViewModel plate = new LicensePlateViewModel(i, i + 1 == licenses.Count);
                         string licenseTag = "";
-                        string todo = null; string show = null, buyLink = null;
-                        string condition = null;
-                        string evaluate = "";
-                        string addon = "";
-                        XmlNodeList foo = license.ChildNodes;
-                        for (int j = 0; j < foo.Count; j++)
+                        string id = null; string price = null, buyLink = null;
+                        string infoLink = null;
+                        string description = "";
+                        string condition = "";
+                        XmlNodeList fields = license.ChildNodes;
+                        for (int j = 0; j < fields.Count; j++)
                         {
-                            var baa = foo[j];
-                            if (baa.LocalName == "visible")
+                            var field = fields[j];
+                            if (field.LocalName == "visible")
                             {
-                                todo = baa.InnerText;
+                                id = field.InnerText;
                             }
-                            else if (baa.LocalName == "name")
+                            else if (field.LocalName == "name")
                             {
-                                string name = baa.InnerText;
+                                string name = field.InnerText;
                             }
-                            else if (baa.LocalName == "InfoLink")
+                            else if (field.LocalName == "InfoLink")
                             {
-                                condition = baa.InnerText;
+                                infoLink = field.InnerText;
                             }
-                            else if (baa.LocalName == "requestinfo")
+                            else if (field.LocalName == "requestinfo")
                             {
                                 // The field holding the price is named by requestinfo, e.g.
                                 // requestinfo "eur" makes "request_eur" the price tag. It matches
                                 // only if requestinfo comes before that field.
-                                licenseTag = "request_" + baa.InnerText;
+                                licenseTag = "request_" + field.InnerText;
                             }
-                            else if (baa.LocalName == licenseTag)
+                            else if (field.LocalName == licenseTag)
                             {
-                                show = baa.InnerText;
+                                price = field.InnerText;
                             }
-                            else if (baa.LocalName == "description")
+                            else if (field.LocalName == "description")
                             {
-                                evaluate = baa.InnerText;
+                                description = field.InnerText;
                             }
-                            else if (baa.LocalName == "parameteradd")
+                            else if (field.LocalName == "parameteradd")
                             {
-                                buyLink = baa.InnerText;
+                                buyLink = field.InnerText;
                             }
-                            else if (baa.LocalName == "price")
+                            else if (field.LocalName == "price")
                             {
-                                addon = baa.InnerText;
+                                condition = field.InnerText;
                             }
                         }
-                        lVM.Id = todo;
+                        plate.Id = id;
                         // Throws if the entry has no visible element; the catch below then stops
                         // all remaining entries and teasers, leaving a partial list.
-                        lVM.Name = "license_" + todo.ToString();
-                        lVM.InfoLink = condition;
+                        plate.Name = "license_" + id.ToString();
+                        plate.InfoLink = infoLink;
                         // Falls back to the description text when the requested price field is
                         // missing or blank.
-                        if (String.IsNullOrWhiteSpace(show)) { show = evaluate; }
-                        lVM.Price = show;
-                        lVM.BuyLink = buyLink;
+                        if (String.IsNullOrWhiteSpace(price)) { price = description; }
+                        plate.Price = price;
+                        plate.BuyLink = buyLink;
                         // Without this text, Visibilty keeps whatever LicensePlateViewModel sets
                         // by default.
-                        if (!String.IsNullOrWhiteSpace(addon))
+                        if (!String.IsNullOrWhiteSpace(condition))
                         {
-                            lVM.Visibilty = regSys4.EvaluateCondition(addon);
+                            plate.Visibilty = regSys4.EvaluateCondition(condition);
                         }
-                        this.Licenses.Add(lVM);
+                        this.Licenses.Add(plate);
                     }
                     // The shop teasers are expected as the next sibling of the Teasers node; if
                     // there is none, this is null and the next line throws into the catch.
@@ -191,62 +191,62 @@ namespace EMApplication.Tools
 
                             // Indexes restart at zero for teasers, separate from the licence
                             // numbering.
-                            LicensePlateViewModel lVM = new LicensePlateViewModel(i, i + 1 == tlicenses.Count);
+                            LicensePlateViewModel plate = new LicensePlateViewModel(i, i + 1 == tlicenses.Count);
                             string licenseTag = "";
-                            string todo = null; string show = null, buyLink = null;
-                            string condition = null;
-                            string evaluate = "";
+                            string id = null; string price = null, buyLink = null;
+                            string infoLink = null;
+                            string description = "";
                             // Starts as null here, while the licence loop starts it as an empty
                             // string; the IsNullOrWhiteSpace check treats both alike.
-                            string addon = null;
-                            XmlNodeList foo = license.ChildNodes;
-                            for (int j = 0; j < foo.Count; j++)
+                            string condition = null;
+                            XmlNodeList fields = license.ChildNodes;
+                            for (int j = 0; j < fields.Count; j++)
                             {
-                                var baa = foo[j];
-                                if (baa.LocalName == "visible")
+                                var field = fields[j];
+                                if (field.LocalName == "visible")
                                 {
-                                    todo = baa.InnerText;
+                                    id = field.InnerText;
                                 }
-                                else if (baa.LocalName == "name")
+                                else if (field.LocalName == "name")
                                 {
-                                    string name = baa.InnerText;
+                                    string name = field.InnerText;
                                 }
-                                else if (baa.LocalName == "InfoLink")
+                                else if (field.LocalName == "InfoLink")
                                 {
-                                    condition = baa.InnerText;
+                                    infoLink = field.InnerText;
                                 }
-                                else if (baa.LocalName == "requestinfo")
+                                else if (field.LocalName == "requestinfo")
                                 {
-                                    licenseTag = "request_" + baa.InnerText;
+                                    licenseTag = "request_" + field.InnerText;
                                 }
-                                else if (baa.LocalName == licenseTag)
+                                else if (field.LocalName == licenseTag)
                                 {
-                                    show = baa.InnerText;
+                                    price = field.InnerText;
                                 }
-                                else if (baa.LocalName == "description")
+                                else if (field.LocalName == "description")
                                 {
-                                    evaluate = baa.InnerText;
+                                    description = field.InnerText;
                                 }
-                                else if (baa.LocalName == "parameteradd")
+                                else if (field.LocalName == "parameteradd")
                                 {
-                                    buyLink = baa.InnerText;
+                                    buyLink = field.InnerText;
                                 }
-                                else if (baa.LocalName == "price")
+                                else if (field.LocalName == "price")
                                 {
-                                    addon = baa.InnerText;
+                                    condition = field.InnerText;
                                 }
                             }
-                            lVM.Id = todo;
-                            lVM.Name = "license_" + todo.ToString();
-                            lVM.InfoLink = condition;
-                            if (String.IsNullOrWhiteSpace(show)) { show = evaluate; }
-                            lVM.Price = show;
-                            lVM.BuyLink = buyLink;
-                            if (!String.IsNullOrWhiteSpace(addon))
+                            plate.Id = id;
+                            plate.Name = "license_" + id.ToString();
+                            plate.InfoLink = infoLink;
+                            if (String.IsNullOrWhiteSpace(price)) { price = description; }
+                            plate.Price = price;
+                            plate.BuyLink = buyLink;
+                            if (!String.IsNullOrWhiteSpace(condition))
                             {
-                                lVM.Visibilty = regSys4.EvaluateCondition(addon);
+                                plate.Visibilty = regSys4.EvaluateCondition(condition);
                             }
-                            Teasers.Add(lVM);
+                            Teasers.Add(plate);
                         }
                     }
                 }
