@@ -16,17 +16,17 @@ namespace EMApplication.EMAssemblyDialogs {
 		/// The cast assumes the DataContext is a FeatureViewModel; any other or null context throws
 		/// here. The info image triggers buying, not managing.
 		/// </summary>
-		private void OnInfoImage_MouseDown(object c, MouseButtonEventArgs e) {
-			FeatureViewModel h = (FeatureViewModel)this.DataContext;
-			h.BuyCommand.Execute(null);
+		private void OnInfoImage_MouseDown(object sender, MouseButtonEventArgs e) {
+			FeatureViewModel feature = (FeatureViewModel)this.DataContext;
+			feature.BuyCommand.Execute(null);
 		}
 
 		/// <summary>
 		/// The feature image opens management; the command runs without checking CanExecute.
 		/// </summary>
-		private void OnFeatureImage_MouseDown(object c, MouseButtonEventArgs e) {
-			FeatureViewModel h = (FeatureViewModel)this.DataContext;
-			h.ManageCommand.Execute(null);
+		private void OnFeatureImage_MouseDown(object sender, MouseButtonEventArgs e) {
+			FeatureViewModel feature = (FeatureViewModel)this.DataContext;
+			feature.ManageCommand.Execute(null);
 		}
 	}
 }
