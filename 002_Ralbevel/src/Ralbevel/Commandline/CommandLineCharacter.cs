@@ -8,7 +8,7 @@ namespace Ralbevel.Commandline
     {
         private readonly char assignmentChar;
 
-        private readonly object optionPrefixes;
+        private readonly char[] optionPrefixes;
 
         private readonly Lazy<bool> inQuotes;
 
@@ -105,23 +105,23 @@ namespace Ralbevel.Commandline
 
             if (this.Value != '"')
             {
-                return GetInQuotes(this.Previous);
+                return this.Previous.InQuotes;
             }
 
             if (this.IsEscapingQuote)
             {
-                return GetInQuotes(this.Previous);
+                return this.Previous.InQuotes;
             }
 
             if (this.IsEscapedQuote)
             {
-                return GetInQuotes(this.Previous);
+                return this.Previous.InQuotes;
             }
 
             // Only an unescaped quote flips the state. An opening quote therefore counts as inside
             // quotes and a closing quote as outside. For x"ab" the first quote and a, b are
             // inside, and the last quote is outside.
-            return !GetInQuotes(this.Previous);
+            return !this.Previous.InQuotes;
         }
 
         private bool IsUnescapedQuote
@@ -132,9 +132,7 @@ namespace Ralbevel.Commandline
                     this.Value != '"' ?
                     false :
                     (this.Previous == null ?
-                    true : !GetIsEscapingQuote(
-                         this.Previous
-                    ));
+                    true : !this.Previous.IsEscapingQuote);
             }
         }
 
@@ -162,14 +160,12 @@ namespace Ralbevel.Commandline
                     return false;
                 }
 
-                if (GetValue(this.Next) != '"')
+                if (this.Next.Value != '"')
                 {
                     return false;
                 }
 
-                return !GetIsEscapingQuote(
-                     this.Previous
-                );
+                return !this.Previous.IsEscapingQuote;
             }
         }
 
@@ -185,9 +181,7 @@ namespace Ralbevel.Commandline
                     this.Previous == null ||
                     this.Value != '"' ?
                     false :
-                    GetIsEscapingQuote(
-                         this.Previous
-                    );
+                    this.Previous.IsEscapingQuote;
             }
         }
 
@@ -225,9 +219,7 @@ namespace Ralbevel.Commandline
                 return
                     this.IsSeparator &&
                     (this.Previous == null ||
-                    !GetIsSeparator(
-                         this.Previous
-                    ));
+                    !this.Previous.IsSeparator);
             }
         }
 
@@ -239,12 +231,7 @@ namespace Ralbevel.Commandline
         {
             get
             {
-                return System.Linq.Enumerable.Any<char>(
-                     (IEnumerable<char>)this.optionPrefixes,
-                    new System.Func<char, bool>(
-                         this.MatchesValue
-                    )
-                );
+                return this.optionPrefixes.Any(this.MatchesValue);
             }
         }
 
@@ -276,57 +263,12 @@ namespace Ralbevel.Commandline
         }
 
         /// <summary>
-        /// The obfuscator's per-object hook; with its runtime stand-in (stubs/Obfuscator) there is
-        /// nothing to do.
+        /// The obfuscator's per-object hook; it has nothing to do.
         /// </summary>
         internal static void EnsureRuntime(
             object c
         )
         {
-        }
-
-        /// <summary>
-        /// These helpers cast their argument, so anything other than a CommandLineCharacter throws
-        /// InvalidCastException.
-        /// </summary>
-        internal static bool GetInQuotes(
-            object c
-        )
-        {
-            return
-                (
-                     (CommandLineCharacter)c
-                ).InQuotes;
-        }
-
-        internal static bool GetIsEscapingQuote(
-            object c
-        )
-        {
-            return
-                (
-                     (CommandLineCharacter)c
-                ).IsEscapingQuote;
-        }
-
-        internal static char GetValue(
-            object c
-        )
-        {
-            return
-                (
-                     (CommandLineCharacter)c
-                ).Value;
-        }
-
-        internal static bool GetIsSeparator(
-            object c
-        )
-        {
-            return
-                (
-                     (CommandLineCharacter)c
-                ).IsSeparator;
         }
     }
 }

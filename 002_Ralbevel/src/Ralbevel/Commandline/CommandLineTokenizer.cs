@@ -6,14 +6,14 @@ namespace Ralbevel.Commandline
 
     internal class CommandLineTokenizer
     {
-        readonly char separator;
+        readonly char assignmentChar;
         readonly string text;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public CommandLineTokenizer(string c, char e = '=')
+        public CommandLineTokenizer(string commandLine, char assignmentChar = '=')
         {
-            this.text = c.Trim();
-            this.separator = e;
+            this.text = commandLine.Trim();
+            this.assignmentChar = assignmentChar;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -21,19 +21,19 @@ namespace Ralbevel.Commandline
         {
             // Enumerates characters one step ahead so each yielded item can be linked to its
             // successor; empty text yields nothing.
-            var E = this.text.GetEnumerator();
-            if (!E.MoveNext()) yield break;
+            var enumerator = this.text.GetEnumerator();
+            if (!enumerator.MoveNext()) yield break;
 
             CommandLineCharacter previous = null;
-            var value = E.Current;
+            var value = enumerator.Current;
 
-            while (E.MoveNext())
+            while (enumerator.MoveNext())
             {
                 // Each character is wrapped twice, once as the lookahead and once as the yielded
                 // item, so the item linked as next is a different object from the one yielded
                 // after it.
-                var next = new CommandLineCharacter(E.Current, this.separator, null);
-                var current = new CommandLineCharacter(value, this.separator, null);
+                var next = new CommandLineCharacter(enumerator.Current, this.assignmentChar, null);
+                var current = new CommandLineCharacter(value, this.assignmentChar, null);
                 current.Previous = previous;
                 current.Next = next;
                 yield return current;
@@ -44,7 +44,7 @@ namespace Ralbevel.Commandline
 
             // The final character gets a null next link, which is how the end of the text reaches
             // it.
-            var last = new CommandLineCharacter(value, this.separator, null);
+            var last = new CommandLineCharacter(value, this.assignmentChar, null);
             last.Previous = previous;
             last.Next = null;
             yield return last;
@@ -53,27 +53,27 @@ namespace Ralbevel.Commandline
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public IEnumerable<Parameter> GetParameters()
         {
-            var l = new List<CommandLineCharacter>();
-            var i = 0;
-            foreach (var p in this.GetCharacters())
+            var characters = new List<CommandLineCharacter>();
+            var index = 0;
+            foreach (var character in this.GetCharacters())
             {
                 // Unquoted spaces and the quotes that open, close or escape are never stored, but
                 // they are still tested as possible parameter boundaries.
-                if (p.IsText)
+                if (character.IsText)
                 {
-                    l.Add(p);
+                    characters.Add(character);
                 }
 
-                if (!p.IsArgumentEnd) continue;
+                if (!character.IsArgumentEnd) continue;
                 // Skips empty groups, so consecutive boundaries do not consume a parameter index.
-                if (!l.Any()) continue;
+                if (!characters.Any()) continue;
 
-                yield return new Parameter(l, i);
-                l = new List<CommandLineCharacter>();
-                i++;
+                yield return new Parameter(characters, index);
+                characters = new List<CommandLineCharacter>();
+                index++;
             }
             // Emits trailing characters that no boundary closed.
-            if (l.Any()) yield return new Parameter(l, i);
+            if (characters.Any()) yield return new Parameter(characters, index);
         }
     }
 }

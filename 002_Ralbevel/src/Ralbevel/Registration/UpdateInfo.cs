@@ -1,7 +1,7 @@
 using System;
 using Ralbevel.ApplicationUtils;
 
-namespace Ralbevel.Registration //SyreFen
+namespace Ralbevel.Registration
 {
     public sealed class UpdateInfo
     {

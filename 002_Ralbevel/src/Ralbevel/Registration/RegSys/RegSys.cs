@@ -332,8 +332,7 @@ namespace Ralbevel.Registration.RegSys
         {
             try
             {
-                string sURL = regSysEngine.GetUpdateURL(ref productCode);
-                return sURL;
+                return regSysEngine.GetUpdateURL(ref productCode);
             }
             catch(Exception ex)
             {
@@ -344,20 +343,17 @@ namespace Ralbevel.Registration.RegSys
 
         private string GetServiceNotifierUrl()
         {
-            string sNURL = regSysEngine.RequestService(ref productCode, EMRegSysLib.ERequestType.ERT_SERVICE);
-            return sNURL;
+            return regSysEngine.RequestService(ref productCode, EMRegSysLib.ERequestType.ERT_SERVICE);
         }
 
         private string GetUpgradeNotifierUrl()
         {
-            string sNURL = regSysEngine.RequestService(ref productCode, EMRegSysLib.ERequestType.ERT_UPGRADE);
-            return sNURL;
+            return regSysEngine.RequestService(ref productCode, EMRegSysLib.ERequestType.ERT_UPGRADE);
         }
 
         private string GetPluginNotifierUrl()
         {
-            string sNURL = regSysEngine.RequestService(ref productCode, EMRegSysLib.ERequestType.ERT_PLUGIN);
-            return sNURL;
+            return regSysEngine.RequestService(ref productCode, EMRegSysLib.ERequestType.ERT_PLUGIN);
         }
 
         private double GetFeatureFlags()
@@ -376,8 +372,7 @@ namespace Ralbevel.Registration.RegSys
             {
                 string name = string.Empty;
                 string path = string.Empty;
-                string eMRegSysTradeDemoInfoXML = regSysEngine.GetUpdateInfoXML(ref name, ref path);
-                return eMRegSysTradeDemoInfoXML;
+                return regSysEngine.GetUpdateInfoXML(ref name, ref path);
             }
             catch (Exception ex)
             {
@@ -402,21 +397,19 @@ namespace Ralbevel.Registration.RegSys
                 string xtemp = RequestUpdateInfoXml();
                 System.Xml.Linq.XElement root = System.Xml.Linq.XElement.Parse(xtemp);
                 System.Xml.Linq.XElement x = root.XPathSelectElement("");
-                UpdateInfo xu;
                 if (x != null)
                 {
-                    xtemp = "";
+                    string version = "";
 
                     if (x.Element("version") != null)
-                        xtemp = x.Element("version").Value;
+                        version = x.Element("version").Value;
 
                     string xdes = (x.Element("description") != null ? x.Element("description").Value : "");
 
                     string xurl = (x.Element("url") != null ? x.Element("url").Value : "");
                     string xvarid = (x.Element("varid") != null ? x.Element("varid").Value : "");
 
-                    xu = new UpdateInfo(xtemp, xdes, xvarid, xurl);
-                    return xu;
+                    return new UpdateInfo(version, xdes, xvarid, xurl);
                 }
                 else
                     return new UpdateInfo();
@@ -438,12 +431,9 @@ namespace Ralbevel.Registration.RegSys
 
             sLocale = System.Threading.Thread.CurrentThread.CurrentUICulture.LCID.ToString();
 
-            string eMRegSysTradeDemoNewsHTML;
-
             try
             {
-                eMRegSysTradeDemoNewsHTML = regSysEngine.GetNewsXML(ref productCode, ref sLocale, 3);
-                return eMRegSysTradeDemoNewsHTML;
+                return regSysEngine.GetNewsXML(ref productCode, ref sLocale, 3);
             }
             catch (Exception ex)
             {

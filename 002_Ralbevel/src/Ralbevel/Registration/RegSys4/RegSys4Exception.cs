@@ -15,7 +15,7 @@ namespace Ralbevel.Registration.RegSys4
             INVALID_SERIAL = 0x05
 
         }
-        // The RegSys4Error object.
+        // The error code.
         public REGSYS4_ERRORCODES Error;
         public RegSys4Exception(REGSYS4_ERRORCODES error)
             : base()
