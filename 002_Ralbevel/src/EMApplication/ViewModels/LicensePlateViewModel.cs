@@ -1,8 +1,6 @@
 using SyreFen.ViewModels;
 using Ralbevel.Localization;
-using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.Windows.Input;
 using EMApplication.Tools;
 
@@ -28,7 +26,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _id = value;
-                RaisePropertyChanged(this, DecryptString(21738));
+                OnPropertyChanged(DecryptString(21738));
             }
         }
 
@@ -38,7 +36,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _price = value;
-                RaisePropertyChanged(this, DecryptString(21746));
+                OnPropertyChanged(DecryptString(21746));
             }
         }
 
@@ -50,8 +48,8 @@ namespace EMApplication.ViewModels {
                 // The incoming value is used as a translation key, and the translated text is what
                 // gets stored. Reading Name back gives the translation, not the key, so assigning
                 // it again would translate twice.
-                _name = (string)Translate(GetTranslationManager(), value);
-                RaisePropertyChanged(this, DecryptString(21760));
+                _name = TranslationManager.Instance.GetString(value);
+                OnPropertyChanged(DecryptString(21760));
             }
         }
 
@@ -61,7 +59,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _bought = value;
-                RaisePropertyChanged(this, DecryptString(21772));
+                OnPropertyChanged(DecryptString(21772));
             }
         }
 
@@ -71,7 +69,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _buyLink = value;
-                RaisePropertyChanged(this, DecryptString(21788));
+                OnPropertyChanged(DecryptString(21788));
             }
         }
 
@@ -81,9 +79,9 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _infoLink = value;
-                RaisePropertyChanged(this, DecryptString(21806));
+                OnPropertyChanged(DecryptString(21806));
                 // The second notification is for InfoExists, which depends on InfoLink.
-                RaisePropertyChanged(this, DecryptString(21826));
+                OnPropertyChanged(DecryptString(21826));
             }
         }
 
@@ -91,10 +89,10 @@ namespace EMApplication.ViewModels {
             get {
                 // Computed from InfoLink and never stored. The setter ignores its value and only
                 // raises change notification, and the InfoLink setter raises it too.
-                return InfoLink != null && GetLength(InfoLink) > 0 && (ContainsText(InfoLink, DecryptString(10038)) || ContainsText(InfoLink, DecryptString(21850)));
+                return InfoLink != null && InfoLink.Length > 0 && (InfoLink.Contains(DecryptString(10038)) || InfoLink.Contains(DecryptString(21850)));
             }
             set {
-                RaisePropertyChanged(this, DecryptString(21826));
+                OnPropertyChanged(DecryptString(21826));
             }
         }
 
@@ -104,7 +102,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _visibilty = value;
-                RaisePropertyChanged(this, DecryptString(21860));
+                OnPropertyChanged(DecryptString(21860));
             }
         }
 
@@ -114,9 +112,9 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _position = value;
-                RaisePropertyChanged(this, DecryptString(21884));
+                OnPropertyChanged(DecryptString(21884));
                 // Also notifies IsEven, which is derived from Position.
-                RaisePropertyChanged(this, DecryptString(21904));
+                OnPropertyChanged(DecryptString(21904));
             }
         }
 
@@ -128,7 +126,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 // The assigned value is ignored. IsEven always follows Position.
-                RaisePropertyChanged(this, DecryptString(21904));
+                OnPropertyChanged(DecryptString(21904));
             }
         }
 
@@ -138,7 +136,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _isFirstItem = value;
-                RaisePropertyChanged(this, DecryptString(21920));
+                OnPropertyChanged(DecryptString(21920));
             }
         }
 
@@ -148,7 +146,7 @@ namespace EMApplication.ViewModels {
             }
             set {
                 _isLastItem = value;
-                RaisePropertyChanged(this, DecryptString(21946));
+                OnPropertyChanged(DecryptString(21946));
             }
         }
         #endregion
@@ -166,29 +164,29 @@ namespace EMApplication.ViewModels {
             // Each pass writes the result back into BuyLink, so after one run the placeholders are
             // gone and a later run finds nothing left to replace. The link keeps the language that
             // was current at the first click, even if the language changes afterwards.
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(21970), GetCurrentLanguage(GetTranslationManager()).ToString());
+            BuyLink = BuyLink.Replace(DecryptString(21970), TranslationManager.Instance.CurrentLanguage.ToString());
             // Plain, lower-case and upper-case forms are handled as separate tokens. If one token
             // is part of another, the shorter one replaced first would break the longer one, so
             // keep the order in step with the token strings.
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22000), ToLowerText(GetCurrentLanguage(GetTranslationManager()).ToString()));
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22032), ToUpperText(GetCurrentLanguage(GetTranslationManager()).ToString()));
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22064), GetThreeLetterName(GetCurrentLanguage(GetTranslationManager())));
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22124), ToLowerText(GetThreeLetterName(GetCurrentLanguage(GetTranslationManager()))));
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22186), ToUpperText(GetThreeLetterName(GetCurrentLanguage(GetTranslationManager()))));
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22248), GetTwoLetterName(GetCurrentLanguage(GetTranslationManager())));
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22304), ToLowerText(GetTwoLetterName(GetCurrentLanguage(GetTranslationManager()))));
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22362), ToUpperText(GetTwoLetterName(GetCurrentLanguage(GetTranslationManager()))));
+            BuyLink = BuyLink.Replace(DecryptString(22000), TranslationManager.Instance.CurrentLanguage.ToString().ToLower());
+            BuyLink = BuyLink.Replace(DecryptString(22032), TranslationManager.Instance.CurrentLanguage.ToString().ToUpper());
+            BuyLink = BuyLink.Replace(DecryptString(22064), TranslationManager.Instance.CurrentLanguage.ThreeLetterISOLanguageName);
+            BuyLink = BuyLink.Replace(DecryptString(22124), TranslationManager.Instance.CurrentLanguage.ThreeLetterISOLanguageName.ToLower());
+            BuyLink = BuyLink.Replace(DecryptString(22186), TranslationManager.Instance.CurrentLanguage.ThreeLetterISOLanguageName.ToUpper());
+            BuyLink = BuyLink.Replace(DecryptString(22248), TranslationManager.Instance.CurrentLanguage.TwoLetterISOLanguageName);
+            BuyLink = BuyLink.Replace(DecryptString(22304), TranslationManager.Instance.CurrentLanguage.TwoLetterISOLanguageName.ToLower());
+            BuyLink = BuyLink.Replace(DecryptString(22362), TranslationManager.Instance.CurrentLanguage.TwoLetterISOLanguageName.ToUpper());
             // The LCID is written as a decimal number, for example 1033 becomes "1033".
-            BuyLink = (string)ReplaceText(BuyLink, DecryptString(22420), GetLcid(GetCurrentLanguage(GetTranslationManager())).ToString());
+            BuyLink = BuyLink.Replace(DecryptString(22420), TranslationManager.Instance.CurrentLanguage.LCID.ToString());
             // Process.Start hands the URL to the shell's default handler. It can throw if no
             // handler is registered, and nothing here catches that.
-            OpenLink(BuyLink);
+            Process.Start(BuyLink);
         }
 
         private bool CanBuyCommand(object parameter) {
             // The command is enabled only when the link is non-empty and contains one of two
             // marker strings. The same test guards the info link, so change both together.
-            return BuyLink != null && GetLength(BuyLink) > 0 && (ContainsText(BuyLink, DecryptString(10038)) || ContainsText(BuyLink, DecryptString(21850)));
+            return BuyLink != null && BuyLink.Length > 0 && (BuyLink.Contains(DecryptString(10038)) || BuyLink.Contains(DecryptString(21850)));
         }
 
         /// <summary>
@@ -200,11 +198,11 @@ namespace EMApplication.ViewModels {
         }
 
         private void ExecuteLearnMoreCommand(object parameter) {
-            OpenLink(InfoLink);
+            Process.Start(InfoLink);
         }
 
         private bool CanLearnMoreCommand(object parameter) {
-            return InfoLink != null && GetLength(InfoLink) > 0 && (ContainsText(InfoLink, DecryptString(10038)) || ContainsText(InfoLink, DecryptString(21850)));
+            return InfoLink != null && InfoLink.Length > 0 && (InfoLink.Contains(DecryptString(10038)) || InfoLink.Contains(DecryptString(21850)));
         }
         #endregion
 
@@ -213,65 +211,8 @@ namespace EMApplication.ViewModels {
         /// Property names and tokens are looked up by numeric id, not written as literals. Changing
         /// an id changes which notification or token is used.
         /// </summary>
-        internal static object DecryptString(int id) {
-            return Obfuscator.HiddenStrings.Get(id);
-        }
-
-        /// <summary>
-        /// Casts to BaseViewModel, so the argument must derive from it.
-        /// </summary>
-        internal static void RaisePropertyChanged(object viewModel, object propertyName) {
-            ((BaseViewModel)viewModel).OnPropertyChanged((string)propertyName);
-        }
-
-        internal static object GetTranslationManager() {
-            return TranslationManager.Instance;
-        }
-
-        internal static object Translate(object manager, object key) {
-            return ((TranslationManager)manager).GetString((string)key);
-        }
-
-        internal static int GetLength(object text) {
-            // Throws when given null, which is why callers check for null first.
-            return ((string)text).Length;
-        }
-
-        internal static bool ContainsText(object text, object part) {
-            return ((string)text).Contains((string)part);
-        }
-
-        internal static object GetCurrentLanguage(object manager) {
-            return ((TranslationManager)manager).CurrentLanguage;
-        }
-
-        internal static object ReplaceText(object text, object oldValue, object newValue) {
-            return ((string)text).Replace((string)oldValue, (string)newValue);
-        }
-
-        internal static object ToLowerText(object text) {
-            // ToLower and ToUpper use the current culture, so results can differ by locale.
-            return ((string)text).ToLower();
-        }
-
-        internal static object ToUpperText(object text) {
-            return ((string)text).ToUpper();
-        }
-
-        internal static object GetThreeLetterName(object culture) {
-            return ((CultureInfo)culture).ThreeLetterISOLanguageName;
-        }
-
-        internal static object GetTwoLetterName(object culture) {
-            return ((CultureInfo)culture).TwoLetterISOLanguageName;
-        }
-
-        internal static int GetLcid(object culture) {
-            return ((CultureInfo)culture).LCID;
-        }
-
-        internal static object OpenLink(object link) {
-            return Process.Start((string)link);
+        internal static string DecryptString(int id) {
+            return (string)Obfuscator.HiddenStrings.Get(id);
         }
         #endregion
 
