@@ -23,8 +23,7 @@ namespace Ralbevel.ApplicationAssembly
 			}
 			catch
 			{
-				HttpWebRequest httpWebRequest = (HttpWebRequest)base.GetWebRequest(address);
-				return httpWebRequest;
+				return (HttpWebRequest)base.GetWebRequest(address);
 			}
 		}
 	}

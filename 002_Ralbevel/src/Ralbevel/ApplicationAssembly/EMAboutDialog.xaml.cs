@@ -61,10 +61,10 @@ namespace Ralbevel.ApplicationAssembly
                 // named in the config file.
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(filepath);
-                XmlElement element = (XmlElement)xmlDoc.DocumentElement;
+                XmlElement element = xmlDoc.DocumentElement;
                 // A missing file, missing node or wrong cast throws and is caught below, so every
                 // failure here ends with a null version text.
-                XmlNode node = (XmlNode)element.SelectSingleNode("//appSettings/add[@key='ApplicationConfigFilepath']");
+                XmlNode node = element.SelectSingleNode("//appSettings/add[@key='ApplicationConfigFilepath']");
                 versiontext = ((XmlElement)node).GetAttribute("value");
             }
             catch
@@ -85,8 +85,7 @@ namespace Ralbevel.ApplicationAssembly
             {
                 // When neither source gives a value, the dialog shows the entry assembly's
                 // version.
-                string version = Assembly.GetEntryAssembly().GetName().Version.ToString();
-                txtProductVersion.Text = version;
+                txtProductVersion.Text = Assembly.GetEntryAssembly().GetName().Version.ToString();
             }
 
             try
@@ -327,7 +326,7 @@ namespace Ralbevel.ApplicationAssembly
         {
             // The trademark text is both shown as the company link and started as a process
             // target, so it has to be something the shell can open.
-            string txt = (string)AppHelper.Instance.ProductTrademark;
+            string txt = AppHelper.Instance.ProductTrademark;
             // Null or empty trademark text does nothing on click.
             if (txt != null && txt.Length > 0)
             {

@@ -129,7 +129,7 @@ namespace Ralbevel.ApplicationAssembly
 
         public EMREGSYSMODEL emRegSysModel;
         private BackgroundWorker bwCurrentVersion;
-        private string sCurrentVersion;
+        private string sUpdateInfoXml;
 
         private BackgroundWorker bwVideoSites;
         private string sVideoSitesVersion;
@@ -493,18 +493,18 @@ namespace Ralbevel.ApplicationAssembly
         /// </summary>
         public IList<string> GetTeaserData()
         {
-            var refl = new EMApplication.Tools.LicenseCommands { Licenses = new(), Teasers = new() };
-            refl.InitLicenses(emRegSysModel);
+            var licenseCommands = new EMApplication.Tools.LicenseCommands { Licenses = new(), Teasers = new() };
+            licenseCommands.InitLicenses(emRegSysModel);
 
             IList<string> result = new List<string>();
-            if (refl.Teasers != null && refl.Teasers.Count > 0)
+            if (licenseCommands.Teasers != null && licenseCommands.Teasers.Count > 0)
             {
                 // A new Random on every call is seeded from the clock, so calls made within the
                 // same few milliseconds can pick the same teaser.
                 Random random = new Random();
-                var o = refl.Teasers[random.Next(refl.Teasers.Count)];
-                result.Add(o.Name);
-                result.Add(o.BuyLink);
+                var teaser = licenseCommands.Teasers[random.Next(licenseCommands.Teasers.Count)];
+                result.Add(teaser.Name);
+                result.Add(teaser.BuyLink);
             }
 
             return result;
@@ -595,9 +595,9 @@ namespace Ralbevel.ApplicationAssembly
             bool newerVersion;
 
             if (emRegSysModel == EMREGSYSMODEL.EMRegSysModelVersion4)
-                sCurrentVersion = _regSys4.GetUpdateInfoXML();
+                sUpdateInfoXml = _regSys4.GetUpdateInfoXML();
             else
-                sCurrentVersion = _regSys.GetUpdateInfoXML();
+                sUpdateInfoXml = _regSys.GetUpdateInfoXML();
 
             sLatestVersion = null;
             sMessage = null;
@@ -607,8 +607,8 @@ namespace Ralbevel.ApplicationAssembly
             {
                 // A malformed or empty update XML is ignored. Both values then stay null and no
                 // dialog is shown.
-                XElement XMLDocument = XElement.Parse(sCurrentVersion);
-                XElement updateInfo = XMLDocument.XPathSelectElement("//UpdateInfo");
+                XElement updateRoot = XElement.Parse(sUpdateInfoXml);
+                XElement updateInfo = updateRoot.XPathSelectElement("//UpdateInfo");
 
                 if (updateInfo != null)
                 {
@@ -641,7 +641,7 @@ namespace Ralbevel.ApplicationAssembly
             newerVersion = false;
 
             if (!string.IsNullOrEmpty(sLatestVersion) && !string.IsNullOrEmpty(sInstalledVersion))
-                newerVersion = CalcVersion(sInstalledVersion, sLatestVersion);
+                newerVersion = IsNewerVersion(sInstalledVersion, sLatestVersion);
 
             if (string.IsNullOrEmpty(sMessage))
                 return false;
@@ -668,7 +668,7 @@ namespace Ralbevel.ApplicationAssembly
         }
 
         // true if the version "right" is newer than the version "left"
-        private bool CalcVersion(string left, string right)
+        private bool IsNewerVersion(string left, string right)
         {
             int mayor0, minor0, build0, revision0;
             int mayor1, minor1, build1, revision1;

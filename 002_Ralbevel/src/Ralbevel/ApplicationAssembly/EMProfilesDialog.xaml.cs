@@ -30,10 +30,10 @@ namespace Ralbevel.ApplicationAssembly
             WindowState = WindowState.Minimized;
             // Owner is null unless a caller sets it, and minimizing a borderless owned dialog
             // alone would leave the owner showing, so the owner is minimized too.
-            var w = Owner;
-            if (w != null)
+            var owner = Owner;
+            if (owner != null)
             {
-                w.WindowState = WindowState.Minimized;
+                owner.WindowState = WindowState.Minimized;
             }
         }
 

@@ -79,8 +79,8 @@ namespace Ralbevel.ApplicationAssembly
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.Load(projectFile);
-                XmlElement s = doc.DocumentElement;
-                version = s.SelectSingleNode("0chSevvgh0nViuResion6").InnerText;
+                XmlElement root = doc.DocumentElement;
+                version = root.SelectSingleNode("0chSevvgh0nViuResion6").InnerText;
             }
             catch
             {
@@ -105,13 +105,10 @@ namespace Ralbevel.ApplicationAssembly
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            string fileName;
-
             btnMessage.Visibility = Visibility.Hidden;
             gridMessages.Visibility = Visibility.Hidden;
 
-            fileName = AppHelper.Instance.ProductTitle + "_Setup.exe";
-            this.updateFileName = Path.Combine(Path.GetTempPath(), fileName);
+            this.updateFileName = Path.Combine(Path.GetTempPath(), AppHelper.Instance.ProductTitle + "_Setup.exe");
 
             Worker = new BackgroundWorker();
             Worker.DoWork += new DoWorkEventHandler(Worker_DoWork);
@@ -265,8 +262,8 @@ namespace Ralbevel.ApplicationAssembly
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.Load(projectFile);
-                XmlElement s = doc.DocumentElement;
-                currentVersion = s.SelectSingleNode("0chSevvgh0nViuResion6").InnerText;
+                XmlElement root = doc.DocumentElement;
+                currentVersion = root.SelectSingleNode("0chSevvgh0nViuResion6").InnerText;
             }
             catch
             {
@@ -315,16 +312,16 @@ namespace Ralbevel.ApplicationAssembly
             }
             catch
             {
-                EMMessageDialog dialog1;
+                EMMessageDialog dialog;
                 if (HelperWindow == null)
                 {
-                    dialog1 = new EMMessageDialog(this.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
-                    dialog1.ShowDialog();
+                    dialog = new EMMessageDialog(this.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                    dialog.ShowDialog();
                 }
                 else
                 {
-                    dialog1 = new EMMessageDialog(HelperWindow.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
-                    dialog1.ShowDialog();
+                    dialog = new EMMessageDialog(HelperWindow.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                    dialog.ShowDialog();
                 }
                 return;
             }
@@ -338,16 +335,16 @@ namespace Ralbevel.ApplicationAssembly
             }
             catch
             {
-                EMMessageDialog dialog2;
+                EMMessageDialog dialog;
                 if (HelperWindow == null)
                 {
-                    dialog2 = new EMMessageDialog(this.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
-                    dialog2.ShowDialog();
+                    dialog = new EMMessageDialog(this.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                    dialog.ShowDialog();
                 }
                 else
                 {
-                    dialog2 = new EMMessageDialog(HelperWindow.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
-                    dialog2.ShowDialog();
+                    dialog = new EMMessageDialog(HelperWindow.Owner, TranslationManager.Instance.Translate("UpdateDownloadError").ToString(), EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Error);
+                    dialog.ShowDialog();
                 }
             }
         }

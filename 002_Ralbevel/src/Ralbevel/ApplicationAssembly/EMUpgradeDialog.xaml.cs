@@ -29,8 +29,7 @@ namespace Ralbevel.ApplicationAssembly
 			// fails.
 			MessageBoxImage.Source = new BitmapImage(new Uri("pack://application:,,,/SyreFen;component/images/warningSymbolMedium.png"));
 			txtHeaderInformation.Text = TranslationManager.Instance.GetString("UpgradeDialogInformation");
-			string text = (string)TranslationManager.Instance.GetString("UpgradeDialogContent");
-			txtContent.Text = txtContent.Text + text;
+			txtContent.Text = txtContent.Text + TranslationManager.Instance.GetString("UpgradeDialogContent");
 			// The localized text marks line breaks with "[", so every bracket becomes a newline.
 			txtContent.Text = txtContent.Text.Replace("[", Environment.NewLine);
 			txtContent.Visibility = Visibility.Visible;
@@ -70,8 +69,7 @@ namespace Ralbevel.ApplicationAssembly
 		private void btnApply_Click(object sender, RoutedEventArgs e)
 		{
 			// Process.Start opens the resolved upgrade location with the shell's default handler.
-			string text = (string)StringExtensionsClass.ResolveParameter("UpgradeUrl");
-			Process.Start(text);
+			Process.Start(StringExtensionsClass.ResolveParameter("UpgradeUrl"));
 			// Setting DialogResult closes the dialog, so it only works when the dialog was opened
 			// with ShowDialog.
 			DialogResult = true;
