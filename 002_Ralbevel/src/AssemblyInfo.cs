@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Security;
 using System.CodeDom.Compiler;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
