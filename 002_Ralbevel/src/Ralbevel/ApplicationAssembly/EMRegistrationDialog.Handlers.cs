@@ -90,7 +90,7 @@ namespace Ralbevel.ApplicationAssembly
         /// <param name="e">Event arguments.</param>
         private void textBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Ctrl+V is forwarded to the window's key handler before the text box pastes. Only the
+            // Ctrl+V fills the key boxes from the clipboard before the text box pastes. Only the
             // left Ctrl key is checked, so right Ctrl+V pastes normally.
             if (Keyboard.IsKeyDown(Key.LeftCtrl) && (e.Key == Key.V))
                 PopulateLicenseEntryFields(this, new RoutedEventArgs());
@@ -173,17 +173,16 @@ namespace Ralbevel.ApplicationAssembly
         /// </summary>
         public void ShowLicenseOverview()
         {
-            // This reuses the close-button handler, which switches to the add-on view rather than
-            // closing the window.
-            btnClose_Click(this, new RoutedEventArgs());
+            // This reuses the Add-ons button's handler.
+            btnEnterAddons_Click(this, new RoutedEventArgs());
         }
 
         /// <summary>
-        /// Called from 'btnClose_Click'.
+        /// Called from 'btnEnterAddons_Click'.
         /// </summary>
         /// <param name="sender">Reference to the control/object raised this event.</param>
         /// <param name="e">Event arguments.</param>
-        private void btnClose_Click(Object sender, RoutedEventArgs e)
+        private void btnEnterAddons_Click(Object sender, RoutedEventArgs e)
         {
             btnMessage.Visibility = Visibility.Collapsed;
             btnKey.Visibility = Visibility.Collapsed;
@@ -192,7 +191,7 @@ namespace Ralbevel.ApplicationAssembly
 
             borderAddons.Visibility = Visibility.Visible;
 
-            // Get addons modules.
+            // Show the caller's additional message above the add-ons.
             if (!string.IsNullOrEmpty(additionalMessage))
                 addonsView.SetAdditionalHeader(additionalMessage);
 
@@ -427,7 +426,7 @@ namespace Ralbevel.ApplicationAssembly
                     counter++;
 
                 // ReadString leaves the reader on the element's end tag, so the next Read moves
-                // past it. Comment and link are kept across iterations, so a log entry without its
+                // past it. Comment and link are kept across iterations, so a news entry without its
                 // own comment or url shows the values of the previous entry.
                 if (reader.NodeType == XmlNodeType.Element && reader.Name == "MessageEnglish")
                     comment = reader.ReadString();
@@ -436,7 +435,7 @@ namespace Ralbevel.ApplicationAssembly
                     urlLink = reader.ReadString();
 
                 // The news fields are assigned on every Read while counter is 1 to 3, so each box
-                // ends up with the last comment and url seen before the next log element opens.
+                // ends up with the last comment and url seen before the next News element opens.
                 // Entries after the third are counted but never shown.
                 if (counter == 1)
                 {

@@ -56,7 +56,7 @@ namespace Ralbevel.ApplicationAssembly
 
 			// The order of these checks sets precedence, because a later match overwrites an
 			// earlier one. A full version with demo beats a full version without demo, which beats
-			// the free version. The block at line 73 can still override all three.
+			// the free version. The block below can still override all three.
 			if (textValue6 != null)
 			{
 				registrationType = RegistrationType.e_FULL_WITHOUT_DEMO;

@@ -97,16 +97,16 @@ namespace Ralbevel.ApplicationAssembly
             }
             // After the length check the split yields five groups, so the count test below only
             // guards the split.
-            string[] v = newSerial.Split('-');
-            if (5 != v.Length)
+            string[] serialParts = newSerial.Split('-');
+            if (5 != serialParts.Length)
             {
                 return;
             }
-            txtKey1.Text = v[0];
-            txtKey2.Text = v[1];
-            txtKey3.Text = v[2];
-            txtKey4.Text = v[3];
-            txtKey5.Text = v[4];
+            txtKey1.Text = serialParts[0];
+            txtKey2.Text = serialParts[1];
+            txtKey3.Text = serialParts[2];
+            txtKey4.Text = serialParts[3];
+            txtKey5.Text = serialParts[4];
             // Runs the same handler as the button, with null event args, to switch to key entry
             // before the fields are locked.
             btnEnterLicenseKey_Click(btnEnterLicenseKey, null);
@@ -120,7 +120,7 @@ namespace Ralbevel.ApplicationAssembly
             txtKey4.IsReadOnly = true;
             txtKey5.IsReadOnly = true;
         }
-        private void Window_Closing(object c, CancelEventArgs e)
+        private void Window_Closing(object sender, CancelEventArgs e)
         {
         }
         private void Header_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -135,7 +135,7 @@ namespace Ralbevel.ApplicationAssembly
             {
             }
         }
-        private void Minimize_Click(object c, RoutedEventArgs e)
+        private void Minimize_Click(object sender, RoutedEventArgs e)
         {
             this.WindowState = WindowState.Minimized;
             // Minimizing also minimizes the owner window when there is one.
@@ -144,7 +144,7 @@ namespace Ralbevel.ApplicationAssembly
                 Owner.WindowState = WindowState.Minimized;
             }
         }
-        private void Close_Click(object c, RoutedEventArgs e)
+        private void Close_Click(object sender, RoutedEventArgs e)
         {
             // A dialog that is not closeable returns here without setting DialogResult.
             if (!isCloseable)
@@ -189,7 +189,7 @@ namespace Ralbevel.ApplicationAssembly
                 return false;
             }
         }
-        private void Window_Loaded(object c, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             btnMessage.Visibility = System.Windows.Visibility.Hidden;
             gridMessages.Visibility = System.Windows.Visibility.Hidden;
@@ -225,7 +225,7 @@ namespace Ralbevel.ApplicationAssembly
                     && regSysModel == EMREGSYSMODEL.EMRegSysModelVersion4
                     && RegSys4.Instance != null)
                 {
-                    btnRequestLicense_Click(c, e);
+                    btnRequestLicense_Click(sender, e);
                 }
             }
             if (showLicenseOverviewOnLoad)

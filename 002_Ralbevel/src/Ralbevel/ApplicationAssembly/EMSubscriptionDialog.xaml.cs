@@ -94,7 +94,7 @@ namespace Ralbevel.ApplicationAssembly
 
       #region Private Functions
 
-      private void TranslateMessages(object c, EventArgs e)
+      private void TranslateMessages(object sender, EventArgs e)
       {
       }
 
@@ -102,7 +102,7 @@ namespace Ralbevel.ApplicationAssembly
 
       #region Private Event Handlers
 
-      private void OnWindowLoaded(object c, RoutedEventArgs e)
+      private void OnWindowLoaded(object sender, RoutedEventArgs e)
       {
          string subscriptionFeatures;
          string subscriptionNumbers;
@@ -210,7 +210,7 @@ namespace Ralbevel.ApplicationAssembly
                // endDate.Value throws if the server gives no end date for a removed seat. The date
                // uses the "d" short pattern of the current UI language, for example 31.12. with
                // the year in German or 12/31/ with the year in US English.
-               item.Text = item.Text + " (" + string.Format(TranslationManager.Instance.Translate("EM_SUBSCRIPTIONENDDATE").ToString(), endDate.Value.ToString("d", ((System.Globalization.CultureInfo)TranslationManager.Instance.CurrentLanguage).DateTimeFormat)) + ")";
+               item.Text = item.Text + " (" + string.Format(TranslationManager.Instance.Translate("EM_SUBSCRIPTIONENDDATE").ToString(), endDate.Value.ToString("d", TranslationManager.Instance.CurrentLanguage.DateTimeFormat)) + ")";
             }
             else if(RegSys4.Instance.IsSubscriptionQuantityRemovable(item.ID.ToString()))
             {
@@ -230,12 +230,12 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-      private void GridWindowTitleBarDragMoveMouseLeftButtonDown(object c, MouseButtonEventArgs e)
+      private void GridWindowTitleBarDragMoveMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
       {
          this.DragMove();
       }
 
-      private void OnButtonMinimizeClick(object c, RoutedEventArgs e)
+      private void OnButtonMinimizeClick(object sender, RoutedEventArgs e)
       {
          // The dialog is borderless and modal, so minimizing also minimizes the owner so the two
          // windows are not left apart.
@@ -247,7 +247,7 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-      private void OnButtonCloseClick(object c, RoutedEventArgs e)
+      private void OnButtonCloseClick(object sender, RoutedEventArgs e)
       {
          try
          {
@@ -260,7 +260,7 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-      private void OnButtonNewClick(object c, RoutedEventArgs e)
+      private void OnButtonNewClick(object sender, RoutedEventArgs e)
       {
          try
          {
@@ -271,7 +271,7 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-		private void OnButtonBuySubscriptionClick(object c, RoutedEventArgs e)
+		private void OnButtonBuySubscriptionClick(object sender, RoutedEventArgs e)
 		{
          int countFeatures;
          double lastAmount;
@@ -415,7 +415,7 @@ namespace Ralbevel.ApplicationAssembly
          // the user's language is. The display uses the currency's culture instead; with de-DE,
          // "n" turns 1234.5 into "1.234,50".
          System.Globalization.CultureInfo priceLanguage = new System.Globalization.CultureInfo("en-US");
-         System.Globalization.CultureInfo currentLanguage = (System.Globalization.CultureInfo)TranslationManager.Instance.CurrentLanguage;
+         System.Globalization.CultureInfo currentLanguage = TranslationManager.Instance.CurrentLanguage;
          string subscriptionCurrency = RegSys4.Instance.GetSubscriptionCurrency();
 
          if(subscriptionCurrency != null && subscriptionCurrency.Length > 0)
@@ -451,7 +451,7 @@ namespace Ralbevel.ApplicationAssembly
       /// reactivations, and a purchase runs only when neither list has entries. The confirmation
       /// box must be checked first.
       /// </summary>
-      private void OnButtonConfirmBuySubscriptionClick(object c, RoutedEventArgs e)
+      private void OnButtonConfirmBuySubscriptionClick(object sender, RoutedEventArgs e)
 		{
          EMMessageDialog msgDialog;
          EMMessageDialog msgDialogWithOwner;
@@ -637,7 +637,7 @@ namespace Ralbevel.ApplicationAssembly
       /// <summary>
       /// Each typed text chunk is rejected unless it parses as an integer.
       /// </summary>
-      private void OnTextBoxCountFeaturesPreviewTextInput(object c, System.Windows.Input.TextCompositionEventArgs e)
+      private void OnTextBoxCountFeaturesPreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
       {
          // Only allow real Numbers into QuantityBox textfield.
          int result;
@@ -655,7 +655,7 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-      private void OnButtonCountFeaturesNumericDownClick(object c, RoutedEventArgs e)
+      private void OnButtonCountFeaturesNumericDownClick(object sender, RoutedEventArgs e)
       {
          int fieldValue;
 
@@ -677,7 +677,7 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-      private void OnButtonCountFeaturesNumericUpClick(object c, RoutedEventArgs e)
+      private void OnButtonCountFeaturesNumericUpClick(object sender, RoutedEventArgs e)
       {
          int fieldValue;
 
@@ -698,9 +698,9 @@ namespace Ralbevel.ApplicationAssembly
       /// Each row button carries the row's ElementId in its Uid; the row is found by comparing that
       /// value as a string. The project call itself receives the seat ID, not the ElementId.
       /// </summary>
-      private void OnButtonCreateProjectClick(object c, System.Windows.RoutedEventArgs e)
+      private void OnButtonCreateProjectClick(object sender, System.Windows.RoutedEventArgs e)
       {
-         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)c;
+         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
 
          // Find ListItem where user clicked create project button.
          for(int i = 0; i < this.listBoxFeatures.Items.Count; ++i)
@@ -712,8 +712,7 @@ namespace Ralbevel.ApplicationAssembly
                continue;
             }
 
-            int tmpIterID = tmpIterItem.ElementId;
-            if(tmpIterID.ToString() != btn.Uid)
+            if(tmpIterItem.ElementId.ToString() != btn.Uid)
             {
                continue;
             }
@@ -730,9 +729,9 @@ namespace Ralbevel.ApplicationAssembly
          this.DialogResult = true;
       }
 
-      private void OnButtonOpenProjectClick(object c, System.Windows.RoutedEventArgs e)
+      private void OnButtonOpenProjectClick(object sender, System.Windows.RoutedEventArgs e)
       {
-         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)c;
+         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
 
          Mouse.OverrideCursor = Cursors.Wait;
 
@@ -746,8 +745,7 @@ namespace Ralbevel.ApplicationAssembly
                continue;
             }
 
-            int tmpIterID = tmpIterItem.ElementId;
-            if(tmpIterID.ToString() != btn.Uid)
+            if(tmpIterItem.ElementId.ToString() != btn.Uid)
             {
                continue;
             }
@@ -769,9 +767,9 @@ namespace Ralbevel.ApplicationAssembly
          this.DialogResult = true;
       }
 
-      private void OnButtonCancelFeatureClick(object c, System.Windows.RoutedEventArgs e)
+      private void OnButtonCancelFeatureClick(object sender, System.Windows.RoutedEventArgs e)
       {
-         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)c;
+         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
 
          double lastAmount;
          string lastSubscriptionPrice;
@@ -794,8 +792,7 @@ namespace Ralbevel.ApplicationAssembly
                continue;
             }
 
-            int tmpIterID = tmpIterItem.ElementId;
-            if(tmpIterID.ToString() != btn.Uid)
+            if(tmpIterItem.ElementId.ToString() != btn.Uid)
             {
                continue;
             }
@@ -910,7 +907,7 @@ namespace Ralbevel.ApplicationAssembly
             this.textFieldNewAmount.Text = ((int)lastAmount - this.listFeatures.Count).ToString();
 
             System.Globalization.CultureInfo priceLanguage = new System.Globalization.CultureInfo("en-US");
-            System.Globalization.CultureInfo currentLanguage = (System.Globalization.CultureInfo)TranslationManager.Instance.CurrentLanguage;
+            System.Globalization.CultureInfo currentLanguage = TranslationManager.Instance.CurrentLanguage;
             string subscriptionCurrency = RegSys4.Instance.GetSubscriptionCurrency();
 
             if(subscriptionCurrency != null && subscriptionCurrency.Length > 0)
@@ -939,9 +936,9 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-      private void OnButtonReactivateFeatureClick(object c, System.Windows.RoutedEventArgs e)
+      private void OnButtonReactivateFeatureClick(object sender, System.Windows.RoutedEventArgs e)
       {
-         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)c;
+         System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
 
          double lastAmount;
          string lastSubscriptionPrice;
@@ -960,8 +957,7 @@ namespace Ralbevel.ApplicationAssembly
                continue;
             }
 
-            int tmpIterID = tmpIterItem.ElementId;
-            if(tmpIterID.ToString() != btn.Uid)
+            if(tmpIterItem.ElementId.ToString() != btn.Uid)
             {
                continue;
             }
@@ -1079,7 +1075,7 @@ namespace Ralbevel.ApplicationAssembly
             this.textFieldNewAmount.Text = ((int)lastAmount + this.listVats.Count).ToString();
 
             System.Globalization.CultureInfo priceLanguage = new System.Globalization.CultureInfo("en-US");
-            System.Globalization.CultureInfo currentLanguage = (System.Globalization.CultureInfo)TranslationManager.Instance.CurrentLanguage;
+            System.Globalization.CultureInfo currentLanguage = TranslationManager.Instance.CurrentLanguage;
             string subscriptionCurrency = RegSys4.Instance.GetSubscriptionCurrency();
 
             if(subscriptionCurrency != null && subscriptionCurrency.Length > 0)
@@ -1107,7 +1103,7 @@ namespace Ralbevel.ApplicationAssembly
          }
       }
 
-      private void OnListBoxFeaturesMouseDoubleClick(object c, MouseButtonEventArgs e)
+      private void OnListBoxFeaturesMouseDoubleClick(object sender, MouseButtonEventArgs e)
       {
          // A double-click on empty space leaves the selection unchanged, so the previously
          // selected row, if any, is used.
@@ -1146,21 +1142,21 @@ namespace Ralbevel.ApplicationAssembly
 
          availableCultures = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures).ToList();
 
-         System.Globalization.CultureInfo l = null;
-         foreach(System.Globalization.CultureInfo r in availableCultures)
+         System.Globalization.CultureInfo matchingCulture = null;
+         foreach(System.Globalization.CultureInfo culture in availableCultures)
          {
             try
             {
                // Building a RegionInfo from an LCID can throw for some cultures. The catch skips
                // those cultures instead of stopping the search.
-               System.Globalization.RegionInfo REG = new System.Globalization.RegionInfo(r.LCID);
+               System.Globalization.RegionInfo region = new System.Globalization.RegionInfo(culture.LCID);
 
                // The first match wins, and the result depends on the order of the culture list. A
                // currency used by many regions, such as EUR, picks whichever of those cultures
                // comes first.
-               if(REG.ISOCurrencySymbol.ToUpper() == currency)
+               if(region.ISOCurrencySymbol.ToUpper() == currency)
                {
-                  l = r;
+                  matchingCulture = culture;
                   break;
                }
                else
@@ -1174,12 +1170,12 @@ namespace Ralbevel.ApplicationAssembly
             }
          }
 
-         if(l == null)
+         if(matchingCulture == null)
          {
-            return (System.Globalization.CultureInfo)TranslationManager.Instance.CurrentLanguage;
+            return TranslationManager.Instance.CurrentLanguage;
          }
 
-         return l;
+         return matchingCulture;
       }
 	}
 }
