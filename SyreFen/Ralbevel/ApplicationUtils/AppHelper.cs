@@ -714,7 +714,7 @@ namespace Ralbevel.ApplicationUtils
         public int GetRegistryInt(string section, string key, int defaultValue = 0, RegistryKey[] registryRoots = null)
         {
             // The boxed default keeps the cast valid when the value is absent.
-            return (int)GetRegistry(section, key, RegistryValueKind.DWord, (object) defaultValue, registryRoots);
+            return (int)GetRegistry(section, key, RegistryValueKind.DWord, defaultValue, registryRoots);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -722,7 +722,7 @@ namespace Ralbevel.ApplicationUtils
         {
             int _value;
 
-            _value = (int)GetRegistry(section, key, RegistryValueKind.DWord, (object)defaultValue, registryRoots);
+            _value = (int)GetRegistry(section, key, RegistryValueKind.DWord, defaultValue, registryRoots);
             // Both bounds are inclusive. With min 1 and max 10, a stored 0 or 11 returns the
             // default, and 10 is returned as is.
             if (_value >= min)
