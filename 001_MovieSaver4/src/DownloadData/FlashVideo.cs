@@ -7,8 +7,8 @@ using Ralbevel.Localization;
 namespace DownloadData
 {
   /// <summary>
-  /// Bindable item for one video in the list; each setter raises PropertyChanged with its property
-  /// name so bound views refresh.
+  /// Bindable item for one video in the list; each setter raises PropertyChanged so bound views
+  /// refresh.
   /// </summary>
   public class FlashVideo :  INotifyPropertyChanged
   {

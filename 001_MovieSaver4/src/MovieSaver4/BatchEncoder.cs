@@ -52,9 +52,9 @@ namespace MovieSaver4
 			}
             
             // Create HDX4MediaConverter job we add to the conversion list.
-            HDX4MediaConverter2.CHDX4MediaConverterJobImpl Job2 = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
+            HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             // Define the profile
-            Job2.SetProfile(profilestring);
+            job.SetProfile(profilestring);
             // Set start and end time
             double dCutStart = 0.0;
             // -1 means convert to the end; a cut range is used only when stop is positive and
@@ -67,24 +67,23 @@ namespace MovieSaver4
             }
 
             // Create file-to-file job: Let the Decode module to auto-detect source plugin
-            Job2.CreateFileJob(outputfile, inputfile, dCutStart, dCutStop);
+            job.CreateFileJob(outputfile, inputfile, dCutStart, dCutStop);
 
             // Select the stream we wish to encode.
-            Job2.AddVideoStream(0, 0);
+            job.AddVideoStream(0, 0);
             // Both streams use index 0, so only the first video and first audio stream of the
             // source go into the output.
-            Job2.AddAudioStream(0, 0);
+            job.AddAudioStream(0, 0);
 
             // We are ready. Add the job to the HDX4MediaConverter component.
             try
             {
-                m_Convert.AddJob(Job2);
+                m_Convert.AddJob(job);
             }
             catch (Exception e)
             {
 				// Logged as in the audio path; the flag tells the caller nothing was queued.
-				string s = string.Format(TranslationManager.Instance.GetString("edmConvertingError"), inputfile, outputfile, e.Message);
-				AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, s);
+				AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, string.Format(TranslationManager.Instance.GetString("edmConvertingError"), inputfile, outputfile, e.Message));
 				bErrorConvert = true;
             }
 		}
@@ -104,9 +103,9 @@ namespace MovieSaver4
 			outputfile = EMPath.GetUniqueFilePath(Path.Combine(outputpath, outputfile));
 
             // Create HDX4MediaConverter job we add to the conversion list.
-            HDX4MediaConverter2.CHDX4MediaConverterJobImpl Job2 = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
+            HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             // Define the profile
-            Job2.SetProfile(profilestring);
+            job.SetProfile(profilestring);
             // Set start and end time
             double dCutStart = 0.0;
             double dCutStop  = -1; // End of file
@@ -117,20 +116,19 @@ namespace MovieSaver4
             }
                       
             // Create file-to-file job: Let the Decode module to auto-detect source plugin
-            Job2.CreateFileJob(outputfile, inputfile, dCutStart, dCutStop);
+            job.CreateFileJob(outputfile, inputfile, dCutStart, dCutStop);
 
             // Select the stream we wish to encode.
-            Job2.AddAudioStream(0, 0);
+            job.AddAudioStream(0, 0);
 
             // We are ready. Add the job to the HDX4MediaConverter component.
             try
             {
-                m_Convert.AddJob(Job2);
+                m_Convert.AddJob(job);
             }
             catch (Exception e)
             {
-				string s = string.Format(TranslationManager.Instance.GetString("edmConvertingError"), inputfile, outputfile, e.Message);
-				AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, s);
+				AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, string.Format(TranslationManager.Instance.GetString("edmConvertingError"), inputfile, outputfile, e.Message));
             }
 		}
 
@@ -148,8 +146,7 @@ namespace MovieSaver4
             }
             catch (Exception e)
             {
-				string s = string.Format(TranslationManager.Instance.GetString("edmErrorAddToConvertList"), e.Message);
-				AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, s);
+				AppHelper.Instance.Tracer.TraceEvent(TraceEventType.Error, 3000, string.Format(TranslationManager.Instance.GetString("edmErrorAddToConvertList"), e.Message));
             }
     
 		}

@@ -30,8 +30,8 @@ namespace MovieSaver4
 
         private System.Windows.Forms.NotifyIcon notifyIcon;
         private DispatcherTimer animTimer;
-        private double dbDestinationPosition;
-        private double dbSourcePosition;
+        private double dbStartPosition;
+        private double dbEndPosition;
         private double dbCurrentPos;
         private double dbStep;
         private int intTicks;
@@ -73,9 +73,6 @@ namespace MovieSaver4
             DataContext = this;
 
             notifyIcon = new System.Windows.Forms.NotifyIcon();
-            // The result of this call is discarded; the next line extracts the icon again and
-            // assigns it.
-            System.Drawing.Icon.ExtractAssociatedIcon(System.Reflection.Assembly.GetExecutingAssembly().Location);
             notifyIcon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Reflection.Assembly.GetExecutingAssembly().Location);
             notifyIcon.Visible = true;
             notifyIcon.Click += new EventHandler(notifyIcon_Click);
@@ -344,12 +341,12 @@ namespace MovieSaver4
                     try
                     {
                         borderSlideLeft.Child = uc;
-                        dbDestinationPosition = scrollMainMetro.ScrollableWidth;
-                        dbSourcePosition = 0;
+                        dbStartPosition = scrollMainMetro.ScrollableWidth;
+                        dbEndPosition = 0;
                         dbCurrentPos = this.scrollMainMetro.HorizontalOffset;
                         // Step is negative here: the offset moves from its current value back
                         // toward 0. With ScrollableWidth 800 the step is -80 per tick.
-                        dbStep = (dbSourcePosition - dbDestinationPosition) / 10;
+                        dbStep = (dbEndPosition - dbStartPosition) / 10;
                         intTicks = 0;
                         animTimer.Start();
                     }
@@ -365,13 +362,12 @@ namespace MovieSaver4
                     try
                     {
                         borderSlideRight.Child = uc;
-                        dbDestinationPosition = 0;
-                        dbSourcePosition = scrollMainMetro.ScrollableWidth;
+                        dbStartPosition = 0;
+                        dbEndPosition = scrollMainMetro.ScrollableWidth;
                         dbCurrentPos = this.scrollMainMetro.HorizontalOffset;
                         // Step is positive here, e.g. ScrollableWidth 800 gives +80 per tick
-                        // toward the right panel. Source and destination are named the other way
-                        // round from the direction of travel.
-                        dbStep = (dbSourcePosition - dbDestinationPosition) / 10;
+                        // toward the right panel.
+                        dbStep = (dbEndPosition - dbStartPosition) / 10;
                         intTicks = 0;
                         animTimer.Start();
                     }

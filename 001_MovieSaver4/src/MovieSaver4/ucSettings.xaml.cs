@@ -260,7 +260,7 @@ namespace MovieSaver4
         private void worker_DoWorkFFmpeg(object sender, DoWorkEventArgs e)
         {
             int i = 1;
-            while (i <= (int)(20))
+            while (i <= 20)
             {
                 i++;
                 workerFFmpeg.ReportProgress(i);
@@ -321,7 +321,7 @@ namespace MovieSaver4
         {
             if (initialized)
             {
-                // Only int choices are saved; each one is followed by the confirmation flyout.
+                // Only int choices are saved; the first save also opens the confirmation flyout.
                 if (comboMaxParallelDownloads.SelectedItem is int)
                 {
                     AppHelper.Instance.SetRegistryInt("Settings", "MaxParallelDownloads", (int)comboMaxParallelDownloads.SelectedItem);
@@ -358,7 +358,7 @@ namespace MovieSaver4
         private void worker_DoWorkSettings(object sender, DoWorkEventArgs e)
         {
             int i = 1;
-            while (i <= (int)(20))
+            while (i <= 20)
             {
                 i++;
                 worker.ReportProgress(i);

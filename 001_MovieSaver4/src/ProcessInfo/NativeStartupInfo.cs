@@ -13,7 +13,7 @@ namespace ProcessInfo
             static StartupInfoHelper()
             {
                 Info = new StartupInfoData();
-                nint ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(StartupInfoData)));
+                IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(StartupInfoData)));
                 // Copies the managed object into unmanaged memory so GetStartupInfoW can fill it,
                 // then copies the result back.
                 Marshal.StructureToPtr(Info, ptr, false);

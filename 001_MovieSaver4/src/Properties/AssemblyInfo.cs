@@ -19,5 +19,5 @@ using Ralbevel.ApplicationUtils;
 // Licence model read by EMApplicationAssembly and AppHelper (version 4 needs the
 // AssemblySetupUpgradeCode file beside the exe).
 [assembly: AssemblyEMRegSysVersion(EMREGSYSMODEL.EMRegSysModelVersion4)]
-// The XML provider stops at hidden strings; the ResX provider reads the library's texts.
+// The ResX provider reads the library's texts.
 [assembly: AssemblyTranslationProvider(TRANSLATION_PROVIDER.ResxTranslationProvider)]
