@@ -246,13 +246,13 @@ namespace Ralbevel.ApplicationAssembly
             {
                 if (windowInteropHelper == null)
                 {
-                    EMMessageDialog Dlg1 = new EMMessageDialog(Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
-                    Dlg1.ShowDialog();
+                    EMMessageDialog dialog = new EMMessageDialog(Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
+                    dialog.ShowDialog();
                 }
                 else
                 {
-                    EMMessageDialog Dlg1 = new EMMessageDialog(windowInteropHelper.Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
-                    Dlg1.ShowDialog();
+                    EMMessageDialog dialog = new EMMessageDialog(windowInteropHelper.Owner, "", EMMessageDialogButtons.ButtonOk, EMMessageBoxImage.Information);
+                    dialog.ShowDialog();
                 }
             }
 
