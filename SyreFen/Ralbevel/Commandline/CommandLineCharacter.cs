@@ -1,7 +1,6 @@
 namespace Ralbevel.Commandline
 {
     using System;
-    using System.Collections.Generic;
     using System.Linq;
 
     internal partial class CommandLineCharacter
